@@ -1,0 +1,9 @@
+namespace RalmeNex.Unit.Tests.Helpers
+{
+    /// <summary>
+    /// Fixture holds no tests.
+    /// </summary>
+    public class ProxyHelperTests
+    {
+    }
+}

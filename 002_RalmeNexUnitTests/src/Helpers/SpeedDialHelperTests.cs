@@ -1,0 +1,6 @@
+namespace RalmeNex.Unit.Tests.Helpers
+{
+    public class SpeedDialHelperTests
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace RalmeNex.Unit.Tests.Services
+{
+    /// <summary>
+    /// Fixture holds no tests.
+    /// </summary>
+    public class ErrorMessageServiceTests
+    {
+    }
+}

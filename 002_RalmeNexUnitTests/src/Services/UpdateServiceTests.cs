@@ -1,0 +1,6 @@
+namespace RalmeNex.Unit.Tests.Services
+{
+    public class UpdateServiceTests
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace RalmeNex.MessageBus.Messages
+{
+    public class AnalyticsTestCanceled
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using RalmeNex.Models;
+
+namespace RalmeNex.MessageBus.Messages
+{
+    public class BackgroundProcessToggle
+    {
+        public bool IsBackground { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+using RalmeNex.Models;
+
+namespace RalmeNex.MessageBus.Messages
+{
+    public class CompareTestEnded
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using RalmeNex.Models;
+
+namespace RalmeNex.MessageBus.Messages
+{
+    public class MixpanelTrackEvent
+    {
+        public string Event { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace RalmeNex.MessageBus.Messages
+{
+    /// <summary>
+    /// Payload-free message asking for a check for updates.
+    /// </summary>
+    public class RequestUpdateCheck
+    {
+        public RequestUpdateCheck() { }
+    }
+}

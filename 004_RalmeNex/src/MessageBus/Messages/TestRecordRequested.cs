@@ -1,0 +1,14 @@
+namespace RalmeNex.MessageBus.Messages
+{
+    /// <summary>
+    /// Payload-free message; subscribers react to the type alone to begin recording.
+    /// </summary>
+    public class TestRecordRequested
+    {
+        public TestRecordRequested()
+        {
+
+        }
+    }
+     
+}

@@ -1,0 +1,7 @@
+namespace RalmeNex.MessageBus.Messages
+{
+    public class VMStatusChanged
+    {
+        public bool Available { get; set; }
+    }
+}

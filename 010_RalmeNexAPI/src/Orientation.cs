@@ -1,0 +1,13 @@
+using System.IO.Compression;
+
+namespace RalmeNex.API
+{
+	/// <summary>
+	/// Landscape is the first member, so it is the default value.
+	/// </summary>
+	public enum Orientation
+	{
+		Landscape, 
+		Portrait
+	}
+}

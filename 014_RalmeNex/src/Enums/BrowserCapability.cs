@@ -1,0 +1,14 @@
+namespace RalmeNex.Enums
+{
+    /// <summary>
+    /// Features a browser can take part in.
+    /// </summary>
+    public enum BrowserCapability
+    {
+        REPORT,
+        SCREENSHOT,
+        LIVE,
+        COMPARE,
+        SELENIUM
+    }
+}

@@ -1,0 +1,11 @@
+namespace RalmeNex.Enums
+{
+    /// <summary>
+    /// Outcome of a validation; NOCONNECTION keeps a failed check apart from an invalid result.
+    /// </summary>
+    public enum ValidationResult {
+        SUCCESS,
+        INVALID,
+        NOCONNECTION
+    }
+}

@@ -1,0 +1,12 @@
+namespace RalmeNex.Shared.Models
+{
+    /// <summary>
+    /// Kinds of recorded test step; the lowercase names are kept as they stand.
+    /// </summary>
+    public enum TestActionClass {
+        eventAction,
+        action,
+        warning,
+        apiResponse
+    }
+}

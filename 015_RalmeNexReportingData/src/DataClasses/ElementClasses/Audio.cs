@@ -1,0 +1,16 @@
+using RalmeNex.Reporting.Data.DataClasses;
+using System.Collections.Generic;
+
+namespace RalmeNex.Reporting.Data.DataClasses.ElementClasses {
+    /// <summary>
+    /// Feature entry: title, description, spec, links, per-browser stats and notes.
+    /// </summary>
+    public class Audio {
+        public string title { get; set; }
+        public string description { get; set; }
+        public string spec { get; set; }
+        public List<Link> links { get; set; }
+        public Stats stats { get; set; }
+        public string notes { get; set; }
+    }
+}
