@@ -1,5 +1,4 @@
 using RalmeNex.Shared.Models;
-using RalmeNex.Shared.Services.Data;
 using System;
 using System.Collections.Generic;
 using System.Linq;
