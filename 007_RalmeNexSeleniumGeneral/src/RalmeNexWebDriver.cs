@@ -41,7 +41,7 @@ namespace RalmeNex.Selenium.General
         void SetWindowPosition(int left, int top);
         void Navigate(string url);
         IReadOnlyCollection<string> WindowHandles { get; }
-        object ExecuteScript(String js, object[] args);
+        object ExecuteScript(String js, params object[] args);
         Byte[] GetScreenshot();
         void CloseProcess();
         IWebDriver WebDriver { get; }
@@ -108,7 +108,7 @@ namespace RalmeNex.Selenium.General
             webDriver.Manage().Window.Size = new Size(width, height);
         }
 
-        public object ExecuteScript(string js, object[] args)
+        public object ExecuteScript(string js, params object[] args)
         {
             var executor = (IJavaScriptExecutor)webDriver;
             return executor.ExecuteScript(js, args);
@@ -565,6 +565,9 @@ namespace RalmeNex.Selenium.General
             options.AddArgument("--ignore-certificate-errors");
             options.AddArgument("--hide-scrollbars");
             options.AddArgument("--disable-infobars");
+            // Chromium does not start as root with its sandbox on.
+            if (Environment.UserName == "root")
+                options.AddArgument("--no-sandbox");
 
 
             // In headless mode, Chrome renders as windowless.

@@ -173,15 +173,15 @@ namespace RalmeNex.Reporting
         {
             List<Problem> result = new List<Problem>();
 
-            StyleSheet ss = new ExCSS.Parser().Parse(pageSource);
+            Stylesheet ss = new StylesheetParser(true, true, true, true).Parse(pageSource);
             // The URI only fills the Resource that the helpers require. Problems from this check
             // carry it as their location instead of a real file.
             Resource resource = new Resource(Resource.Type.STYLESHEET, new Uri("http://www.example.com"));
 
             resource.Content = pageSource;
-            foreach (StyleRule sr in ss.StyleRules)
+            foreach (StyleRule sr in ss.StyleRules.OfType<StyleRule>())
             {
-                foreach (Property p in sr.Declarations)
+                foreach (Property p in sr.Style.Declarations)
                 {
                     result.AddRange(this.cSSUnitBrowserSupportHelper.GetCSSUnitProblems(browser, sr, p, resource));
                     result.AddRange(this.cssPropertyBrowserSupport.GetCSSPropertyProblems(browser, sr, p, resource));
@@ -323,37 +323,9 @@ namespace RalmeNex.Reporting
         {
             List<Problem> result = new List<Problem>();
 
-            Parser parser = new Parser();
-
-            StyleSheet ss = parser.Parse(resource.Content);
-
-            foreach (StylesheetParseError sps in ss.Errors)
-            {
-                Error e = new Error();
-                e.Category = ProblemCategories.CSS;
-                e.Line = sps.Line;
-                e.LinePos = sps.Column;
-                // Parser errors with no case here are still added, but with a null Message.
-                switch (sps.ParserError)
-                {
-                    case ParserError.EndOfFile:
-                        e.Message = "Encountered unexpected end of file.";
-                        break;
-                    case ParserError.InvalidCharacter:
-                        e.Message = "Encountered an unexpected character.";
-                        break;
-                    case ParserError.UnexpectedCommentToken:
-                        e.Message = "Encountered an unexpected comment token.";
-                        break;
-                    case ParserError.UnexpectedLineBreak:
-                        // Line break errors are not reported. Continue skips both the filename and
-                        // the Add, so no entry is created for them.
-                        continue;
-                }
-
-                e.Filename = resource.Location.OriginalString;
-                result.Add(e);
-            }
+            // ExCSS 4 offers no list of parse errors: what it cannot parse it drops without a
+            // report, so the parse runs but yields no problems here.
+            new StylesheetParser(true, true, true, true).Parse(resource.Content);
 
             return result;
         }
@@ -475,7 +447,7 @@ namespace RalmeNex.Reporting
                     if (resource.ResourceType == Resource.Type.STYLESHEET)
                     {
                         // CSS parsing
-                        StyleSheet ss = new ExCSS.Parser().Parse(resource.Content);
+                        Stylesheet ss = new StylesheetParser(true, true, true, true).Parse(resource.Content);
 
                         #region FontFace Rules
 
@@ -484,16 +456,16 @@ namespace RalmeNex.Reporting
                         // and adds its rule problems to it again.
                         if (!result.ContainsKey(resource))
                         {
-                            result.Add(resource, this.fontFaceHelper.GetFontFaceProblems(browser, ss.FontFaceDirectives, resource.Location));
+                            result.Add(resource, this.fontFaceHelper.GetFontFaceProblems(browser, ss.FontfaceSetRules.ToList(), resource.Location));
                         }
 
                         #endregion
 
                         #region StyleRules
 
-                        foreach (StyleRule sr in ss.StyleRules)
+                        foreach (StyleRule sr in ss.StyleRules.OfType<StyleRule>())
                         {
-                            foreach (Property p in sr.Declarations)
+                            foreach (Property p in sr.Style.Declarations)
                             {
                                 result[resource].AddRange(this.cSSUnitBrowserSupportHelper.GetCSSUnitProblems(browser, sr, p, resource));
                                 result[resource].AddRange(this.cssPropertyBrowserSupport.GetCSSPropertyProblems(browser, sr, p, resource));
@@ -507,42 +479,6 @@ namespace RalmeNex.Reporting
             } // foreach resource
 
             return result;
-        }
-    }
-
-    public class ReportUpdatedEventArgs : EventArgs
-    {
-        public Dictionary<Resource, List<Problem>> Problems { get; private set; }
-
-
-        public ReportUpdatedEventArgs(Dictionary<Resource, List<Problem>> problems)
-            : base()
-        {
-            this.Problems = problems;
-        }
-    }
-
-    public class LogEntriesUpdatedEventArgs : EventArgs
-    {
-        public IList<LogEntry> LogEntries { get; private set; }
-
-
-        public LogEntriesUpdatedEventArgs(IList<LogEntry> logEntries)
-            : base()
-        {
-            this.LogEntries = logEntries;
-        }
-    }
-
-    public class BrowserUpdatedEventArgs : EventArgs
-    {
-        public BrowserReport BrowserReport { get; private set; }
-
-
-        public BrowserUpdatedEventArgs(BrowserReport browserReport)
-            : base()
-        {
-            this.BrowserReport = browserReport;
         }
     }
 }

@@ -137,7 +137,7 @@ namespace RalmeNex.VirtualBox
                 }
                 catch (Exception exp)
                 {
-                    if ((DateTime.Now - start).Minutes > 5)
+                    if ((DateTime.Now - start).TotalMinutes > 5)
                         throw exp;
                     Thread.Sleep(1000);
                 }
@@ -280,7 +280,7 @@ namespace RalmeNex.VirtualBox
 
             string restore = service.IMachine_restoreSnapshot(machine, snap);
             WaitOnCompletion(restore);
-            service.IMachine_setExtraData(machine, "GUI/LastNormalWindowPosition", "0,0,124,768");
+            service.IMachine_setExtraData(machine, "GUI/LastNormalWindowPosition", "0,0,1024,768");
             service.IMachine_saveSettings(machine);
             service.ISession_unlockMachine(session);
             return true;
@@ -414,7 +414,7 @@ namespace RalmeNex.VirtualBox
 
             string audio = service.IMachine_getAudioAdapter(machine);
             service.IAudioAdapter_setEnabled(audio, false);
-            service.IMachine_setExtraData(machine, "GUI/LastNormalWindowPosition", "0,0,124,768");
+            service.IMachine_setExtraData(machine, "GUI/LastNormalWindowPosition", "0,0,1024,768");
             service.IMachine_setExtraData(machine, "GUI/MenuBar/Enabled", "false");
             service.IMachine_setExtraData(machine, "GUI/StatusBar/Enabled", "false");
 
@@ -574,7 +574,7 @@ namespace RalmeNex.VirtualBox
             service.INetworkAdapter_setHostOnlyInterface(network, nameNetwork);
 
             service.IMachine_saveSettings(machine3);
-            service.IMachine_setExtraData(machine3, "GUI/LastNormalWindowPosition", "0,0,124,768");
+            service.IMachine_setExtraData(machine3, "GUI/LastNormalWindowPosition", "0,0,1024,768");
             service.IMachine_setExtraData(machine3, "GUI/MenuBar/Enabled", "false");
             service.IMachine_setExtraData(machine3, "GUI/StatusBar/Enabled", "false");
 

@@ -11,16 +11,16 @@ namespace RalmeNex.Services
 
         public TestCaseExportService(ExportLanguage format) {
             switch (format) {
-                case ExportLanguage.Csharp_Selenium:
+                case ExportLanguage.CSharp:
                     formatter = new CSharpFormatter();
                     break;
-                case ExportLanguage.Csharp_NUnit:
+                case ExportLanguage.CSharp_Nunit:
                     formatter = new CSharpNunitFormatter();
                     break;
-                case ExportLanguage.Csharp_VisualStudio:
+                case ExportLanguage.CSharp_VSTest:
                     formatter = new CSharpVSFormatter();
                     break;
-                case ExportLanguage.Java_Selenium:
+                case ExportLanguage.Java:
                     formatter = new JavaFormatter();
                     break;
                 case ExportLanguage.Java_JUnit:
@@ -29,7 +29,7 @@ namespace RalmeNex.Services
                 case ExportLanguage.Java_TestNG:
                     formatter = new JavaTestNGFormatter();
                     break;
-                case ExportLanguage.Node_Js:
+                case ExportLanguage.Node_Mocha:
                     formatter = new NodeMochaFormatter();
                     break;
                 case ExportLanguage.Python:

@@ -1,6 +1,5 @@
 using RalmeNex.CustomEventArgs;
 using RalmeNex.Devices;
-using RalmeNex.Helper;
 using RalmeNex.Reporting.Data.Elements;
 using RalmeNex.Resources;
 using RalmeNex.Shared.Enums;
@@ -102,7 +101,7 @@ namespace RalmeNex.UI.Eto.Controls
             // The XAML load must run first, because it creates every control used below.
             XamlReader.Load(this);
             // On 64-bit Mac the platform's default background is kept.
-            if (PlatformHelper.RunningPlatform() != Platform.Mac64)
+            if (PlatformHelper.RunningPlatform() != Shared.Enums.Platform.Mac64)
                 this.BackgroundColor = Colors.White;
 
             btnPDF.Text = Texte.Save_PDF;

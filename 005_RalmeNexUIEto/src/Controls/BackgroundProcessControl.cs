@@ -22,7 +22,7 @@ namespace RalmeNex.UI.Eto.Controls
             global::Eto.Serialization.Xaml.XamlReader.Load(this);
 
             // Every platform except Mac gets a white background.
-            if (PlatformHelper.RunningPlatform() != Platform.Mac)
+            if (PlatformHelper.RunningPlatform() != Shared.Enums.Platform.Mac)
                 BackgroundColor = global::Eto.Drawing.Colors.White;
 
             Visible = false;

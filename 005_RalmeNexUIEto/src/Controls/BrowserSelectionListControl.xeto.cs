@@ -56,7 +56,7 @@ namespace RalmeNex.UI.Eto.Controls
             global::Eto.Serialization.Xaml.XamlReader.Load(this);
 
             // Fixed height only on macOS; other platforms keep the size set in the layout file.
-            if (PlatformHelper.RunningPlatform() == Platform.mac_os)
+            if (PlatformHelper.RunningPlatform() == Shared.Enums.Platform.mac_os)
             {
                 Height = 200;
             }

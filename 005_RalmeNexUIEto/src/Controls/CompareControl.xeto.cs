@@ -65,7 +65,7 @@ namespace RalmeNex.UI.Eto.Controls
             XamlReader.Load(this);
 
             // The white background is skipped on iPadOS.
-            if (PlatformHelper.RunningPlatform() != Platform.ipad_os) BackgroundColor = Color.White;
+            if (PlatformHelper.RunningPlatform() != Shared.Enums.Platform.ipad_os) BackgroundColor = Color.White;
 
             ExplainControl.Headline = Texte.Compare;
             ExplainControl.ContentText = Texte.Compare_Text;

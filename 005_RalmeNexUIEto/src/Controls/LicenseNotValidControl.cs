@@ -28,7 +28,7 @@ namespace RalmeNex.UI.Eto.Controls
         public LicenseNotValidControl()
         {
             XamlReader.Load(this);
-            if (PlatformHelper.RunningPlatform() != Platform.Mac64)
+            if (PlatformHelper.RunningPlatform() != Shared.Enums.Platform.Mac64)
                 BackgroundColor = Colors.White;
 
             TrialMessage.TextColor = Colors.Red;
@@ -39,7 +39,7 @@ namespace RalmeNex.UI.Eto.Controls
 
             BtnNoThanks.Text = Texte.Enter_Licence;
 
-            if (PlatformHelper.RunningPlatform() != Platform.Mac64)
+            if (PlatformHelper.RunningPlatform() != Shared.Enums.Platform.Mac64)
                 BackgroundColor = Colors.White;
         }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RalmeNex.Controllers;
 using RalmeNex.CustomEventArgs;
 using RalmeNex.Devices;
 using RalmeNex.Models;
@@ -57,7 +56,7 @@ namespace RalmeNex.UI.Eto.Controls
 			XamlReader.Load( this );
 			// The white background is skipped on the 64-bit Mac platform, so the control keeps its
 			// default there.
-			if(PlatformHelper.RunningPlatform() != Platform.Mac64)
+			if(PlatformHelper.RunningPlatform() != Shared.Enums.Platform.Mac64)
 				BackgroundColor = Colors.White;
 
 			this.ExplainControl.Headline = Texte.Live;

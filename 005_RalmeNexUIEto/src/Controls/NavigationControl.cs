@@ -1,5 +1,6 @@
 using System;
 using RalmeNex.Enums;
+using NavigationItem = RalmeNex.Enums.NavigationItem;
 using RalmeNex.Shared.Enums;
 using RalmeNex.Shared.Helper;
 using RalmeNex.UI.Eto.Helper;
@@ -42,7 +43,7 @@ namespace RalmeNex.UI.Eto.Controls
             XamlReader.Load(this);
 
             // On Linux every navigation button is given a fixed height of 60.
-            if (PlatformHelper.RunningPlatform() == Platform.Linux)
+            if (PlatformHelper.RunningPlatform() == Shared.Enums.Platform.Linux)
             {
                 Live.Height = 60;
                 Compare.Height = 60;

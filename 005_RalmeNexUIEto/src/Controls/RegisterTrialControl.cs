@@ -39,7 +39,7 @@ namespace RalmeNex.UI.Eto.Controls
         public RegisterTrialControl()
         {
             XamlReader.Load(this);
-            if (PlatformHelper.RunningPlatform() != Platform.Mac64)
+            if (PlatformHelper.RunningPlatform() != Shared.Enums.Platform.Mac64)
                 BackgroundColor = Colors.White;
             linkBuy.Text = Texte.Buy_A_Licence;
 

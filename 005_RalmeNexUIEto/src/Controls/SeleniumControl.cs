@@ -64,7 +64,7 @@ namespace RalmeNex.UI.Eto.Controls
         {
             XamlReader.Load(this);
 
-            if (PlatformHelper.RunningPlatform() != Platform.Android)
+            if (PlatformHelper.RunningPlatform() != Shared.Enums.Platform.Android)
                 BackgroundColor = Colors.White;
 
             ExplainControl.Headline = Resources.Texte.Selenium;

@@ -1,6 +1,5 @@
 using RalmeNex.CustomEventArgs;
 using RalmeNex.Enums;
-using RalmeNex.Handler;
 using RalmeNex.Resources;
 using RalmeNex.Shared;
 using RalmeNex.Shared.Helper;
@@ -13,7 +12,6 @@ using System;
 using System.Collections.Generic;
 using Application = Eto.Forms.Application;
 using Label = Eto.Forms.Label;
-using ApplicationType = RalmeNex.Enums.ApplicationType;
 using BrowserStatus = RalmeNex.Enums.BrowserStatus;
 
 namespace RalmeNex.UI.Eto.Controls

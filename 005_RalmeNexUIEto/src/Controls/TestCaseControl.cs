@@ -60,7 +60,7 @@ namespace RalmeNex.UI.Eto.Controls
             // constructor uses.
             XamlReader.Load(this);
 
-            if (PlatformHelper.RunningPlatform() != Platform.Web)
+            if (PlatformHelper.RunningPlatform() != Shared.Enums.Platform.Web)
                 BackgroundColor = Colors.White;
 
             this.ExplainControl.Headline = Texte.Test_Case;

@@ -39,7 +39,7 @@ namespace RalmeNex.UI.Eto.Controls
         {
             XamlReader.Load(this);
 
-            if (PlatformHelper.RunningPlatform() != Platform.Web)
+            if (PlatformHelper.RunningPlatform() != Shared.Enums.Platform.Web)
                 BackgroundColor = Colors.White;
 
             // Headline and "or" use the headline font plus 4 points, bold. The subheadline uses

@@ -1,4 +1,3 @@
-using RalmeNex.Controller;
 using RalmeNex.Enums;
 using RalmeNex.Shared.Enums;
 using RalmeNex.Shared.Helper;
@@ -61,7 +60,7 @@ namespace RalmeNex.UI.Eto.Controls
         {
             XamlReader.Load(this);
 
-            if (PlatformHelper.RunningPlatform() != Platform.Web)
+            if (PlatformHelper.RunningPlatform() != Shared.Enums.Platform.Web)
                 BackgroundColor = Colors.White;
 
             this.ExplainControl.Headline = Texte.Test_Recorder;

@@ -53,7 +53,7 @@ namespace RalmeNex.UI.Eto.Controls
 			// Fills the public control properties from the matching XAML, so it must come before
 			// any of them is used below.
 			XamlReader.Load(this);
-			if (PlatformHelper.RunningPlatform() != Platform.Mac64) 
+			if (PlatformHelper.RunningPlatform() != Shared.Enums.Platform.Mac64) 
 				BackgroundColor = Colors.White;
 
 			//1. display language texts

@@ -48,7 +48,7 @@ namespace RalmeNex.UI.Eto.Controls
         public TestSuiteControl()
         {
             XamlReader.Load(this);
-            if (PlatformHelper.RunningPlatform() != Platform.Mac64) 
+            if (PlatformHelper.RunningPlatform() != Shared.Enums.Platform.Mac64) 
                 BackgroundColor = Colors.White;
 
             //1. display language texts

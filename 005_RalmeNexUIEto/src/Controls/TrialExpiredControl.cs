@@ -28,7 +28,7 @@ namespace RalmeNex.UI.Eto.Controls
         public TrialExpiredControl()
         {
             XamlReader.Load(this);
-            if (PlatformHelper.RunningPlatform() != Platform.Mac64)
+            if (PlatformHelper.RunningPlatform() != Shared.Enums.Platform.Mac64)
                 BackgroundColor = Colors.White;
 
             DaysLeft.Text = Texte.Trial_Expired;

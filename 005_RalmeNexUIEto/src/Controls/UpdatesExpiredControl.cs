@@ -38,7 +38,7 @@ namespace RalmeNex.UI.Eto.Controls
         public UpdatesExpiredControl()
         {
             XamlReader.Load(this);
-            if (PlatformHelper.RunningPlatform() != Platform.Mac64)
+            if (PlatformHelper.RunningPlatform() != Shared.Enums.Platform.Mac64)
                 BackgroundColor = Colors.White;
 
             TrialMessage.TextColor = Colors.Red;

@@ -27,7 +27,7 @@ namespace RalmeNex.UI.Eto.Controls
         public VMControl()
         {
             XamlReader.Load(this);
-            if (PlatformHelper.RunningPlatform() != Platform.Mac64)
+            if (PlatformHelper.RunningPlatform() != Shared.Enums.Platform.Mac64)
                 BackgroundColor = Colors.White;
 
             var font = new Font(Headline.Font.Family, Headline.Font.Size + 2, FontStyle.Bold, FontDecoration.None);

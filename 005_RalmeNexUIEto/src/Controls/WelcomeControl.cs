@@ -1,6 +1,7 @@
 using Eto.Serialization.Xaml;
 using System;
 using RalmeNex.Enums;
+using NavigationItem = RalmeNex.Enums.NavigationItem;
 using RalmeNex.Resources;
 using RalmeNex.Shared.Enums;
 using RalmeNex.Shared.Helper;
@@ -61,7 +62,7 @@ namespace RalmeNex.UI.Eto.Controls
             // This must come first: every control used below is created here, and the *_Click
             // handlers are bound by name from the XAML.
             XamlReader.Load(this);
-            if (PlatformHelper.RunningPlatform() != Platform.Mac64)
+            if (PlatformHelper.RunningPlatform() != Shared.Enums.Platform.Mac64)
                 BackgroundColor = Colors.White;
             // Both headlines share one bold font four points larger than AutomatedHeadline's XAML
             // font, e.g. 12 becomes 16. ManualHeadline's own XAML size is ignored.

@@ -60,9 +60,9 @@ namespace RalmeNex.Reporting.Helper
             error.Category = ProblemCategories.CSS3;
             // Reports the first line, at or after the rule's start line, that contains the
             // property name in any case. If no line matches, the rule's own line is kept.
-            error.Line = GetPropertyLine(content, rule.Line, property);
-            error.LinePos = rule.Column;
-            error.Source = rule.ToString();
+            error.Line = GetPropertyLine(content, rule.StylesheetText.Range.Start.Line, property);
+            error.LinePos = rule.StylesheetText.Range.Start.Column;
+            error.Source = rule.ToCss();
             error.Message = message + " " + property;
             error.Filename = filename;
             // Converts the tag to the dashed form used in the link, e.g. "borderradius" becomes
@@ -76,7 +76,7 @@ namespace RalmeNex.Reporting.Helper
         {
             switch (tag)
             {
-                case "cssfilters":
+                case "cssfilter":
                     return "css-filters";
                 case "cssmask":
                     return "css-masks";
@@ -88,7 +88,7 @@ namespace RalmeNex.Reporting.Helper
                     return "border-radius";
                 case "css3boxsizing":
                     return "css3-boxsizing";
-                case "css3colors":
+                case "css3color":
                     return "css3-colors";
                 case "css3cursorsnewer":
                     return "css3-cursors-newer";

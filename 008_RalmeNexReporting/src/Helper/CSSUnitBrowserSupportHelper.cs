@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using RalmeNex.Reporting.Data.Elements;
 using RalmeNex.Reporting.Shared;
+using ExCSS;
 
 namespace RalmeNex.Reporting.Helper
 {
@@ -23,7 +24,7 @@ namespace RalmeNex.Reporting.Helper
         {
             List<Problem> result = new List<Problem>();
             
-            var term = property.Term;
+            var term = property.Original;
 
             if (term == null)
             {
@@ -83,9 +84,9 @@ namespace RalmeNex.Reporting.Helper
         {
             Error error = new Error();
             error.Category = ProblemCategories.CSS;
-            error.Line = GetUnitLine(content, rule.Line, unit);
-            error.LinePos = rule.Column;
-            error.Source = rule.ToString();
+            error.Line = GetUnitLine(content, rule.StylesheetText.Range.Start.Line, unit);
+            error.LinePos = rule.StylesheetText.Range.Start.Column;
+            error.Source = rule.ToCss();
             if (partial)
             {
                 error.Message = "This unit is only partially supported by this browser: " + unit;

@@ -30,7 +30,7 @@ namespace RalmeNex.Reporting.Helper
             
             List<Problem> result = new List<Problem>();
 
-            var term = property.Term;
+            var term = property.Original;
 
             if (term == null)
             {
@@ -109,9 +109,9 @@ namespace RalmeNex.Reporting.Helper
         {
             Error error = new Error();
             error.Category = ProblemCategories.CSS;
-            error.Line = GetValueLine(content, rule.Line, value);
-            error.LinePos = rule.Column;
-            error.Source =rule.ToString();
+            error.Line = GetValueLine(content, rule.StylesheetText.Range.Start.Line, value);
+            error.LinePos = rule.StylesheetText.Range.Start.Column;
+            error.Source =rule.ToCss();
                 
             if (partial)
             {

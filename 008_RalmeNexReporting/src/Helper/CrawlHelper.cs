@@ -219,9 +219,9 @@ namespace RalmeNex.Reporting.Helper
                     resource.Content = content;
                 }
 
-                Parser parser = new Parser();
+                StylesheetParser parser = new StylesheetParser(true, true, true, true);
 
-                foreach (var importRule in parser.Parse(resource.Content).ImportDirectives)
+                foreach (var importRule in parser.Parse(resource.Content).ImportRules)
                 {
                     resources.AddRange(GenerateCSSResources(url, importRule.Href));
                 }
@@ -254,13 +254,13 @@ namespace RalmeNex.Reporting.Helper
                         resource.Content = content;
                     }
                     resource.Content = content;
-                    foreach (var fontDirective in new Parser().Parse(resource.Content).FontFaceDirectives)
+                    foreach (var fontDirective in new StylesheetParser(true, true, true, true).Parse(resource.Content).FontfaceSetRules)
                     {
                         if (fontDirective != null)
                         {
-                            if (fontDirective.Src != null)
+                            if (fontDirective.Source != null)
                             {
-                                string src = fontDirective.Src;
+                                string src = fontDirective.Source;
                                 if (src.Contains("url("))
                                 {
                                     string[] allFontFormats = src.Split(',');
@@ -484,9 +484,9 @@ namespace RalmeNex.Reporting.Helper
                         {
                             if (href.StartsWith("/"))
                             {
-                                // Root-relative links take the current page's host and BaseUrl's
-                                // scheme.
-                                href = BaseUrl.Scheme + "://" + url.Host + href;
+                                // Root-relative links take the current page's host and port and
+                                // BaseUrl's scheme.
+                                href = BaseUrl.Scheme + "://" + url.Authority + href;
                             }
                             else if (href.StartsWith("www."))
                             {
@@ -498,7 +498,7 @@ namespace RalmeNex.Reporting.Helper
                             }
                             else
                             {
-                                href = BaseUrl.Scheme + "://" + url.Host + "/" + href;
+                                href = BaseUrl.Scheme + "://" + url.Authority + "/" + href;
                             }
                         }
                         Uri href_uri;

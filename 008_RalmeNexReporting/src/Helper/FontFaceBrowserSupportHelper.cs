@@ -20,38 +20,42 @@ namespace RalmeNex.Reporting.Helper
         /// "y" counts as supported; "p" or any other value adds an Error. Line and column come from
         /// the rule, not from the exact url within Src.
         /// </summary>
-        public List<Problem> GetFontFaceProblems(Browser browser, IList<ExCSS.FontFaceRule> rules, Uri url)
+        public List<Problem> GetFontFaceProblems(Browser browser, IList<ExCSS.IFontFaceRule> rules, Uri url)
         {
             List<Problem> result = new List<Problem>();
-            foreach (ExCSS.FontFaceRule rule in rules)
+            foreach (ExCSS.IFontFaceRule rule in rules)
             {
-                if (rule.Src != null)
+                if (rule.Source != null)
                 {
-                    if (rule.Src.ToLower().Contains(".eot"))
+                    if (rule.Source.ToLower().Contains(".eot"))
                     {
                         String value = overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "eot");
                         if (!value.Equals("y"))
                         {
                             Error error = new Error();
                             error.Category = ProblemCategories.CSS;
-                            error.Line = rule.Line;
-                            error.LinePos = rule.Column;
-                            error.Source = rule.Src;
+                            error.Line = rule.StylesheetText.Range.Start.Line;
+                            error.LinePos = rule.StylesheetText.Range.Start.Column;
+                            error.Source = rule.Source;
                             error.Message = "This font format is not supported by this browser.";
                             error.Filename = url.AbsoluteUri;
                             result.Add(error);
                         }
                     }
-                    if (rule.Src.ToLower().Contains(".woff"))
+                    if (rule.Source.ToLower().Contains(".woff"))
                     {
-                        Error error = new Error();
-                        error.Category = ProblemCategories.CSS;
-                        error.Line = rule.Line;
-                        error.LinePos = rule.Column;
-                        error.Source = rule.Src;
-                        error.Message = "This font format is not supported by this browser.";
-                        error.Filename = url.AbsoluteUri;
-                        result.Add(error);
+                        String value = overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "woff");
+                        if (!value.Equals("y"))
+                        {
+                            Error error = new Error();
+                            error.Category = ProblemCategories.CSS;
+                            error.Line = rule.StylesheetText.Range.Start.Line;
+                            error.LinePos = rule.StylesheetText.Range.Start.Column;
+                            error.Source = rule.Source;
+                            error.Message = "This font format is not supported by this browser.";
+                            error.Filename = url.AbsoluteUri;
+                            result.Add(error);
+                        }
                     }
                 }
 

@@ -24,7 +24,8 @@ namespace RalmeNex.Reporting.Helper
         /// <summary>
         /// Walks the support data by reflection: data, then the tag, then stats, then the
         /// lowercased browser name, then "Version" followed by the version. For example, version
-        /// "11" reads the property Version11.
+        /// "11" reads the property Version11. Only the first letter code of the value is returned,
+        /// so "a x #2" gives "a".
         /// </summary>
         public string GetCanIUseSupportedDynamic(string browserName, string browserVersion, string tag)
         {
@@ -34,7 +35,7 @@ namespace RalmeNex.Reporting.Helper
                 Object feature = GetPropValue(data.data, tag);
                 Stats stats = (Stats)GetPropValue(feature, "stats");
                 Object brow = GetPropValue(stats, browserName.ToLower());
-                return Convert.ToString(GetPropValue(brow, "Version" + browserVersion));
+                return Convert.ToString(GetPropValue(brow, "Version" + browserVersion)).Split(' ')[0];
             }
             catch (Exception e)
             {

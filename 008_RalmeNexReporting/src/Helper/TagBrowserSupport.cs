@@ -70,16 +70,15 @@ namespace RalmeNex.Reporting.Helper
                     // A null url gives an empty file name rather than an exception.
                     error.Filename = url == null ? string.Empty : url.AbsoluteUri;
 
-                    // A "p" result gets the not-supported text and every other non-"y" result gets
-                    // the partial text; the attribute checks pass the same "p" flag as partial, so
-                    // the two paths word the same result differently.
+                    // A "p" result gets the partial text, as in the attribute checks, and every
+                    // other non-"y" result gets the not-supported text.
                     if (supported.Equals("p"))
                     {
-                        error.Message = node.OriginalName + " tag is not supported by the browser.";
+                        error.Message = node.OriginalName + " tag is only partially supported by the browser.";
                     }
                     else
                     {
-                        error.Message = node.OriginalName + " tag is only partially supported by the browser.";
+                        error.Message = node.OriginalName + " tag is not supported by the browser.";
                     }
 
                     // The tag link uses the feat anchor with the mapped key, while attribute links
@@ -275,11 +274,9 @@ namespace RalmeNex.Reporting.Helper
 
         private void TestInputTagAttributes(Browser browser, HtmlNode node, List<Problem> result)
         {
-            // On input, "required" maps to its own support key, while textarea maps it to the
-            // formvalidation key.
             if (IsAttributeAvailable(node, "required"))
             {
-                string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "required");
+                string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "formvalidation");
                 if (!supported.Equals("y"))
                 {
                     GenerateAttributeError(node, result, "required", supported.Equals("p"));
@@ -539,7 +536,7 @@ namespace RalmeNex.Reporting.Helper
         {
             if (IsAttributeAvailable(node, "mask-type"))
             {
-                string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "cssmasks");
+                string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "cssmask");
                 if (!supported.Equals("y"))
                 {
                     GenerateAttributeError(node, result, "mask-type", supported.Equals("p"));

@@ -9,6 +9,17 @@ namespace RalmeNex.Enums
         SCREENSHOT,
         LIVE,
         COMPARE,
-        SELENIUM
+        SELENIUM,
+        Livetest = LIVE,
+        Desktop = LIVE,
+        DesktopMode = LIVE,
+        Reporting = REPORT,
+        Screenshots = SCREENSHOT,
+        Compare = COMPARE,
+        DesktopBrowser = COMPARE,
+        SmartphoneBrowser = COMPARE,
+        Selenium = SELENIUM,
+        WebDriverLocal = SELENIUM,
+        All
     }
 }

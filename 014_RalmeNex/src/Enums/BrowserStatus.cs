@@ -37,6 +37,44 @@ namespace RalmeNex.Enums
         /// <summary>
         /// VM in error state
         /// </summary>
-        Error
+        Error,
+        /// <summary>
+        /// A download is about to start
+        /// </summary>
+        PreparingDownload,
+        /// <summary>
+        /// Download finished
+        /// </summary>
+        Downloaded,
+        /// <summary>
+        /// Running, with an error to report
+        /// </summary>
+        RunningWithError,
+        /// <summary>
+        /// Taking a screenshot
+        /// </summary>
+        Generating_Screenshot,
+        INITIALISING = Waiting,
+        Unknown = Waiting,
+        DOWNLOADING = Downloading,
+        Downloading_Browser = Downloading,
+        DOWNLOAD_WEBDRIVER = Downloading,
+        StartingDownloading = PreparingDownload,
+        DownloadComplete = Downloaded,
+        EXTRACTING = Extracting,
+        Extracting_Browser = Extracting,
+        Unzipping = Extracting,
+        LAUNCHING = Launching,
+        LOADING = Launching,
+        Starting = Launching,
+        RUNNING = Running,
+        Active = Running,
+        Ready = Running,
+        LOADED = Running,
+        SCREENSHOT = Generating_Screenshot,
+        CLOSING = Closing,
+        CLOSED = Closed,
+        QUIT = Closed,
+        ERROR = Error
     }
 }

@@ -19,6 +19,10 @@ namespace RalmeNex.Enums
         /// <summary>
         /// Everything is finished
         /// </summary>
-        Done
+        Done,
+        WAITING = Waiting,
+        RUNNING = Launching,
+        COMPARING = Comparison,
+        FINISHED = Done
     }
 }

@@ -6,6 +6,9 @@ namespace RalmeNex.Enums
     public enum ValidationResult {
         SUCCESS,
         INVALID,
-        NOCONNECTION
+        NOCONNECTION,
+        OK = SUCCESS,
+        Invalid_Code = INVALID,
+        No_Connection = NOCONNECTION
     }
 }

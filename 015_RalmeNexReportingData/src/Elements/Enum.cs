@@ -12,7 +12,12 @@ namespace RalmeNex.Reporting.Data.Elements
         CSSParse,
         JSParse,
         HTMLCompatibility,
-        CSSCompatibility
+        CSSCompatibility,
+        Resource = FourOFour,
+        HTML = HTMLParse,
+        CSS = CSSParse,
+        CSS3 = CSSCompatibility,
+        Specs = HTMLCompatibility
     }
 
     /// <summary>

@@ -12,7 +12,12 @@ namespace RalmeNex.Reporting.Data.Elements {
             IMAGE,
             FONT,
             HTML,
-            Other
+            Other,
+            STYLESHEET = CSS,
+            SURVEYED = HTML,
+            Javascript = JS,
+            FRAME = JS,
+            FILE = Other
         }
 
         public Type ResourceType { get; set; }

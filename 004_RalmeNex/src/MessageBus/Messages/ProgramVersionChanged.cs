@@ -8,6 +8,10 @@ namespace RalmeNex.MessageBus.Messages
     /// </summary>
     public class ProgramVersionChanged
     {
+        public ProgramVersionChanged()
+        {
+        }
+
         public ProgramVersionChanged(ProgramVersion oldVersion)
         {
             OldVersion = oldVersion;

@@ -84,9 +84,9 @@ namespace RalmeNex.UI
         public static void InitializeMac()
         {
             InitializeStyles();
-            // Same style setup as Initialize, but the application is bound to the XamMac2
+            // Same style setup as Initialize, but the application is bound to the Mac64
             // platform.
-            app = new GApplication(EtoPlatform.XamMac2);
+            app = new GApplication(EtoPlatform.Mac64);
         }
 
         public static IMainView CreateMainForm()

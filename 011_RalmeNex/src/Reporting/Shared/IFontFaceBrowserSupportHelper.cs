@@ -10,6 +10,6 @@ namespace RalmeNex.Reporting.Shared
     /// </summary>
     public interface IFontFaceBrowserSupportHelper
     {
-        List<Problem> GetFontFaceProblems(Browser browser, IList<FontFaceRule> rules, Uri url);
+        List<Problem> GetFontFaceProblems(Browser browser, IList<IFontFaceRule> rules, Uri url);
     }
 }

@@ -14,6 +14,7 @@ namespace RalmeNex.Shared.Enums
         Java_TestNG = 6,
         Node_Mocha = 7,
         Python = 8,
-        Ruby = 9
+        Ruby = 9,
+        Unknown = None
     }
 }

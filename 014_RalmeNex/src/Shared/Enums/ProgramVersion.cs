@@ -24,6 +24,40 @@ namespace RalmeNex.Shared.Enums
         MultiBrowser_Standard,
         MultiBrowser_Professional,
         MultiBrowser_Offline,
-        MultiBrowser_Enterprise
+        MultiBrowser_Enterprise,
+        MultiBrowser,
+        MultiBrowser_Analytics,
+        MultiBrowser_Compare,
+        MultiBrowser_Screenshots,
+        Free,
+        Lite,
+        Simple,
+        Server,
+        ServerAdmin,
+        MSP,
+        TMExpired,
+        TMExtended,
+        PAID,
+        STANDALONE,
+        Version5,
+        /// <summary>
+        /// No edition known, or no licence.
+        /// </summary>
+        Undefined = None,
+        Undifined = None,
+        Undetermined = None,
+        Default = None,
+        NotLicenced = None,
+        RalmeNex_Trial = Trial,
+        TRIAL = Trial,
+        StandardTrial = Trial,
+        PremiumTrial = Trial,
+        TrialOneBrowser = Trial,
+        SubscriptionTrial = Trial,
+        ULTIMATE = Enterprise,
+        /// <summary>
+        /// Desktop browsers only, no mobile devices.
+        /// </summary>
+        BrowserAndDevice = Free
     }
 }

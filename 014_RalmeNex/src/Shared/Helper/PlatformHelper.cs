@@ -19,6 +19,7 @@ namespace RalmeNex.Shared.Helper
         private static int ieVersion = -1;
 
         public static bool IsMultibrowser = false;
+        public static bool IsMelraro = false;
 
         /// <summary>
         /// uname on libc tells macOS from Linux because both report PlatformID.Unix; the 8192-byte

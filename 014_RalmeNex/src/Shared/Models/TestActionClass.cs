@@ -7,6 +7,8 @@ namespace RalmeNex.Shared.Models
         eventAction,
         action,
         warning,
-        apiResponse
+        apiResponse,
+        UserAction = eventAction,
+        BROWSER = action
     }
 }
