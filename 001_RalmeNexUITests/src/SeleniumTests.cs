@@ -149,10 +149,10 @@ namespace RalmeNex.UI.Tests
             foreach (string browser in BrowsersHelper.GetAllFirefoxSelenium())
             {
                 var caps = RalmeNex.Devices.BrowserConfiguration.GetBrowserConfiguration(browser);
-                DesiredCapabilities capabilities = (DesiredCapabilities)new FirefoxOptions().ToCapabilities();
+                var capabilities = new FirefoxOptions();
                 // The version capability makes the hub route the session to the node for that
                 // exact browser version rather than any Firefox.
-                capabilities.SetCapability("version", BrowsersHelper.GetVersion(browser));
+                capabilities.BrowserVersion = BrowsersHelper.GetVersion(browser);
                 IWebDriver driver = new RemoteWebDriver(hubServer, capabilities);
                 driver.Navigate().GoToUrl("https://browserinfo.example/pages/browser_info");
 
@@ -197,10 +197,10 @@ namespace RalmeNex.UI.Tests
             Uri hubServer = new Uri("http://localhost:4444/wd/hub");
             foreach (string browser in BrowsersHelper.GetAllChrome())
             {
-                DesiredCapabilities capabilities = (DesiredCapabilities)new ChromeOptions().ToCapabilities();
+                var capabilities = new ChromeOptions();
                 // Each Chrome version is requested by its version capability so the hub routes to
                 // that specific node.
-                capabilities.SetCapability("version", BrowsersHelper.GetVersion(browser));
+                capabilities.BrowserVersion = BrowsersHelper.GetVersion(browser);
                 IWebDriver driver = new RemoteWebDriver(hubServer, capabilities);
                 driver.Navigate().GoToUrl("https://browserinfo.example/pages/browser_info");
 
@@ -248,9 +248,9 @@ namespace RalmeNex.UI.Tests
             foreach (string browser in BrowsersHelper.GetAllIE())
             {
                 var caps = RalmeNex.Devices.BrowserConfiguration.GetBrowserConfiguration(browser);
-                DesiredCapabilities capabilities = (DesiredCapabilities)new InternetExplorerOptions(){IgnoreZoomLevel = true}.ToCapabilities();
+                var capabilities = new InternetExplorerOptions(){IgnoreZoomLevel = true};
      
-                capabilities.SetCapability("version", BrowsersHelper.GetVersion(browser));
+                capabilities.BrowserVersion = BrowsersHelper.GetVersion(browser);
                 RemoteWebDriver driver = new RemoteWebDriver(hubServer, capabilities);
                 driver.Navigate().GoToUrl("http://www.useragentstring.com/");
                 // Here the whole page source is searched because this page shows the user agent in

@@ -109,7 +109,7 @@ namespace RalmeNex.UI.Tests
 
             // The same values must also be reported as the current proxy configuration, not only
             // saved in the settings.
-            var proxy = ProxyHelper.GetCurrentProxyConfiguration();
+            var proxy = RalmeNex.Helpers.ProxyHelper.GetCurrentProxyConfiguration();
             Assert.AreEqual(proxy.Address, "localhost");
             Assert.AreEqual(proxy.Port, 8080);
             Assert.AreEqual(proxy.Username, "Username");

@@ -12,13 +12,13 @@ namespace RalmeNex.UI.Tests
     [SetUpFixture]
     public class TestSetup
     {
-        [SetUp]
+        [OneTimeSetUp]
         public void RunBeforeAnyTests()
         {
             CleanUp();
         }
 
-        [TearDown]
+        [OneTimeTearDown]
         public void RunAfterAnyTests()
         {
             CleanUp();
@@ -31,7 +31,7 @@ namespace RalmeNex.UI.Tests
             CloseProcessesByName("chromedriver");
             CloseProcessesByName("geckodriver");
             CloseProcessesByName("firefox");
-            CloseProcessesByName("vboxwebsvr");
+            CloseProcessesByName("vboxwebsrv");
             CloseProcessesByName("safari");
             CloseProcessesByName("iexplore");
         }

@@ -79,8 +79,8 @@ namespace RalmeNex.API
         }
 
         public int OpenBrowser(string callingType, string browser, ProxyConfiguration proxy, string startUrl, 
-            int width, int height, Orientation orientation, bool showUI, double scalingFactor, 
-            bool startWithoutWebdriver, int left = 1, int top = 1, string loadExtension = "", string remoteControlUrl = "")
+            int width, int height, Orientation orientation, bool showUI = true, double scalingFactor = 1.0, 
+            bool startWithoutWebdriver = false, int left = 1, int top = 1, string loadExtension = "", string remoteControlUrl = "")
         {
             BrowserConfiguration config = BrowserConfiguration.GetBrowserConfiguration(browser);
 
@@ -214,8 +214,7 @@ namespace RalmeNex.API
 
             new System.Threading.Thread(() => renderer.DownloadBrowser(proxy, false)) { IsBackground = true }.Start();
 
-            // Returns the counter after increment, one more than the ID given to the instance.
-            return LastId;
+            return browserID;
         }
 
         public int DownloadBrowserSync(string callingType, string browser, ProxyConfiguration proxy)
@@ -234,7 +233,7 @@ namespace RalmeNex.API
             renderer.ID = browserID;
             renderer.DownloadBrowser(proxy, true);
 
-            return LastId;
+            return browserID;
         }
 
         public bool IsBrowserAvailable(string browser)
@@ -270,18 +269,16 @@ namespace RalmeNex.API
 
         public bool IsBrowserRunning(int ID)
         {
-            // Throws NullReferenceException rather than returning false when no instance has this
-            // ID.
-            return Renderers.Where(o => o.ID == ID).FirstOrDefault().IsRunning;
+            return Renderers.Where(o => o.ID == ID).FirstOrDefault()?.IsRunning ?? false;
         }
 
         private void StartNewBrowserInstance(string callingType, int ID, BrowserConfiguration config, ProxyConfiguration proxy, 
             string startUrl, int width, int height, Orientation orientation, int left, int top, bool showUI, 
             bool selenium, bool startWithoutWebdriver, double scalingFactor, string hubUrl = "", string loadExtension = "")
         {
-            // VirtualBox is not created on Windows 10, so the VM path below would dereference null
-            // there.
-            if (virtualBox == null && !PlatformHelper.IsWindows10())
+            // VirtualBox is only needed for a browser that runs in the VM. It is not created on
+            // Windows 10, so the VM path below would dereference null there.
+            if (virtualBox == null && !PlatformHelper.IsWindows10() && config.runsInVM && !config.CanRunLocalVersion())
             {
                 virtualBox = new VirtualBoxSDK();
             }
@@ -327,8 +324,9 @@ namespace RalmeNex.API
             {
                 renderer.Launch(proxy, showUI, selenium);
             }
-            catch (OpenQA.Selenium.WebDriverException e)
+            catch (Exception e)
             {
+                // The instance has raised its Error status already.
                 log.Debug("Failed to launch instance ", e);
                 // Closing on a separate thread keeps this launch thread from blocking on the
                 // teardown of a half-started browser.

@@ -8,6 +8,10 @@ namespace RalmeNex.API
 	public enum Orientation
 	{
 		Landscape, 
-		Portrait
+		Portrait,
+		Automatic,
+		LANDSCAPE = Landscape,
+		PORTRAIT = Portrait,
+		portrait = Portrait
 	}
 }

@@ -14,6 +14,19 @@ namespace Eto.Serialization.Xaml
 		const string EtoNamespace = "http://schema.picoe.ca/eto.forms";
 		const string XNamespace = "http://schemas.microsoft.com/winfx/2006/xaml";
 		const BindingFlags AnyInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+		const BindingFlags PublicInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly;
+
+		/// <summary>The most derived declaration of a member, so a member hidden with "new" is not ambiguous.</summary>
+		static TMember Member<TMember>(Type type, Func<Type, TMember> find) where TMember : MemberInfo
+		{
+			for (var t = type; t != null; t = t.BaseType)
+			{
+				var member = find(t);
+				if (member != null)
+					return member;
+			}
+			return null;
+		}
 
 		/// <summary>
 		/// Reads the embedded resource "&lt;Namespace&gt;.&lt;Class&gt;.xeto" of T from T's assembly, builds its
@@ -69,7 +82,7 @@ namespace Eto.Serialization.Xaml
 					}
 					if (attr.Name.NamespaceName.Length != 0)
 						continue;
-					var ev = type.GetEvent(attr.Name.LocalName);
+					var ev = Member(type, t => t.GetEvent(attr.Name.LocalName, PublicInstance));
 					if (ev != null)
 					{
 						var target = obj;
@@ -77,7 +90,7 @@ namespace Eto.Serialization.Xaml
 						Events.Add(() => ev.AddEventHandler(target, CreateHandler(ev.EventHandlerType, methodName)));
 						continue;
 					}
-					var prop = type.GetProperty(attr.Name.LocalName);
+					var prop = Member(type, t => t.GetProperty(attr.Name.LocalName, PublicInstance));
 					if (prop == null || !prop.CanWrite)
 						throw new InvalidOperationException("'" + type.Name + "' has no settable property or event '" + attr.Name.LocalName + "'");
 					prop.SetValue(obj, ConvertString(attr.Value, prop.PropertyType));
@@ -86,7 +99,7 @@ namespace Eto.Serialization.Xaml
 				}
 				if (name != null)
 				{
-					var idProp = type.GetProperty("ID");
+					var idProp = Member(type, t => t.GetProperty("ID", PublicInstance));
 					if (idProp != null && idProp.CanWrite && idProp.PropertyType == typeof(string))
 						idProp.SetValue(obj, name);
 					AssignNamed(name, obj);
@@ -98,7 +111,7 @@ namespace Eto.Serialization.Xaml
 					if (child != null && child.Name.LocalName.Contains('.'))
 					{
 						var propName = child.Name.LocalName.Substring(child.Name.LocalName.IndexOf('.') + 1);
-						var prop = type.GetProperty(propName) ?? throw new InvalidOperationException("'" + type.Name + "' has no property '" + propName + "'");
+						var prop = Member(type, t => t.GetProperty(propName, PublicInstance)) ?? throw new InvalidOperationException("'" + type.Name + "' has no property '" + propName + "'");
 						foreach (var value in child.Elements())
 							SetOrAdd(obj, prop, Create(value));
 					}
@@ -112,10 +125,12 @@ namespace Eto.Serialization.Xaml
 
 			static PropertyInfo ContentProperty(Type type)
 			{
-				var attr = type.GetCustomAttributes(typeof(ContentPropertyAttribute), true).Cast<ContentPropertyAttribute>().FirstOrDefault();
+				ContentPropertyAttribute attr = null;
+				for (var t = type; t != null && attr == null; t = t.BaseType)
+					attr = (ContentPropertyAttribute)Attribute.GetCustomAttribute(t, typeof(ContentPropertyAttribute), false);
 				if (attr == null)
 					throw new InvalidOperationException("'" + type.Name + "' takes no content");
-				return type.GetProperty(attr.Name);
+				return Member(type, t => t.GetProperty(attr.Name, PublicInstance));
 			}
 
 			static void SetOrAdd(object obj, PropertyInfo prop, object value)

@@ -25,12 +25,14 @@ namespace Nancy.Hosting.Self
     public class NancyHost : IDisposable
     {
         private readonly Uri[] baseUris;
+        private readonly HostConfiguration configuration;
         private HttpListener listener;
         private CancellationTokenSource cancellation;
         private List<Tuple<Type, int, Route>> routes;
 
         public NancyHost(HostConfiguration configuration, params Uri[] baseUris)
         {
+            this.configuration = configuration;
             this.baseUris = baseUris;
         }
 
@@ -51,14 +53,29 @@ namespace Nancy.Hosting.Self
                     routes.Add(Tuple.Create(type, i, module.Routes[i]));
             }
 
+            // As Nancy's self host does by default, "localhost" is rewritten to "+" (every interface).
+            var prefixes = baseUris.Select(uri => uri.Host == "localhost" ? uri.Scheme + "://+:" + uri.Port + uri.AbsolutePath : uri.ToString())
+                .Select(prefix => prefix.EndsWith("/") ? prefix : prefix + "/").ToList();
             listener = new HttpListener();
-            foreach (var uri in baseUris)
+            foreach (var prefix in prefixes)
+                listener.Prefixes.Add(prefix);
+            try
             {
-                // As Nancy's self host does by default, "localhost" is rewritten to "+" (every interface).
-                string prefix = uri.IsLoopback && uri.Host == "localhost" ? uri.Scheme + "://+:" + uri.Port + uri.AbsolutePath : uri.ToString();
-                listener.Prefixes.Add(prefix.EndsWith("/") ? prefix : prefix + "/");
+                listener.Start();
             }
-            listener.Start();
+            catch (HttpListenerException) when (configuration.UrlReservations.CreateAutomatically && Environment.OSVersion.Platform == PlatformID.Win32NT)
+            {
+                // Windows refuses the prefixes without a URL reservation: add one for each, then listen again.
+                foreach (string prefix in prefixes)
+                {
+                    var netsh = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("netsh", "http add urlacl url=\"" + prefix + "\" user=\"Everyone\"") { Verb = "runas", UseShellExecute = true });
+                    netsh.WaitForExit();
+                }
+                listener = new HttpListener();
+                foreach (var prefix in prefixes)
+                    listener.Prefixes.Add(prefix);
+                listener.Start();
+            }
             cancellation = new CancellationTokenSource();
             Task.Run(() => Listen(listener, cancellation.Token));
         }

@@ -7,7 +7,6 @@ using RalmeNex.Views;
 using Moq;
 using NUnit.Framework;
 using RalmeNex.Shared.Enums;
-using TreeTest = RalmeNex.Shared.Models.Test;
 
 namespace RalmeNex.Unit.Tests.Controllers
 {

@@ -6,7 +6,6 @@ using RalmeNex.Shared.Models;
 using RalmeNex.Views;
 using Moq;
 using NUnit.Framework;
-using TreeTest = RalmeNex.Shared.Models.Test;
 
 namespace RalmeNex.Unit.Tests.Controllers
 {

@@ -12,8 +12,6 @@ using RalmeNex.Shared.Enums;
 using RalmeNex.MessageBus;
 using RalmeNex.MessageBus.Messages;
 using RalmeNex.Helpers;
-using RalmeNex.Shared.OutputFiles;
-using RalmeNex.Shared.Selenium;
 
 #endregion
 

@@ -13,7 +13,6 @@ using RalmeNex.MessageBus;
 using RalmeNex.MessageBus.Messages;
 using RalmeNex.Helpers;
 using RalmeNex.Shared;
-using RalmeNex.Shared.Output;
 
 
 

@@ -12,7 +12,6 @@ using RalmeNex.Views;
 using RalmeNex.MessageBus;
 using RalmeNex.MessageBus.Messages;
 using RalmeNex.Shared;
-using RalmeNex.Shared.Output;
 
 #endregion
 

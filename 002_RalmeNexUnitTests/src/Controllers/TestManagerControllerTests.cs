@@ -9,7 +9,6 @@ using Moq;
 using NUnit.Framework;
 using System;
 using System.Threading;
-using TreeTest = RalmeNex.Shared.Models.Test;
 
 namespace RalmeNex.Unit.Tests.Controllers
 {

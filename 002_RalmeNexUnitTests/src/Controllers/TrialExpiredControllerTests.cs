@@ -14,9 +14,7 @@ using RalmeNex.Views;
 using RalmeNex.MessageBus;
 using RalmeNex.MessageBus.Messages;
 using RalmeNex.Shared;
-using RalmeNex.Shared.Output;
 
-using Core.HTML.AdditionalFiles;
 
 #endregion
 

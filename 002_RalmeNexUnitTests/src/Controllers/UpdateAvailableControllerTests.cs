@@ -10,7 +10,6 @@ using RalmeNex.Models;
 using RalmeNex.Views;
 using RalmeNex.MessageBus;
 using RalmeNex.MessageBus.Messages;
-using RalmeNex.Shared.Output;
 
 #endregion
 

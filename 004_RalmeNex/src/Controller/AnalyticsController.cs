@@ -2,14 +2,12 @@ using RalmeNex.CustomEventArgs;
 using RalmeNex.Devices;
 using RalmeNex.Enums;
 using RalmeNex.Helpers;
-using RalmeNex.Implementations;
 using RalmeNex.Models;
 using RalmeNex.MessageBus;
 using RalmeNex.MessageBus.Messages;
 using RalmeNex.Resources;
 using RalmeNex.Shared.Helper;
 using RalmeNex.Views;
-using Eto.Forms;
 using System;
 using System.Collections.Generic;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using RalmeNex.API;
-using RalmeNex.API.Enums;
 using RalmeNex.API.Events;
 using RalmeNex.API.Exceptions;
 using RalmeNex.API.Models;
@@ -22,8 +21,6 @@ using NReco.VideoConverter;
 using OpenQA.Selenium.Firefox;
 using RalmeNex.Reporting.Data.Elements;
 using RalmeNex.Reporting;
-using RalmeNex.Reporting.Enums;
-using RalmeNex.Reporting.Utils;
 using RalmeNex.Statistics;
 using RalmeNex.Helpers;
 using RalmeNex.UI.Helper;
@@ -157,7 +154,7 @@ namespace RalmeNex.Controller
                 // The browser is opened under this class name; BrowserManager_OnStatusChanged only
                 // reacts to status events carrying that same name.
                 browserManager.OpenBrowser(GetType().Name, "CHROME81", ProxyHelper.GetCurrentProxyConfiguration(),
-                    currentAnalyticsTestModel.Url, 1024, 768, Orientation.Landscape);
+                    currentAnalyticsTestModel.Url, 1024, 768, Orientation.Landscape, true, 1.0, false);
             }
             catch (BrowserAlreadyRunningException ex)
             {
@@ -166,7 +163,7 @@ namespace RalmeNex.Controller
                 browserManager.CloseMyBrowsers(GetType().Name);
 
                 browserManager.OpenBrowser(GetType().Name, "CHROME81", ProxyHelper.GetCurrentProxyConfiguration(),
-                    currentAnalyticsTestModel.Url, 1024, 768, Orientation.Landscape);
+                    currentAnalyticsTestModel.Url, 1024, 768, Orientation.Landscape, true, 1.0, false);
             }
             catch (BrowserDownloadingException ex)
             {
@@ -233,7 +230,7 @@ namespace RalmeNex.Controller
                     Reporting.Data.Elements.LogEntry newEntry = new Reporting.Data.Elements.LogEntry();
                     newEntry.Message = item.Message;
                     newEntry.Timestamp = item.Timestamp;
-                    newEntry.Level = item.Level;
+                    newEntry.Level = (Reporting.Data.Elements.LogLevel)item.Level;
 
                     logEntries.Add(newEntry);
                 }

@@ -4,7 +4,6 @@ using RalmeNex.Resources;
 using RalmeNex.Shared.Enums;
 using RalmeNex.Shared.Helper;
 using RalmeNex.Views;
-using Nancy.IO;
 using System;
 using System.IO;
 using System.Net.NetworkInformation;

@@ -5,7 +5,6 @@ using RalmeNex.API.Models;
 using RalmeNex.CustomEventArgs;
 using RalmeNex.Enums;
 using RalmeNex.Helpers;
-using RalmeNex.Helpers.Enums;
 using RalmeNex.MessageBus;
 using RalmeNex.MessageBus.Messages;
 using RalmeNex.Models;
@@ -93,7 +92,7 @@ namespace RalmeNex.Controller
         /// </summary>
         /// <param name="sender">sender of this event</param>
         /// <param name="e">the event args</param>
-        private void BrowserManager_OnProgressChanged(object sender, ProgressChangedEventArgs e)
+        private void BrowserManager_OnProgressChanged(object sender, RalmeNex.API.Events.ProgressChangedEventArgs e)
         {
             // BrowserManager is shared by every controller; events raised for browsers opened by
             // another controller carry a different calling type name and are ignored here. The

@@ -5,6 +5,7 @@ using RalmeNex.Helpers;
 using RalmeNex.Models;
 using RalmeNex.MessageBus;
 using RalmeNex.MessageBus.Messages;
+using Messages = RalmeNex.MessageBus.Messages;
 using RalmeNex.Resources;
 using RalmeNex.Shared.Helper;
 using RalmeNex.Shared.Models;

@@ -101,7 +101,7 @@ namespace RalmeNex.Controller
             this.browserManager.CloseBrowser(this.currentDownloadBrowserID, false);
         }
 
-        void BrowserManager_OnProgressChanged(object sender, ProgressChangedEventArgs e)
+        void BrowserManager_OnProgressChanged(object sender, RalmeNex.API.Events.ProgressChangedEventArgs e)
         {
             // The browser manager is shared, so its events also fire for downloads started by
             // other controllers. Only events tagged with this class name, the tag passed to

@@ -5,7 +5,6 @@ using RalmeNex.Enums;
 using RalmeNex.Helpers;
 using RalmeNex.MessageBus;
 using RalmeNex.MessageBus.Messages;
-using RalmeNex.Properties;
 using RalmeNex.Resources;
 using RalmeNex.Services;
 using RalmeNex.Shared.CustomEventArgs;

@@ -412,7 +412,7 @@ namespace RalmeNex.Controller
                         if (!Directory.Exists(screenshotDirectory)) Directory.CreateDirectory(screenshotDirectory);
                         // Ticks in the file name keep repeated failures of the same test in the
                         // same browser from overwriting each other.
-                        screenshot.SaveAsFile(Path.Combine(screenshotDirectory, browser.browser + "_" + test.Name + "_" + DateTime.Now.Ticks + ".png"), ScreenshotImageFormat.Png);
+                        screenshot.SaveAsFile(Path.Combine(screenshotDirectory, browser.browser + "_" + test.Name + "_" + DateTime.Now.Ticks + ".png"));
                     }
                     catch (Exception)
                     {

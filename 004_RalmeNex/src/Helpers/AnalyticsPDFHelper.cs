@@ -555,7 +555,7 @@ namespace RalmeNex.Helpers
                         table.AddCell(row2);
 
                         Paragraph message = new Paragraph(compatProblems.Key.BrowserName + ": ");
-                        message.Add(problem.Message);
+                        message.Add(new Chunk(problem.Message));
                         message.Font.SetStyle(Font.BOLD);
 
                         Paragraph source = new Paragraph(problem.Source);
@@ -614,7 +614,7 @@ namespace RalmeNex.Helpers
                         table.AddCell(row2);
 
                         Paragraph message = new Paragraph(compatProblems.Key.BrowserName + ": ");
-                        message.Add(problem.Message);
+                        message.Add(new Chunk(problem.Message));
                         message.Font.SetStyle(Font.BOLD);
 
                         Paragraph source = new Paragraph(problem.Source);

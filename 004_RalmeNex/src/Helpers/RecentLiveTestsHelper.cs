@@ -6,7 +6,6 @@ using System.Text;
 using RalmeNex.Models;
 using RalmeNex.Shared.Helper;
 using ProtoBuf;
-using Shared;
 
 namespace RalmeNex.Helpers
 {

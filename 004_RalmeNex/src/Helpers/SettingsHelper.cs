@@ -1,7 +1,6 @@
-using RalmeNex.Shared.BAEApi.Models;
 using RalmeNex.Shared.Helper;
+using RalmeNex.Shared.Enums;
 using RalmeNex.Shared.Models;
-using RalmeNex.Shared.Models.Response;
 using log4net;
 using System;
 using System.Collections.Generic;

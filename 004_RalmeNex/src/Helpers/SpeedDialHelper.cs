@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using RalmeNex.Shared.Helper;
 using ProtoBuf;
-using Shared;
 
 namespace RalmeNex.Helpers
 {

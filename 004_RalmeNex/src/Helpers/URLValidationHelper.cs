@@ -1,7 +1,6 @@
 using System;
 using RalmeNex.Shared.Enums;
 using RalmeNex.Shared.Helper;
-using Shared;
 
 namespace RalmeNex.Helpers
 {

@@ -7,7 +7,6 @@ using RalmeNex.Shared.Enums;
 using RalmeNex.Shared.Helper;
 using log4net;
 using log4net.Repository.Hierarchy;
-using Shared;
 
 namespace RalmeNex.Helpers
 {

@@ -3,9 +3,6 @@ namespace RalmeNex.Services
     using RalmeNex.MessageBus;
     using RalmeNex.MessageBus.Messages;
     using RalmeNex.UI.Helper;
-    using Shared.Service;
-    using UI.ViewModels;
-    using UI.Views;
 
     /// <summary>
     /// This class is used to show messages to the user

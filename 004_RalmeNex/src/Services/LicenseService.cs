@@ -106,9 +106,9 @@ namespace RalmeNex.Services
                     System.IO.Directory.CreateDirectory(path);
                 }
             
-                // The browser platform uses the shared application-data folder; the others use the
+                // Windows uses the shared application-data folder; the others use the
                 // per-user one.
-                if(Shared.Helper.PlatformHelper.RunningPlatform() != TestedPlatform.Browser) {
+                if(Shared.Helper.PlatformHelper.RunningPlatform() != Platform.Windows) {
                     folder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
                     path = folder + System.IO.Path.DirectorySeparatorChar + (Shared.Helper.PlatformHelper.IsMultibrowser ? "MultiBrowser" : "RalmeNex");
                 } else {

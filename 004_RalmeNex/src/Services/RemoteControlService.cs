@@ -5,7 +5,6 @@ using System.Threading;
 using RalmeNex.API;
 using RalmeNex.MessageBus;
 using RalmeNex.MessageBus.Messages;
-using RalmeNex.Reporting.Data.Models;
 using RalmeNex.UI;
 using Nancy;
 using Nancy.Hosting.Self;

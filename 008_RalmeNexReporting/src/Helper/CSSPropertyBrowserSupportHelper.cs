@@ -63,7 +63,7 @@ namespace RalmeNex.Reporting.Helper
             error.Line = GetPropertyLine(content, rule.StylesheetText.Range.Start.Line, property);
             error.LinePos = rule.StylesheetText.Range.Start.Column;
             error.Source = rule.ToCss();
-            error.Message = message + " " + property;
+            error.Message = message + property;
             error.Filename = filename;
             // Converts the tag to the dashed form used in the link, e.g. "borderradius" becomes
             // "border-radius". Tags that are not listed are used unchanged.

@@ -223,7 +223,7 @@ namespace RalmeNex.Reporting.Helper
 
                 foreach (var importRule in parser.Parse(resource.Content).ImportRules)
                 {
-                    resources.AddRange(GenerateCSSResources(url, importRule.Href));
+                    resources.AddRange(GenerateCSSResources(resource.Location, importRule.Href));
                 }
             }
             catch (UriFormatException)

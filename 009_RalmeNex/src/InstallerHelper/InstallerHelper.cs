@@ -47,30 +47,37 @@ namespace RalmeNex.InstallerHelper
         public void Install() {
 
             log.Debug("Install()");
-            try  
+            // Each step runs even when an earlier one failed; a failure is logged.
+            RunStep("CreateDirectoryAndSetAccessRights", () => CreateDirectoryAndSetAccessRights(RalmeNexSettingsFolder));
+            RunStep("CreateLicenseFileFolder", CreateLicenseFileFolder);
+            RunStep("SetLicenseKey", SetLicenseKey);
+
+            RunStep("InstallVirtualBox", InstallVirtualBox);
+            RunStep("InstallAppleSupportFiles", InstallAppleSupportFiles);
+            RunStep("AddFirewallExceptions", AddFirewallExceptions);
+
+            RunStep("DisableIEFirstRun", DisableIEFirstRun);
+            RunStep("AddCompareCertificate", AddCompareCertificate);
+        }
+
+        private void RunStep(string name, Action step)
+        {
+            try
             {
-                CreateDirectoryAndSetAccessRights(RalmeNexSettingsFolder);
-                CreateLicenseFileFolder();
-                SetLicenseKey();
-
-                InstallVirtualBox();
-                InstallAppleSupportFiles();
-                AddFirewallExceptions();
-
-                DisableIEFirstRun();
-                AddCompareCertificate();
+                step();
+                log.Debug(name + " done");
             }
             catch (Exception ex)
             {
-                log.Debug("Exception", ex);
+                log.Debug(name + " failed", ex);
             }
         }
 
         public void Uninstall()
         {
-            DeleteLicenseFile(RalmeNexSettingsFolder);
-            DeleteFileInSettingsPath(Constant.HistoryFilename);
-            RemoveFirewallExceptions();
+            RunStep("DeleteLicenseFile", () => DeleteLicenseFile(RalmeNexSettingsFolder));
+            RunStep("DeleteFileInSettingsPath", () => DeleteFileInSettingsPath(Constant.HistoryFilename));
+            RunStep("RemoveFirewallExceptions", RemoveFirewallExceptions);
 
             //1. SEND UNREGISTER
             SendUnregisterToServer();
@@ -316,13 +323,13 @@ namespace RalmeNex.InstallerHelper
                 return;
 
 
-            var SettingsFolder = Environment.GetFolderPath(SpecialFolder.LocalApplicationData) + @"\RalmeNex";
+            var SettingsFolder = Environment.GetFolderPath(SpecialFolder.LocalApplicationData) + Path.DirectorySeparatorChar + Constant.SettingsFolderName;
             if (!directoryAccess.Exists(SettingsFolder))
             {
                 directoryAccess.CreateDirectory(SettingsFolder);
             }
 
-            SettingsFolder = Environment.GetFolderPath(SpecialFolder.CommonApplicationData) + @"\RalmeNex";
+            SettingsFolder = Environment.GetFolderPath(SpecialFolder.CommonApplicationData) + Path.DirectorySeparatorChar + Constant.SettingsFolderName;
             if (!directoryAccess.Exists(SettingsFolder))
             {
                 directoryAccess.CreateDirectory(SettingsFolder);
@@ -364,7 +371,7 @@ namespace RalmeNex.InstallerHelper
 
         private void DeleteFileInSettingsPath(String filename)
         {
-            string fullFilename = Environment.GetFolderPath(SpecialFolder.CommonApplicationData) + Path.DirectorySeparatorChar + Constant.SettingsFolderName + Path.DirectorySeparatorChar;
+            string fullFilename = Environment.GetFolderPath(SpecialFolder.LocalApplicationData) + Path.DirectorySeparatorChar + Constant.SettingsFolderName + Path.DirectorySeparatorChar;
             if (fileAccess.Exists(fullFilename + filename))
                 fileAccess.Delete(fullFilename + filename);
         }
