@@ -3,7 +3,7 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 dotnet build RalmeNex.sln -nodeReuse:false
-xvfb-run -a dotnet test 002_RalmeNexUnitTests/RalmeNex.Unit.Tests.csproj --no-build --logger "console;verbosity=normal" 2>&1 | tee /tmp/ralmenex-test.log
+xvfb-run -a -s "-screen 0 1920x1200x24" dotnet test 002_RalmeNexUnitTests/RalmeNex.Unit.Tests.csproj --no-build --logger "console;verbosity=normal" 2>&1 | tee /tmp/ralmenex-test.log
 python3 - /tmp/ralmenex-test.log <<'PY'
 import re, sys
 text = open(sys.argv[1]).read()
