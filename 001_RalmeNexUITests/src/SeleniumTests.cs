@@ -13,6 +13,7 @@ using System.Threading;
 using RalmeNex.Shared.Enums;
 using RalmeNex.Shared.Helper;
 using OpenQA.Selenium.Edge;
+using Platform = RalmeNex.Shared.Enums.Platform;
 
 namespace RalmeNex.UI.Tests
 {

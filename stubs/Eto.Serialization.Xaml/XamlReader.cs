@@ -93,7 +93,14 @@ namespace Eto.Serialization.Xaml
 					var prop = Member(type, t => t.GetProperty(attr.Name.LocalName, PublicInstance));
 					if (prop == null || !prop.CanWrite)
 						throw new InvalidOperationException("'" + type.Name + "' has no settable property or event '" + attr.Name.LocalName + "'");
-					prop.SetValue(obj, ConvertString(attr.Value, prop.PropertyType));
+					try
+					{
+						prop.SetValue(obj, ConvertString(attr.Value, prop.PropertyType));
+					}
+					catch (Exception ex)
+					{
+						throw new InvalidOperationException("Cannot set " + type.Name + "." + prop.Name + " to '" + attr.Value + "': " + ex.Message, ex);
+					}
 					if (attr.Name.LocalName == "ID")
 						name = name ?? attr.Value;
 				}
@@ -164,7 +171,7 @@ namespace Eto.Serialization.Xaml
 					.FirstOrDefault();
 				if (op != null)
 					return op.Invoke(null, new[] { value });
-				var converter = TypeDescriptor.GetConverter(target);
+				var converter = System.ComponentModel.TypeDescriptor.GetConverter(target);
 				if (converter.CanConvertFrom(value.GetType()))
 					return converter.ConvertFrom(null, CultureInfo.InvariantCulture, value);
 				throw new InvalidOperationException("Cannot use a '" + value.GetType().Name + "' as '" + target.Name + "'");

@@ -70,10 +70,6 @@ namespace VBoxStandIn
                             h.IP = Option(args, "--ip");
                             h.NetMask = Option(args, "--netmask", "255.255.255.0");
                             return "";
-                        case "remove":
-                            if (state.HostOnlyInterfaces.RemoveAll(x => x.Name == Arg(args, 2)) == 0)
-                                throw new VBoxError("could not find interface '" + args[2] + "'");
-                            return "";
                     }
                     throw new VBoxError("Invalid parameter '" + args[1] + "'");
 
@@ -91,9 +87,6 @@ namespace VBoxStandIn
                             if (dhcp == null)
                                 throw new VBoxError("DHCP server does not exist for '" + ifname + "'");
                             break;
-                        case "remove":
-                            state.DhcpServers.Remove(dhcp ?? throw new VBoxError("DHCP server does not exist for '" + ifname + "'"));
-                            return "";
                         default:
                             throw new VBoxError("Invalid parameter '" + args[1] + "'");
                     }

@@ -36,34 +36,27 @@ namespace VBoxStandIn
 
     public class KV
     {
-        [XmlAttribute] public string Key;
-        [XmlAttribute] public string Value;
+        [XmlAttribute] public string Key, Value;
     }
 
     public class Adapter
     {
         [XmlAttribute] public int Slot;
         [XmlAttribute] public bool Enabled;
-        [XmlAttribute] public string AttachmentType = "Null";
-        [XmlAttribute] public string BridgedInterface = "";
-        [XmlAttribute] public string HostOnlyInterface = "";
+        [XmlAttribute] public string AttachmentType = "Null", BridgedInterface = "", HostOnlyInterface = "";
     }
 
     public class Attachment
     {
         [XmlAttribute] public string Controller;
-        [XmlAttribute] public int Port;
-        [XmlAttribute] public int Device;
-        [XmlAttribute] public string Type;
-        [XmlAttribute] public string Medium = "";
+        [XmlAttribute] public int Port, Device;
+        [XmlAttribute] public string Type, Medium = "";
     }
 
     public class SharedFolder
     {
-        [XmlAttribute] public string Name;
-        [XmlAttribute] public string HostPath;
-        [XmlAttribute] public bool Writable;
-        [XmlAttribute] public bool AutoMount;
+        [XmlAttribute] public string Name, HostPath;
+        [XmlAttribute] public bool Writable, AutoMount;
     }
 
     /// <summary>The part of a machine's settings a snapshot keeps and restores.</summary>
@@ -80,10 +73,7 @@ namespace VBoxStandIn
 
     public class Snapshot
     {
-        [XmlAttribute] public string Id;
-        [XmlAttribute] public string Name;
-        [XmlAttribute] public string Description = "";
-        [XmlAttribute] public string Parent = "";
+        [XmlAttribute] public string Id, Name, Description = "", Parent = "";
         [XmlAttribute] public bool Online;
         [XmlAttribute] public DateTime TimeStamp;
         public Config Config;
@@ -91,19 +81,13 @@ namespace VBoxStandIn
 
     public class Machine
     {
-        [XmlAttribute] public string Id;
-        [XmlAttribute] public string Name;
-        [XmlAttribute] public string OsType = "Other";
-        [XmlAttribute] public string SettingsFile;
+        [XmlAttribute] public string Id, Name, OsType = "Other", SettingsFile, State = "PoweredOff";
         [XmlAttribute] public bool Registered;
-        [XmlAttribute] public string State = "PoweredOff";
         /// <summary>"pid:session" of the session holding the write lock of a machine that is not running.</summary>
         [XmlAttribute] public string Lock = "";
-        [XmlAttribute] public string CurrentSnapshot = "";
-        [XmlAttribute] public string VideoModeHint = "";
+        [XmlAttribute] public string CurrentSnapshot = "", VideoModeHint = "";
         public Config Config = new Config();
-        public List<KV> ExtraData = new List<KV>();
-        public List<KV> GuestProperties = new List<KV>();
+        public List<KV> ExtraData = new List<KV>(), GuestProperties = new List<KV>();
         public List<Snapshot> Snapshots = new List<Snapshot>();
 
         public bool Running => State == "Running" || State == "Paused";
@@ -130,26 +114,17 @@ namespace VBoxStandIn
 
     public class Medium
     {
-        [XmlAttribute] public string Id;
-        [XmlAttribute] public string Location;
-        [XmlAttribute] public string Format;
-        [XmlAttribute] public string DeviceType;
+        [XmlAttribute] public string Id, Location, Format, DeviceType;
     }
 
     public class HostOnlyInterface
     {
-        [XmlAttribute] public string Name;
-        [XmlAttribute] public string IP = "";
-        [XmlAttribute] public string NetMask = "";
+        [XmlAttribute] public string Name, IP = "", NetMask = "";
     }
 
     public class DhcpServer
     {
-        [XmlAttribute] public string Interface;
-        [XmlAttribute] public string IP = "";
-        [XmlAttribute] public string NetMask = "";
-        [XmlAttribute] public string LowerIP = "";
-        [XmlAttribute] public string UpperIP = "";
+        [XmlAttribute] public string Interface, IP = "", NetMask = "", LowerIP = "", UpperIP = "";
         [XmlAttribute] public bool Enabled;
     }
 
@@ -158,8 +133,7 @@ namespace VBoxStandIn
     {
         public const string Version = "5.2.0";
 
-        public string WebServiceAuthLibrary = "VBoxAuth";
-        public string DefaultMachineFolder;
+        public string WebServiceAuthLibrary = "VBoxAuth", DefaultMachineFolder;
         public List<Machine> Machines = new List<Machine>();
         public List<Medium> Media = new List<Medium>();
         public List<HostOnlyInterface> HostOnlyInterfaces = new List<HostOnlyInterface>();

@@ -44,8 +44,7 @@ namespace VBoxStandIn
         static readonly string[] MediumFormats = { "VDI", "VMDK", "VHD", "RAW" };
 
         static readonly object Gate = new object();
-        static readonly HashSet<string> WebSessions = new HashSet<string>();
-        static readonly HashSet<string> Progresses = new HashSet<string>();
+        static readonly HashSet<string> WebSessions = new HashSet<string>(), Progresses = new HashSet<string>();
         static readonly Dictionary<string, Session> Sessions = new Dictionary<string, Session>();
         static readonly Dictionary<string, Appliance> Appliances = new Dictionary<string, Appliance>();
         static int counter;
@@ -234,18 +233,16 @@ namespace VBoxStandIn
 
         static VBoxError Invalid(string reference) => new VBoxError("Invalid managed object reference \"" + reference + "\"");
 
-        static string Id(string reference, string type)
-        {
-            if (reference == null || !reference.StartsWith(type + "-"))
-                throw Invalid(reference);
-            return reference.Substring(type.Length + 1);
-        }
+        static string Id(string reference, string type) =>
+            reference != null && reference.StartsWith(type + "-") ? reference.Substring(type.Length + 1) : throw Invalid(reference);
 
         static void CheckVirtualBox(string reference)
         {
             if (!WebSessions.Contains(reference))
                 throw Invalid(reference);
         }
+
+        static Appliance ApplianceOf(string reference) => Appliances.TryGetValue(reference, out Appliance a) ? a : throw Invalid(reference);
 
         static Session SessionOf(string reference) => Sessions.TryGetValue(reference, out Session s) ? s : throw Invalid(reference);
 
@@ -401,25 +398,19 @@ namespace VBoxStandIn
                     Appliances[appliance] = new Appliance();
                     return V(appliance);
                 case "IAppliance_read":
-                    if (!Appliances.ContainsKey(t))
-                        throw Invalid(t);
                     if (!File.Exists(a["file"]))
                         throw new VBoxError("Could not read OVF file '" + a["file"] + "'");
-                    Appliances[t].File = a["file"];
+                    ApplianceOf(t).File = a["file"];
                     return V(NewProgress());
                 case "IAppliance_interpret":
-                    if (!Appliances.ContainsKey(t))
-                        throw Invalid(t);
                     XmlDocument ovf = new XmlDocument();
-                    ovf.Load(Appliances[t].File);
+                    ovf.Load(ApplianceOf(t).File);
                     foreach (XmlElement system in ovf.GetElementsByTagName("*").OfType<XmlElement>().Where(e => e.LocalName == "VirtualSystem"))
                         Appliances[t].Names.Add(system.ChildNodes.OfType<XmlElement>().FirstOrDefault(e => e.LocalName == "Name")?.InnerText
                             ?? system.Attributes.OfType<XmlAttribute>().FirstOrDefault(x => x.LocalName == "id")?.Value ?? "Imported");
                     return "";
                 case "IAppliance_importMachines":
-                    if (!Appliances.ContainsKey(t))
-                        throw Invalid(t);
-                    foreach (string name in Appliances[t].Names)
+                    foreach (string name in ApplianceOf(t).Names)
                     {
                         m = state.CreateMachine(name, null, "Other", false);
                         state.Register(m);
@@ -427,7 +418,7 @@ namespace VBoxStandIn
                     }
                     return V(NewProgress());
                 case "IAppliance_getMachines":
-                    return V((Appliances.TryGetValue(t, out Appliance imported) ? imported : throw Invalid(t)).Machines.ToArray());
+                    return V(ApplianceOf(t).Machines.ToArray());
 
                 // host network interfaces
                 case "IHost_getNetworkInterfaces":
@@ -464,11 +455,9 @@ namespace VBoxStandIn
                 case "IConsole_getMachine":
                     return V("IMachine-" + ConsoleOf(state, t, "IConsole").Id);
                 case "IConsole_getDisplay":
-                    ConsoleOf(state, t, "IConsole");
-                    return V("IDisplay-" + Id(t, "IConsole"));
                 case "IConsole_getGuest":
                     ConsoleOf(state, t, "IConsole");
-                    return V("IGuest-" + Id(t, "IConsole"));
+                    return V((op == "IConsole_getDisplay" ? "IDisplay-" : "IGuest-") + Id(t, "IConsole"));
                 case "IConsole_powerDown":
                     m = ConsoleOf(state, t, "IConsole");
                     if (!m.Running)
@@ -671,13 +660,12 @@ namespace VBoxStandIn
 
                 // progress objects: every operation here has finished when it answers
                 case "IProgress_getCompleted":
-                    return V(Progresses.Contains(t) ? "true" : throw Invalid(t));
                 case "IProgress_getCanceled":
-                    return V(Progresses.Contains(t) ? "false" : throw Invalid(t));
                 case "IProgress_getPercent":
-                    return V(Progresses.Contains(t) ? "100" : throw Invalid(t));
                 case "IProgress_cancel":
-                    return Progresses.Contains(t) ? "" : throw Invalid(t);
+                    if (!Progresses.Contains(t))
+                        throw Invalid(t);
+                    return op == "IProgress_cancel" ? "" : V(op == "IProgress_getCompleted" ? "true" : op == "IProgress_getCanceled" ? "false" : "100");
             }
             throw new VBoxError("Method '" + op + "' is not implemented");
         }

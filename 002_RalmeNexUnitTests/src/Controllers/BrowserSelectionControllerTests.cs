@@ -78,7 +78,7 @@ namespace RalmeNex.Unit.Tests.Controllers
 			var configs = BrowserConfiguration.GetAllBrowserConfigurations();
 
 			Mock<IBrowserSelectionView> view = new Mock<IBrowserSelectionView>();
-			BrowserSelectionController controller = new BrowserSelectionController(view.Object, BrowserCapability.All);
+			BrowserSelectionController controller = new BrowserSelectionController(view.Object, BrowserCapability.Livetest);
 
 			IList<string> speedDials = new List<string>();
 			speedDials.Add("APPLE_IPHONE_7");
@@ -93,15 +93,15 @@ namespace RalmeNex.Unit.Tests.Controllers
 
 			view.Verify(o => o.Clear());
 			view.Verify(o => o.SetSeperator(1), Times.Never());
-			view.Verify(o => o.AddItem(configs["IE11"], true));
-			view.Verify(o => o.AddItem(configs["APPLE_IPHONE_7"], true), Times.Never());
+			view.Verify(o => o.AddItem(configs["CHROME55"], false));
+			view.Verify(o => o.AddItem(configs["APPLE_IPHONE_7"], false), Times.Never());
 
 			// Switching to Professional must rebuild the list with a separator at index 1. This
 			// test checks that the device still never appears as a checked item.
 			Bus<ProgramVersionChanged>.Instance.SendMessage(this, new ProgramVersionChanged(ProgramVersion.Undetermined) { ProgramVersion = ProgramVersion.Professional });
 
 			view.Verify(o => o.SetSeperator(1));
-			view.Verify(o => o.AddItem(configs["IE11"], true));
+			view.Verify(o => o.AddItem(configs["CHROME55"], false));
 			view.Verify(o => o.AddItem(configs["APPLE_IPHONE_7"], true), Times.Never());
 		}
 	}

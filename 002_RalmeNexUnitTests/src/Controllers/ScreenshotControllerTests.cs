@@ -36,7 +36,8 @@ namespace RalmeNex.Unit.Tests.Controllers
             var mockView = new Mock<IScreenshotView>();
             mockView.Setup(o => o.GetBrowserSelectionListView()).Returns(mockBrowserSelectionListView.Object);
 
-            // Every test sets up the full view graph: browser list, resolution and explain views.
+            // Every test sets up the full view graph: browser list, resolution, explain and script
+            // selection views.
             // The controller's constructor reads these from the view, so none of them can be left
             // out.
             var height = 768;
@@ -52,6 +53,7 @@ namespace RalmeNex.Unit.Tests.Controllers
 
             var mockExplainView = new Mock<IExplainView>();
             mockView.Setup(o => o.GetExplainView()).Returns(mockExplainView.Object);
+            mockView.Setup(o => o.GetScriptSelectionView()).Returns(new Mock<IScriptSelectionView>().Object);
 
             // The constructor wires the controller to the view events and bus messages. The
             // variable is never read, but creating the controller is what puts it in the test.
@@ -86,6 +88,7 @@ namespace RalmeNex.Unit.Tests.Controllers
 
             var mockExplainView = new Mock<IExplainView>();
             mockView.Setup(o => o.GetExplainView()).Returns(mockExplainView.Object);
+            mockView.Setup(o => o.GetScriptSelectionView()).Returns(new Mock<IScriptSelectionView>().Object);
 
             var controller = new ScreenshotsController(mockView.Object);
 
@@ -117,6 +120,7 @@ namespace RalmeNex.Unit.Tests.Controllers
 
             var mockExplainView = new Mock<IExplainView>();
             mockView.Setup(o => o.GetExplainView()).Returns(mockExplainView.Object);
+            mockView.Setup(o => o.GetScriptSelectionView()).Returns(new Mock<IScriptSelectionView>().Object);
 
             var controller = new ScreenshotsController(mockView.Object);
 
@@ -147,6 +151,7 @@ namespace RalmeNex.Unit.Tests.Controllers
 
             var mockExplainView = new Mock<IExplainView>();
             mockView.Setup(o => o.GetExplainView()).Returns(mockExplainView.Object);
+            mockView.Setup(o => o.GetScriptSelectionView()).Returns(new Mock<IScriptSelectionView>().Object);
 
             var controller = new ScreenshotsController(mockView.Object);
 
@@ -177,6 +182,7 @@ namespace RalmeNex.Unit.Tests.Controllers
 
             var mockExplainView = new Mock<IExplainView>();
             mockView.Setup(o => o.GetExplainView()).Returns(mockExplainView.Object);
+            mockView.Setup(o => o.GetScriptSelectionView()).Returns(new Mock<IScriptSelectionView>().Object);
 
             var controller = new ScreenshotsController(mockView.Object);
 
@@ -209,6 +215,7 @@ namespace RalmeNex.Unit.Tests.Controllers
 
             var mockExplainView = new Mock<IExplainView>();
             mockView.Setup(o => o.GetExplainView()).Returns(mockExplainView.Object);
+            mockView.Setup(o => o.GetScriptSelectionView()).Returns(new Mock<IScriptSelectionView>().Object);
 
             var controller = new ScreenshotsController(mockView.Object);
 
@@ -241,6 +248,7 @@ namespace RalmeNex.Unit.Tests.Controllers
 
             var mockExplainView = new Mock<IExplainView>();
             mockView.Setup(o => o.GetExplainView()).Returns(mockExplainView.Object);
+            mockView.Setup(o => o.GetScriptSelectionView()).Returns(new Mock<IScriptSelectionView>().Object);
             // A string that is not a URL must stop the run with an error, and focus must return to
             // the address box.
             mockView.Setup(o => o.Url).Returns("not an url");
@@ -292,6 +300,7 @@ namespace RalmeNex.Unit.Tests.Controllers
 
             var mockExplainView = new Mock<IExplainView>();
             mockView.Setup(o => o.GetExplainView()).Returns(mockExplainView.Object);
+            mockView.Setup(o => o.GetScriptSelectionView()).Returns(new Mock<IScriptSelectionView>().Object);
             // A valid URL with no browser selected still produces an error. Line 284 checks that
             // focus is not moved to the URL in this case, because the address is not the problem.
             mockView.Setup(o => o.Url).Returns("http://www.shots.example");
@@ -338,6 +347,7 @@ namespace RalmeNex.Unit.Tests.Controllers
 
             var mockExplainView = new Mock<IExplainView>();
             mockView.Setup(o => o.GetExplainView()).Returns(mockExplainView.Object);
+            mockView.Setup(o => o.GetScriptSelectionView()).Returns(new Mock<IScriptSelectionView>().Object);
             mockView.Setup(o => o.Url).Returns("http://www.shots.example");
 
             // HistoryHelper.History is static and shared across tests. It is reset to an empty

@@ -47,11 +47,11 @@ namespace RalmeNex.Unit.Tests.Controllers
             SeleniumController m_SeleniumController = new SeleniumController(m_Mock.Object);
             //prove no view state change with 7 days
             Bus<ProgramVersionChanged>.Instance.SendMessage(this, new ProgramVersionChanged() { ProgramVersion = ProgramVersion.Version5, TrialDaysLeft = 7 });
-            // With seven trial days left the view must stay hidden; the next message with two days
-            // left must show it exactly once.
+            // With seven trial days left the view must stay hidden; the next message, for the
+            // ServerAdmin edition, must show it exactly once.
             m_Mock.Verify(o => o.SetVisibility(true), Times.Never());
 
-            Bus<ProgramVersionChanged>.Instance.SendMessage(this, new ProgramVersionChanged() { ProgramVersion = ProgramVersion.Version5, TrialDaysLeft = 2 });
+            Bus<ProgramVersionChanged>.Instance.SendMessage(this, new ProgramVersionChanged() { ProgramVersion = ProgramVersion.ServerAdmin, TrialDaysLeft = 2 });
             m_Mock.Verify(o => o.SetVisibility(true), Times.Once());
 
         }

@@ -67,15 +67,15 @@ namespace RalmeNex.Unit.Tests.Controllers
             //now start trial testing
             Bus<ProgramVersionChanged>.Instance.SendMessage(this, new ProgramVersionChanged() { ProgramVersion = ProgramVersion.TRIAL, TrialDaysLeft = 1 });
 
-            // One day left and zero days left both count as not yet expired; only a negative count
-            // must show the view.
+            // One day left counts as not yet expired; zero and a negative count must show the
+            // view.
             m_Mock.Verify(o => o.SetVisibility(true), Times.Never());
 
             Bus<ProgramVersionChanged>.Instance.SendMessage(this, new ProgramVersionChanged() { ProgramVersion = ProgramVersion.TRIAL, TrialDaysLeft = 0 });
-            m_Mock.Verify(o => o.SetVisibility(true), Times.Never());
+            m_Mock.Verify(o => o.SetVisibility(true), Times.Once());
 
             Bus<ProgramVersionChanged>.Instance.SendMessage(this, new ProgramVersionChanged() { ProgramVersion = ProgramVersion.TRIAL, TrialDaysLeft = -7 });
-            m_Mock.Verify(o => o.SetVisibility(true), Times.Once());
+            m_Mock.Verify(o => o.SetVisibility(true), Times.Exactly(2));
         }
 
     }

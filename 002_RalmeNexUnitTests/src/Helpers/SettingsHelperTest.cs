@@ -24,6 +24,8 @@ namespace RalmeNex.Unit.Tests.Helpers
             {
                 File.Delete(file);
             }
+            // The program's installer creates this folder; on a machine without it the test makes it.
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
             SettingsHelper.LoadSettings();
             Assert.IsTrue(SettingsHelper.Resolutions.Count > 0);
             Assert.IsFalse(SettingsHelper.DisableCommunication);

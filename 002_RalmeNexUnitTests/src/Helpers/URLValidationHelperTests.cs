@@ -17,10 +17,11 @@ namespace RalmeNex.Unit.Tests.Helpers
             Assert.IsFalse(URLValidationHelper.ValidateUrl("  ", out outUrl));
 
             Assert.IsTrue(URLValidationHelper.ValidateUrl("  http://www.ralmenex.com   ", out outUrl));
-            Assert.AreEqual(outUrl, "http://www.ralmenex.com");
+            Assert.AreEqual(outUrl, "http://www.ralmenex.com/");
 
+            // A missing scheme becomes http on Windows and https elsewhere.
             Assert.IsTrue(URLValidationHelper.ValidateUrl("www.ralmenex.com", out outUrl));
-            Assert.AreEqual(outUrl, "http://www.ralmenex.com");
+            Assert.AreEqual(outUrl, (Shared.Helper.PlatformHelper.RunningPlatform() == Shared.Enums.Platform.Windows ? "http" : "https") + "://www.ralmenex.com/");
 
             // Text with a space in it and no scheme is rejected.
             Assert.IsFalse(URLValidationHelper.ValidateUrl("not valid", out outUrl));

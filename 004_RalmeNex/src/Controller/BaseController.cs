@@ -85,13 +85,13 @@ namespace RalmeNex.Controller
 
         /// <summary>
         /// The view name is resolved as a type in the RalmeNex.Views namespace of the RalmeNex.Shared
-        /// assembly. An unknown name makes Type.GetType return null, and the next line then throws.
+        /// assembly. An unknown name, or a controller without a view, matches nothing.
         /// A message matches when this controller's view implements or derives from that type.
         /// </summary>
         private bool IsMessageForMe(string view)
         {
             Type myView = Type.GetType("RalmeNex.Views." + view + ", RalmeNex.Shared");
-            return myView.IsAssignableFrom(this.baseView.GetType());
+            return myView != null && this.baseView != null && myView.IsAssignableFrom(this.baseView.GetType());
         }
     }
 }

@@ -91,7 +91,7 @@ namespace RalmeNex.Services
 
         private void StartHub(SeleniumSettings settings, string host, int port)
         {
-            var seleniumFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Selenium");
+            var seleniumFolder = Path.Combine(Path.GetDirectoryName(typeof(SeleniumGridService).Assembly.Location), "Selenium");
             var jar = Directory.GetFiles(seleniumFolder, "selenium-server-standalone*.jar").First();
             var java = Path.Combine(seleniumFolder, "jre", "bin", PlatformHelper.RunningPlatform() == Platform.Windows ? "java.exe" : "java");
             if (!File.Exists(java))
