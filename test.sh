@@ -3,11 +3,14 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 dotnet build RalmeNex.sln -nodeReuse:false
-xvfb-run -a -s "-screen 0 1920x1200x24" dotnet test 002_RalmeNexUnitTests/RalmeNex.Unit.Tests.csproj --no-build --logger "console;verbosity=normal" 2>&1 | tee /tmp/ralmenex-test.log
-python3 - /tmp/ralmenex-test.log <<'PY'
+log=$(mktemp)
+for project in 002_RalmeNexUnitTests/RalmeNex.Unit.Tests.csproj 003_RalmeNexVirtualBoxUnitTests/RalmeNex.VirtualBox.Unit.Tests.csproj; do
+  xvfb-run -a -s "-screen 0 1920x1200x24" dotnet test "$project" --no-build --logger "console;verbosity=normal" 2>&1 | tee -a "$log"
+done
+python3 - "$log" <<'PY'
 import re, sys
 text = open(sys.argv[1]).read()
-p = sum(int(x) for x in re.findall(r'Passed:\s+(\d+)', text))
-f = sum(int(x) for x in re.findall(r'Failed:\s+(\d+)', text))
+p = sum(int(x) for x in re.findall(r'^\s+Passed:\s+(\d+)', text, re.M))
+f = sum(int(x) for x in re.findall(r'^\s+Failed:\s+(\d+)', text, re.M))
 print(f'tests: {p} passed, {f} failed')
 PY

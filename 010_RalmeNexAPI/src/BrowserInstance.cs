@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -37,6 +38,7 @@ namespace RalmeNex.API
         bool useVMProxy;
         bool isRunning;
         bool closed;
+        Process nodeProcess;
         readonly object closeLock = new object();
 
         public event EventHandler<ProgressChangedEventArgs> OnProgressChanged;
@@ -63,12 +65,14 @@ namespace RalmeNex.API
 
         /// <summary>
         /// True while the launched browser still has a window; a browser closed by the user
-        /// counts as not running.
+        /// counts as not running. A Selenium node runs as long as its process.
         /// </summary>
         public bool IsRunning
         {
             get
             {
+                if (isRunning && nodeProcess != null)
+                    return !nodeProcess.HasExited;
                 if (!isRunning || WebDriver == null)
                     return false;
                 try
@@ -330,7 +334,16 @@ namespace RalmeNex.API
                 RaiseStatus(BrowserStatus.Launching);
 
                 if (selenium)
-                    throw new NotImplementedException("see issue: Selenium grid: the missing grid service, the Selenium screen, `-selenium`, and the GridManager agent");
+                {
+                    // A VM browser joins the grid through the nodes BrowserManager started in the VM.
+                    if (!Browser.runsInVM || Browser.CanRunLocalVersion())
+                        StartSeleniumNode();
+                    isRunning = true;
+                    LaunchFinished = DateTime.Now;
+                    if (!closed)
+                        RaiseStatus(BrowserStatus.Running);
+                    return;
+                }
 
                 if (Browser.WebDriver == "SafariDriver" && PlatformHelper.RunningPlatform() != Platform.Mac)
                 {
@@ -399,6 +412,149 @@ namespace RalmeNex.API
                 log?.Debug("Launch of " + Browser.browser + " failed", e);
                 RaiseStatus(BrowserStatus.Error, error, e.Message);
                 throw;
+            }
+        }
+
+        #endregion
+
+        #region Selenium node
+
+        /// <summary>
+        /// The Selenium server the build copies into the Selenium folder beside the program.
+        /// </summary>
+        public const string SeleniumServerJar = "selenium-server-standalone-3.141.59.jar";
+
+        public static string SeleniumFolder
+        {
+            get { return Path.Combine(Path.GetDirectoryName(typeof(BrowserInstance).Assembly.Location), "Selenium"); }
+        }
+
+        /// <summary>
+        /// The Java runtime in the Selenium folder when there is one, else the one on the path.
+        /// </summary>
+        public static string JavaExecutable
+        {
+            get
+            {
+                string java = Path.Combine(SeleniumFolder, "jre", "bin", PlatformHelper.RunningPlatform() == Platform.Windows ? "java.exe" : "java");
+                return File.Exists(java) ? java : "java";
+            }
+        }
+
+        /// <summary>
+        /// Runs a Selenium server node that offers this browser to the hub at HubUrl
+        /// ("host:port") under the catalogue's browser name and version; returns once the hub has
+        /// registered it.
+        /// </summary>
+        void StartSeleniumNode()
+        {
+            string browserName = Browser.canIUseBrowser;
+            string driverProperty = null;
+            string binaryCapability = null;
+            switch (Browser.canIUseBrowser)
+            {
+                case "chrome":
+                    driverProperty = "webdriver.chrome.driver";
+                    binaryCapability = "chrome_binary";
+                    break;
+                case "firefox":
+                    driverProperty = "webdriver.gecko.driver";
+                    binaryCapability = "firefox_binary";
+                    break;
+                case "edge":
+                    browserName = "MicrosoftEdge";
+                    driverProperty = "webdriver.edge.driver";
+                    break;
+                case "ie":
+                    browserName = "internet explorer";
+                    driverProperty = "webdriver.ie.driver";
+                    break;
+            }
+
+            string driver = GetDriverExecutablePath(Browser, BrowserBasePath);
+            string executable = GetBrowserExecutablePath(Browser, BrowserBasePath);
+            // Chromium does not start as root with its sandbox on, and a node hands the browser
+            // no arguments of its own, so the node starts it through a wrapper that adds the flag.
+            if (browserName == "chrome" && Environment.UserName == "root" && PlatformHelper.RunningPlatform() == Platform.Linux && !string.IsNullOrEmpty(executable))
+            {
+                string wrapper = Path.Combine(Path.GetTempPath(), "chromium-no-sandbox-" + Browser.browser);
+                File.WriteAllText(wrapper, "#!/bin/sh\nexec \"" + executable + "\" --no-sandbox \"$@\"\n");
+                chmod(wrapper, Convert.ToInt32("755", 8));
+                executable = wrapper;
+            }
+
+            string capabilities = "browserName=" + browserName + ",version=" + Browser.canIUseVersion;
+            if (binaryCapability != null && !string.IsNullOrEmpty(executable))
+                capabilities += "," + binaryCapability + "=" + executable;
+
+            // A node of a hub on this machine is reached on the same loopback name.
+            string hubHost = HubUrl.Substring(0, HubUrl.LastIndexOf(':'));
+            string arguments = (driverProperty != null && !string.IsNullOrEmpty(driver) ? "-D" + driverProperty + "=\"" + driver + "\" " : "")
+                + "-jar \"" + Path.Combine(SeleniumFolder, SeleniumServerJar) + "\" -role node -hub http://" + HubUrl + "/grid/register -port " + GetFreePort()
+                + (hubHost == "localhost" || hubHost.StartsWith("127.") ? " -host " + hubHost : "")
+                + " -browser \"" + capabilities + "\"";
+
+            var registered = new ManualResetEvent(false);
+            var process = new Process()
+            {
+                StartInfo = { FileName = JavaExecutable, Arguments = arguments, UseShellExecute = false, CreateNoWindow = true, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = SeleniumFolder }
+            };
+            DataReceivedEventHandler output = (sender, e) =>
+            {
+                if (e.Data == null)
+                    return;
+                log?.Debug(Browser.browser + " node: " + e.Data);
+                if (e.Data.Contains("The node is registered to the hub"))
+                    registered.Set();
+            };
+            process.OutputDataReceived += output;
+            process.ErrorDataReceived += output;
+
+            log?.Info("Starting Selenium node: " + process.StartInfo.FileName + " " + arguments);
+            lock (closeLock)
+            {
+                if (closed)
+                    throw new OperationCanceledException("Launch of " + Browser.browser + " canceled");
+                process.Start();
+                nodeProcess = process;
+            }
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+
+            // The node repeats its registration until the hub answers.
+            for (int i = 0; !registered.WaitOne(500); i++)
+            {
+                if (closed)
+                    throw new OperationCanceledException("Launch of " + Browser.browser + " canceled");
+                if (process.HasExited)
+                    throw new RalmeNex.API.Exceptions.RalmeNexAPIException("The Selenium node for " + Browser.browser + " ended with exit code " + process.ExitCode);
+                if (i == 240)
+                    throw new TimeoutException("The hub at " + HubUrl + " did not register the node for " + Browser.browser);
+            }
+        }
+
+        static int GetFreePort()
+        {
+            var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        void StopSeleniumNode()
+        {
+            try
+            {
+                if (!nodeProcess.HasExited)
+                {
+                    nodeProcess.Kill();
+                    nodeProcess.WaitForExit(5000);
+                }
+            }
+            catch (InvalidOperationException e)
+            {
+                log?.Debug("Stopping the Selenium node of " + Browser?.browser + " failed", e);
             }
         }
 
@@ -587,6 +743,8 @@ return JSON.stringify({ nodes_table: nodes, dynamic_content_table: dynamic });";
             isRunning = false;
             if (WebDriver != null)
                 QuitDriver();
+            if (nodeProcess != null)
+                StopSeleniumNode();
             RaiseStatus(BrowserStatus.Closed);
         }
 

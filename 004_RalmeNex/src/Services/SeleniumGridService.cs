@@ -79,7 +79,8 @@ namespace RalmeNex.Services
                     GridAvailable();
 
                 foreach (var browser in settings.Browsers ?? Enumerable.Empty<string>())
-                    browserManager.OpenSeleniumBrowser(GetType().Name, browser, ProxyHelper.GetCurrentProxyConfiguration(), hubHost, hubPort, remoteControlUrl);
+                    if (gridRunning)
+                        browserManager.OpenSeleniumBrowser(GetType().Name, browser, ProxyHelper.GetCurrentProxyConfiguration(), hubHost, hubPort, remoteControlUrl);
             }
             catch (Exception ex)
             {
@@ -91,11 +92,9 @@ namespace RalmeNex.Services
 
         private void StartHub(SeleniumSettings settings, string host, int port)
         {
-            var seleniumFolder = Path.Combine(Path.GetDirectoryName(typeof(SeleniumGridService).Assembly.Location), "Selenium");
-            var jar = Directory.GetFiles(seleniumFolder, "selenium-server-standalone*.jar").First();
-            var java = Path.Combine(seleniumFolder, "jre", "bin", PlatformHelper.RunningPlatform() == Platform.Windows ? "java.exe" : "java");
-            if (!File.Exists(java))
-                java = "java";
+            var seleniumFolder = BrowserInstance.SeleniumFolder;
+            var jar = Path.Combine(seleniumFolder, BrowserInstance.SeleniumServerJar);
+            var java = BrowserInstance.JavaExecutable;
 
             var arguments = "-jar \"" + jar + "\" -role hub -host " + host + " -port " + port
                 + " -browserTimeout " + settings.BrowserTimeoutValue + " -timeout " + settings.SessionTimeoutValue
