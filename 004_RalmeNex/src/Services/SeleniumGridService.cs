@@ -5,8 +5,6 @@ using RalmeNex.Helpers;
 using RalmeNex.MessageBus;
 using RalmeNex.MessageBus.Messages;
 using RalmeNex.Resources;
-using RalmeNex.Shared.Enums;
-using RalmeNex.Shared.Helper;
 using RalmeNex.Shared.Models;
 using log4net;
 using System;
