@@ -542,14 +542,44 @@ namespace RalmeNex.API
             return port;
         }
 
+        /// <summary>
+        /// Ends the node together with the drivers and browsers of sessions still open on it,
+        /// which would outlive it otherwise (found through /proc where there is one).
+        /// </summary>
         void StopSeleniumNode()
         {
             try
             {
                 if (!nodeProcess.HasExited)
                 {
+                    var parents = new System.Collections.Generic.Dictionary<int, int>();
+                    foreach (string folder in Directory.Exists("/proc") ? Directory.GetDirectories("/proc") : new string[0])
+                    {
+                        int id;
+                        if (!int.TryParse(Path.GetFileName(folder), out id))
+                            continue;
+                        try
+                        {
+                            string stat = File.ReadAllText(Path.Combine(folder, "stat"));
+                            parents[id] = int.Parse(stat.Substring(stat.LastIndexOf(')') + 2).Split(' ')[1]);
+                        }
+                        catch (IOException) { }
+                    }
+                    var tree = new System.Collections.Generic.List<int> { nodeProcess.Id };
+                    for (int i = 0; i < tree.Count; i++)
+                        tree.AddRange(parents.Where(o => o.Value == tree[i]).Select(o => o.Key));
+
                     nodeProcess.Kill();
                     nodeProcess.WaitForExit(5000);
+                    foreach (int id in tree.Skip(1))
+                    {
+                        try
+                        {
+                            Process.GetProcessById(id).Kill();
+                        }
+                        catch (ArgumentException) { }
+                        catch (InvalidOperationException) { }
+                    }
                 }
             }
             catch (InvalidOperationException e)

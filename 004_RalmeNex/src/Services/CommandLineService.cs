@@ -184,8 +184,7 @@ namespace RalmeNex.Services
 
                 else if (args[i].StartsWith("-saveto:", StringComparison.OrdinalIgnoreCase))
                 {
-                    // The result path is lower-cased before the prefix is stripped.
-                    resultPath= args[i].ToLower().Replace("-saveto:", "");
+                    resultPath= args[i].Substring("-saveto:".Length);
                 }
 
                 else if (args[i].StartsWith("-record", StringComparison.OrdinalIgnoreCase))
@@ -358,12 +357,12 @@ namespace RalmeNex.Services
 
                 else if (args[i].StartsWith("-saveto:", StringComparison.OrdinalIgnoreCase))
                 {
-                    screenshot.SavePath = args[i].ToLower().Replace("-saveto:", "");
+                    screenshot.SavePath = args[i].Substring("-saveto:".Length);
                 }
 
                 else if (args[i].StartsWith("-savetofile:", StringComparison.OrdinalIgnoreCase))
                 {
-                    screenshot.SaveToFile = args[i].ToLower().Replace("-savetofile:", "");
+                    screenshot.SaveToFile = args[i].Substring("-savetofile:".Length);
                 }
 
                 else if (args[i].Equals("-snip", StringComparison.OrdinalIgnoreCase))
@@ -476,7 +475,7 @@ namespace RalmeNex.Services
 
                 else if (args[i].StartsWith("-saveto:", StringComparison.OrdinalIgnoreCase))
                 {
-                    responsiveTestModel.SavePath = args[i].ToLower().Replace("-saveto:", "");
+                    responsiveTestModel.SavePath = args[i].Substring("-saveto:".Length);
                 }
             }
 
@@ -571,7 +570,7 @@ namespace RalmeNex.Services
 
                 else if (args[i].StartsWith("-savetofile:", StringComparison.OrdinalIgnoreCase))
                 {
-                    saveToFile = args[i].ToLower().Replace("-savetofile:", "");
+                    saveToFile = args[i].Substring("-savetofile:".Length);
                 }
             }
 

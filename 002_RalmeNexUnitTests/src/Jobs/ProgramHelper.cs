@@ -1,0 +1,120 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace RalmeNex.Unit.Tests.Jobs
+{
+    /// <summary>
+    /// Starts the program from its output folder as a user does (RalmeNex.exe, or the job host when
+    /// the test sends a licensed edition itself) and drives it through its remote-control API.
+    /// </summary>
+    public class ProgramHelper : IDisposable
+    {
+        public static readonly string ProgramFolder = Path.GetDirectoryName(typeof(ProgramHelper).Assembly.Location);
+
+        public Process Process { get; private set; }
+        /// <summary>
+        /// The user's data folder of this run (XDG_DATA_HOME: LocalApplicationData under Mono).
+        /// </summary>
+        public string DataHome { get; private set; }
+        public int Port { get; private set; }
+        public string Output { get { lock (output) return output.ToString(); } }
+        private readonly System.Text.StringBuilder output = new System.Text.StringBuilder();
+
+        /// <summary>
+        /// Starts the program with the arguments; with an edition the job host sends it as
+        /// ProgramVersionChanged before the command line is handled. "-remote -port:N" is added
+        /// when remote is true, and Start waits until the API answers. Each run gets a new data
+        /// folder unless dataHome names one (e.g. to restart with the settings of a run before).
+        /// </summary>
+        public static ProgramHelper Start(string arguments, string edition = null, bool remote = true, string dataHome = null)
+        {
+            var helper = new ProgramHelper();
+            helper.DataHome = dataHome ?? Path.Combine(Path.GetTempPath(), "ralmenex-job-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(helper.DataHome);
+            helper.Port = FreePort();
+            var info = new ProcessStartInfo("mono", (edition == null ? "RalmeNex.exe" : "RalmeNex.JobHost.exe") + (remote ? " -remote -port:" + helper.Port : "") + " " + arguments)
+            {
+                WorkingDirectory = ProgramFolder,
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            };
+            info.EnvironmentVariables["XDG_DATA_HOME"] = helper.DataHome;
+            if (edition != null)
+                info.EnvironmentVariables["RALMENEX_TEST_EDITION"] = edition;
+            helper.Process = Process.Start(info);
+            helper.Process.OutputDataReceived += (s, e) => { lock (helper.output) helper.output.AppendLine(e.Data); };
+            helper.Process.ErrorDataReceived += (s, e) => { lock (helper.output) helper.output.AppendLine(e.Data); };
+            helper.Process.BeginOutputReadLine();
+            helper.Process.BeginErrorReadLine();
+            if (remote && !helper.WaitFor(() => helper.Get("Browser") != null, 60))
+                throw new Exception("The remote control did not answer:\n" + helper.Output);
+            return helper;
+        }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// GETs a remote-control route; returns the body on 200, null on any other answer.
+        /// </summary>
+        public string Get(string route, int timeoutSeconds = 30)
+        {
+            try
+            {
+                var request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + Port + "/" + route);
+                request.Timeout = timeoutSeconds * 1000;
+                using (var response = (HttpWebResponse)request.GetResponse())
+                using (var reader = new StreamReader(response.GetResponseStream()))
+                    return reader.ReadToEnd();
+            }
+            catch (WebException)
+            {
+                return null;
+            }
+        }
+
+        public bool WaitFor(Func<bool> condition, int timeoutSeconds)
+        {
+            var end = DateTime.Now.AddSeconds(timeoutSeconds);
+            while (DateTime.Now < end)
+            {
+                if (Process.HasExited)
+                    return condition();
+                if (condition())
+                    return true;
+                Thread.Sleep(250);
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Waits until /AssertProperty/{path}/{expected} answers 200.
+        /// </summary>
+        public bool WaitForProperty(string path, string expected, int timeoutSeconds = 30)
+        {
+            return WaitFor(() => Get("AssertProperty/" + path + "/" + Uri.EscapeDataString(expected), 10) != null, timeoutSeconds);
+        }
+
+        public void Dispose()
+        {
+            if (!Process.HasExited)
+            {
+                Get("Close", 5);
+                if (!Process.WaitForExit(20000))
+                    Process.Kill();
+            }
+            Process.WaitForExit();
+        }
+    }
+}
