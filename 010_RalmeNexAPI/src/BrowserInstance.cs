@@ -50,6 +50,7 @@ namespace RalmeNex.API
         public string CallingType { get; set; }
         public int ID { get; set; }
         public string HubUrl { get; set; }
+        public RalmeNex.Shared.Models.SeleniumSettings SeleniumSettings { get; set; }
         public string LoadExtension { get; set; }
         public string VMIP { get; set; }
         public int VMProxyPort { get; set; }
@@ -486,12 +487,15 @@ namespace RalmeNex.API
             string capabilities = "browserName=" + browserName + ",version=" + Browser.canIUseVersion;
             if (binaryCapability != null && !string.IsNullOrEmpty(executable))
                 capabilities += "," + binaryCapability + "=" + executable;
+            if (SeleniumSettings != null && SeleniumSettings.MaxInstances > 0)
+                capabilities += ",maxInstances=" + SeleniumSettings.MaxInstances;
 
             // A node of a hub on this machine is reached on the same loopback name.
             string hubHost = HubUrl.Substring(0, HubUrl.LastIndexOf(':'));
             string arguments = (driverProperty != null && !string.IsNullOrEmpty(driver) ? "-D" + driverProperty + "=\"" + driver + "\" " : "")
                 + "-jar \"" + Path.Combine(SeleniumFolder, SeleniumServerJar) + "\" -role node -hub http://" + HubUrl + "/grid/register -port " + GetFreePort()
                 + (hubHost == "localhost" || hubHost.StartsWith("127.") ? " -host " + hubHost : "")
+                + (SeleniumSettings != null && SeleniumSettings.MaxSessionsValue > 0 ? " -maxSession " + SeleniumSettings.MaxSessionsValue : "")
                 + " -browser \"" + capabilities + "\"";
 
             var registered = new ManualResetEvent(false);

@@ -28,6 +28,10 @@ namespace RalmeNex.API
         const string seleniumVersion = "3.9.0";
         public int VMProxyPort { get; set; }
         public bool UseVMProxy { get; set; }
+        /// <summary>
+        /// Grid settings the nodes of Selenium launches take their session limits from.
+        /// </summary>
+        public RalmeNex.Shared.Models.SeleniumSettings SeleniumSettings { get; set; }
 
         VirtualBoxSDK virtualBox = null;
 		public int LastId = 0;
@@ -289,6 +293,7 @@ namespace RalmeNex.API
             renderer.BrowserBasePath = BrowserBasePath;
             renderer.CallingType = callingType;
             renderer.HubUrl = hubUrl;
+            renderer.SeleniumSettings = SeleniumSettings;
             renderer.LoadExtension = loadExtension;
             renderer.OnProgressChanged += Renderer_OnProgressChanged;
             renderer.OnScreenshotCompleted += renderer_OnScreenshotCompleted;

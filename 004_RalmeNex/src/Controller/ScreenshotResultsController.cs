@@ -402,7 +402,7 @@ namespace RalmeNex.Controller
             layoutData.Add(resultView, e.LayoutData);
 
             // If it is the baseBrowser we are done here
-            if (resultView.BrowserConfig.browser.Equals(baseBrowser))
+            if (resultView.Equals(baseBrowser))
             {
                 resultView.setDifference(-1);
                 MarkResultsViewDone(resultView);
@@ -428,7 +428,7 @@ namespace RalmeNex.Controller
             if (!e.CallingType.Equals(GetType().Name))
                 return;
 
-            IScreenshotResultView resultView = resultsViews.Where(o => o.Key.BrowserID == e.BrowserID).First().Key;
+            IScreenshotResultView resultView = resultsViews.Where(o => o.Key.BrowserID == e.BrowserID).FirstOrDefault().Key;
 
             if (resultView == null)
                 return;

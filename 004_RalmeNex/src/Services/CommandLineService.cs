@@ -428,7 +428,7 @@ namespace RalmeNex.Services
                 }
                 catch (Exception)
                 {
-                    if(!screenshot.Url.StartsWith("http://") || !screenshot.Url.StartsWith("https://"))
+                    if(!screenshot.Url.StartsWith("http://") && !screenshot.Url.StartsWith("https://"))
                     {
                         screenshot.Url = "http://" + screenshot.Url;
 
@@ -503,7 +503,7 @@ namespace RalmeNex.Services
                 }
                 catch (Exception)
                 {
-                    if (!responsiveTestModel.Url.StartsWith("http://") || !responsiveTestModel.Url.StartsWith("https://"))
+                    if (!responsiveTestModel.Url.StartsWith("http://") && !responsiveTestModel.Url.StartsWith("https://"))
                     {
                         responsiveTestModel.Url = "http://" + responsiveTestModel.Url;
 
@@ -612,7 +612,7 @@ namespace RalmeNex.Services
                 }
                 catch (Exception)
                 {
-                    if (!url.StartsWith("http://") || !url.StartsWith("https://"))
+                    if (!url.StartsWith("http://") && !url.StartsWith("https://"))
                     {
                         url = "http://" + url;
 

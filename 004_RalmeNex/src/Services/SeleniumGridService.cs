@@ -76,6 +76,8 @@ namespace RalmeNex.Services
                 if (nodesRequested == 0)
                     GridAvailable();
 
+                browserManager.SeleniumSettings = settings;
+
                 foreach (var browser in settings.Browsers ?? Enumerable.Empty<string>())
                     if (gridRunning)
                         browserManager.OpenSeleniumBrowser(GetType().Name, browser, ProxyHelper.GetCurrentProxyConfiguration(), hubHost, hubPort, remoteControlUrl);
@@ -83,6 +85,9 @@ namespace RalmeNex.Services
             catch (Exception ex)
             {
                 log.Error("Selenium grid could not be started", ex);
+                // A hub that ended because the grid was closed meanwhile is no error.
+                if (!gridRunning)
+                    return;
                 StopGrid();
                 Bus<ErrorMessageRequested>.Instance.SendMessage(this, new ErrorMessageRequested() { ErrorTitle = Texte.Information, ErrorText = ex.Message });
             }
@@ -105,9 +110,14 @@ namespace RalmeNex.Services
             {
                 StartInfo = { FileName = java, Arguments = arguments, UseShellExecute = false, CreateNoWindow = true, WorkingDirectory = seleniumFolder }
             };
-            process.Start();
+            // A close requested meanwhile leaves nothing to start.
             lock (gridLock)
+            {
+                if (!gridRunning)
+                    return;
+                process.Start();
                 hubProcess = process;
+            }
 
             // The hub answers its status page once it accepts nodes.
             var status = "http://" + host + ":" + port + "/wd/hub/status";
@@ -139,7 +149,8 @@ namespace RalmeNex.Services
 
         private void BrowserManager_OnStatusChanged(object sender, StatusChangedEventArgs e)
         {
-            if (!GetType().Name.Equals(e.CallingType))
+            // Nodes that end with a closed grid are not reported.
+            if (!GetType().Name.Equals(e.CallingType) || !gridRunning)
                 return;
 
             switch (e.Status)
@@ -188,13 +199,15 @@ namespace RalmeNex.Services
 
         private void StopGrid()
         {
+            // Cleared first, so the start thread opens no further node.
+            lock (gridLock)
+                gridRunning = false;
             browserManager.CloseMyBrowsers(GetType().Name);
             lock (gridLock)
             {
                 if (hubProcess != null && !hubProcess.HasExited)
                     hubProcess.Kill();
                 hubProcess = null;
-                gridRunning = false;
             }
             log.Info("Selenium grid stopped");
             Bus<SeleniumGridStatusChanged>.Instance.SendMessage(this, new SeleniumGridStatusChanged() { Status = string.Empty, CanClose = false, IsRunning = false });
