@@ -66,6 +66,8 @@ namespace Eto.GtkSharp.Forms
 
         public void Quit()
         {
+            // As on Gtk, quitting closes the open main form first (its Closing may cancel); closing it quits again.
+            if (Widget.MainForm?.Visible == true) { Widget.MainForm.Close(); return; }
             var e = new CancelEventArgs();
             Cb.OnTerminating(Widget, e);
             if (e.Cancel) return;

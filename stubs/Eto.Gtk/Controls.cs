@@ -87,7 +87,7 @@ namespace Eto.GtkSharp.Forms
         public void SetParent(Container oldParent, Container newParent) { }
         public void MapPlatformCommand(string systemCommand, Command command) { }
         public void DoDragDrop(DataObject data, DragEffects allowedEffects, Image image, PointF cursorOffset) { }
-        public Window GetNativeParentWindow() => Widget.ParentWindow;
+        public Window GetNativeParentWindow() => null; // Control.ParentWindow asks here only when no Window is above the control
         public bool CaptureMouse() => false;
         public void ReleaseMouseCapture() { }
         public void AddGesture(Gesture item) { }
@@ -209,7 +209,8 @@ namespace Eto.GtkSharp.Forms
             if (closed) return;
             var e = new CancelEventArgs();
             Callback.OnClosing(Widget, e);
-            if (e.Cancel) return;
+            // A Closing handler may have closed the window itself.
+            if (e.Cancel || closed) return;
             closed = true;
             Put(false, nameof(Visible));
             Callback.OnClosed(Widget, EventArgs.Empty);

@@ -39,7 +39,7 @@ namespace RalmeNex.Controller
         {
             this.view = view;
 
-            this.browserSelectionListController = new BrowserSelectionListController(view.GetBrowserSelectionListView(), true);
+            this.browserSelectionListController = new BrowserSelectionListController(view.GetBrowserSelectionListView(), true, BrowserCapability.Reporting);
             this.explainController = new ExplainController(view.GetExplainView());
 
             this.view.GenerateAnalytics += View_GenerateAnalytics;

@@ -333,13 +333,13 @@ namespace RalmeNex.Controller
 
             view.ClearHTMLProblems();
 
-            // HTMLProblemList only holds the last resource's problems, while the view shows the
-            // problems of every resource.
+            List<Problem> htmlProblems = new List<Problem>();
             foreach (KeyValuePair<Resource, List<Problem>> keyValuePair in e.ProblemList)
             {
                 view.ShowHTMLProblems(keyValuePair.Value, keyValuePair.Key.Content);
-                HTMLProblemList = keyValuePair.Value;
+                htmlProblems.AddRange(keyValuePair.Value);
             }
+            HTMLProblemList = htmlProblems;
         }
     }
 }

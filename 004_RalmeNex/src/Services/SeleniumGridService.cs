@@ -73,7 +73,7 @@ namespace RalmeNex.Services
                     hubPort = hub.IsDefaultPort ? 4444 : hub.Port;
                 }
 
-                if (nodesRequested == 0)
+                if (nodesRequested == 0 && gridRunning)
                     GridAvailable();
 
                 browserManager.SeleniumSettings = settings;

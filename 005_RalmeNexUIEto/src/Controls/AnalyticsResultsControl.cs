@@ -332,17 +332,17 @@ namespace RalmeNex.UI.Eto.Controls
                             // example, a problem on line 3 gives start 1, and one on line 20 gives
                             // start 15.
                             var start = problem.Line - 5 > 0 ? problem.Line - 5 : 1;
-                            // The window end is exclusive in the loop below and is capped at the
-                            // index of the last split entry. For example, with 100 split entries
-                            // and a problem on line 20, end is 25 and lines 15 to 24 are written.
-                            // With a problem on line 98, end is 99.
-                            var end = problem.Line + 5 < content.Count - 1 ? problem.Line + 5 : content.Count - 1;
+                            // The window end is inclusive in the loop below and is capped at the
+                            // last line. For example, with 100 split entries and a problem on line
+                            // 20, end is 25 and lines 15 to 25 are written. With a problem on line
+                            // 98, end is 100.
+                            var end = problem.Line + 5 < content.Count ? problem.Line + 5 : content.Count;
                             // The first-line and highlight options make the highlighter number the
                             // excerpt from the real source line and mark the problem line.
                             html.Append("<pre class=\"brush: html;first-line:" + start + ";highlight:[" + problem.Line +
                                         "]\">");
 
-                            for (int i = start; i < end; i++)
+                            for (int i = start; i <= end; i++)
                             {
                                 if (problem.Line == i)
                                 {
@@ -419,10 +419,10 @@ namespace RalmeNex.UI.Eto.Controls
                         {
                             browserListProblemCount++;
                             var start = problem.Line - 5 > 0 ? problem.Line - 5 : 1;
-                            var end = problem.Line + 5 < content.Count - 1 ? problem.Line + 5 : content.Count - 1;
+                            var end = problem.Line + 5 < content.Count ? problem.Line + 5 : content.Count;
                             html.Append("<pre class=\"brush: css;first-line:" + start + ";highlight:[" + problem.Line + "]\">");
 
-                            for (int i = start; i < end; i++)
+                            for (int i = start; i <= end; i++)
                             {
                                 if (problem.Line == i)
                                 {
@@ -515,11 +515,11 @@ namespace RalmeNex.UI.Eto.Controls
                             foreach (var problem in problemList.Value)
                             {
                                 var start = problem.Line - 5 > 0 ? problem.Line - 5 : 1;
-                                var end = problem.Line + 5 < content.Count - 1 ? problem.Line + 5 : content.Count - 1;
+                                var end = problem.Line + 5 < content.Count ? problem.Line + 5 : content.Count;
                                 html.Append("<pre class=\"brush: css;first-line:" + start + ";highlight:[" + problem.Line +
                                             "]\">");
 
-                                for (int i = start; i < end; i++)
+                                for (int i = start; i <= end; i++)
                                 {
                                     if (problem.Line == i)
                                     {
@@ -597,11 +597,11 @@ namespace RalmeNex.UI.Eto.Controls
                         foreach (var problem in problems)
                         {
                             var start = problem.Line - 5 > 0 ? problem.Line - 5 : 1;
-                            var end = problem.Line + 5 < contentList.Count - 1 ? problem.Line + 5 : contentList.Count - 1;
+                            var end = problem.Line + 5 < contentList.Count ? problem.Line + 5 : contentList.Count;
                             html.Append("<pre class=\"brush: html;first-line:" + start + ";highlight:[" + problem.Line +
                                         "]\">");
 
-                            for (int i = start; i < end; i++)
+                            for (int i = start; i <= end; i++)
                             {
                                 if (problem.Line == i)
                                 {
