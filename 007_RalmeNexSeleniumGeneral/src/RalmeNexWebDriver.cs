@@ -614,6 +614,9 @@ namespace RalmeNex.Selenium.General
                     // Point Chrome to default proxy
                     proxySettings.HttpProxy = proxy.GetProxyAsString(false, false);
                     proxySettings.SslProxy = proxy.GetProxyAsString(false, false);
+                    // Chromium sends loopback addresses past any proxy; a proxy on this machine reaches them, so they go through it too.
+                    if (proxy.Address == "localhost" || (System.Net.IPAddress.TryParse(proxy.Address, out System.Net.IPAddress address) && System.Net.IPAddress.IsLoopback(address)))
+                        proxySettings.AddBypassAddress("<-loopback>");
                 }
                 else
                 {

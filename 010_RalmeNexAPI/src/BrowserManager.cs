@@ -58,7 +58,7 @@ namespace RalmeNex.API
         }
 
         /// <summary>
-        /// Mutated from the caller's thread and from background launch threads without locking;
+        /// Added to and removed from under a lock, since launch threads add while callers close;
         /// GetBrowsers returns this live list, not a copy.
         /// </summary>
         IList<BrowserInstance> Renderers = new List<BrowserInstance>();
@@ -79,7 +79,7 @@ namespace RalmeNex.API
 
         public BrowserInstance GetBrowserById(int id)
         {
-            return Renderers.Where(o => o != null && o.ID == id).FirstOrDefault();
+            lock (Renderers) return Renderers.Where(o => o != null && o.ID == id).FirstOrDefault();
         }
 
         public int OpenBrowser(string callingType, string browser, ProxyConfiguration proxy, string startUrl, 
@@ -214,7 +214,7 @@ namespace RalmeNex.API
             renderer.OnProgressChanged += Renderer_OnProgressChanged;
             renderer.OnStatusChanged += Renderer_OnStatusChanged;
             renderer.ID = browserID;
-            Renderers.Add(renderer);
+            lock (Renderers) Renderers.Add(renderer);
 
             new System.Threading.Thread(() => renderer.DownloadBrowser(proxy, false)) { IsBackground = true }.Start();
 
@@ -298,7 +298,7 @@ namespace RalmeNex.API
             renderer.OnProgressChanged += Renderer_OnProgressChanged;
             renderer.OnScreenshotCompleted += renderer_OnScreenshotCompleted;
             renderer.OnStatusChanged += Renderer_OnStatusChanged;
-            Renderers.Add(renderer);
+            lock (Renderers) Renderers.Add(renderer);
 
             if (config.runsInVM)
             {
@@ -539,7 +539,7 @@ namespace RalmeNex.API
                 }
                 // The remove is attempted even when no instance was found; removing null from the
                 // list is harmless.
-                Renderers.Remove(renderer);
+                lock (Renderers) Renderers.Remove(renderer);
             }
             catch (BrowserNotFoundException) { }
             if (!keepVMOpen)
@@ -585,7 +585,7 @@ namespace RalmeNex.API
 				if (item != null)
                 {
 					item.Close();
-					Renderers.Remove(item);
+					lock (Renderers) Renderers.Remove(item);
                 }
             }
 
@@ -670,7 +670,7 @@ namespace RalmeNex.API
 
         private BrowserInstance GetRendererById(int id)
         {
-            return Renderers.Where(o => o != null && o.ID.Equals(id)).FirstOrDefault();
+            lock (Renderers) return Renderers.Where(o => o != null && o.ID.Equals(id)).FirstOrDefault();
         }
     }
 }

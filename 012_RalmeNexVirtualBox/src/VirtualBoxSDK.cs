@@ -164,7 +164,9 @@ namespace RalmeNex.VirtualBox
             log.Debug("VirtualBoxSDK: Logoff");
             try
             {
-                if (service != null)
+                // When the finalizer calls this at process exit, web requests can no longer complete
+                // (Mono has stopped the thread pool), so only the web service is ended.
+                if (service != null && !Environment.HasShutdownStarted)
                     service.IWebsessionManager_logoff(virtualBox);
             }
             catch (Exception)

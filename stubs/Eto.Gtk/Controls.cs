@@ -41,7 +41,8 @@ namespace Eto.GtkSharp.Forms
         public int Height { get => Size.Height; set => Size = new Size(size.Width, value); }
         public Color BackgroundColor { get => Get<Color>(); set => Put(value); }
         public bool Enabled { get => Get(true); set { if (Change(value, true)) ControlCallback.OnEnabledChanged(Widget, EventArgs.Empty); } }
-        public virtual bool Visible { get => Get(true); set { if (Change(value, true) && value && Widget.Loaded) ControlCallback.OnShown(Widget, EventArgs.Empty); } }
+        // Visible as the user sees it (Eto: "visible to the user"): it, and each container up to a shown window, is visible.
+        public virtual bool Visible { get => Get(true) && (Widget is Window || Widget.Parent?.Visible == true); set { if (Change(value, true) && value && Widget.Loaded) ControlCallback.OnShown(Widget, EventArgs.Empty); } }
         public virtual Point Location { get => Get<Point>(); set => Put(value); }
         public string ToolTip { get => Get<string>(); set => Put(value); }
         public Cursor Cursor { get => Get<Cursor>(); set => Put(value); }

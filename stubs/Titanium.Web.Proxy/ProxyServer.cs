@@ -1,5 +1,5 @@
 // Stand-in for Titanium.Web.Proxy's ProxyServer and end points (not served on NuGet): an HTTP proxy that
-// forwards plain HTTP requests and tunnels CONNECT requests to the target, or through an upstream proxy when
+// forwards plain HTTP requests (adding the Via header a proxy sends, RFC 9110 7.6.3) and tunnels CONNECT requests to the target, or through an upstream proxy when
 // one is set. HTTPS is tunnelled as is, not decrypted.
 using System;
 using System.Collections.Generic;
@@ -184,6 +184,7 @@ namespace Titanium.Web.Proxy
                             && !name.Equals("Keep-Alive", StringComparison.OrdinalIgnoreCase) && !name.Equals("Proxy-Authorization", StringComparison.OrdinalIgnoreCase))
                             request.Append(head[i]).Append("\r\n");
                     }
+                    request.Append("Via: ").Append(version.Substring(version.IndexOf('/') + 1)).Append(" Titanium.Web.Proxy\r\n");
                     request.Append("Connection: close\r\n");
                     if (upstream != null)
                         request.Append(ProxyAuthorization(upstream));

@@ -16,6 +16,12 @@ namespace RalmeNex.Unit.Tests.Jobs
         private readonly Dictionary<string, string> pages;
         public readonly List<string> Requests = new List<string>();
         public string Url { get; private set; }
+        /// <summary>
+        /// Binary files by path (e.g. browser packages), each sent on a thread of its own. One named
+        /// in SlowFiles is sent 16 KB every 100 ms: a download still running when the test acts.
+        /// </summary>
+        public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();
+        public readonly HashSet<string> SlowFiles = new HashSet<string>();
 
         public LocalSite(Dictionary<string, string> pages)
         {
@@ -37,6 +43,13 @@ namespace RalmeNex.Unit.Tests.Jobs
                 string path = context.Request.Url.AbsolutePath;
                 lock (Requests)
                     Requests.Add(path + " " + context.Request.UserAgent + (context.Request.Headers["Via"] != null || context.Request.RawUrl.StartsWith("http") ? " (proxy)" : ""));
+                byte[] file;
+                if (Files.TryGetValue(path, out file))
+                {
+                    bool slow = SlowFiles.Contains(path);
+                    new Thread(() => SendFile(context, file, slow)) { IsBackground = true }.Start();
+                    continue;
+                }
                 string content;
                 context.Response.StatusCode = pages.TryGetValue(path, out content) ? 200 : 404;
                 context.Response.ContentType = path.EndsWith(".css") ? "text/css" : path.EndsWith(".js") ? "application/javascript" : "text/html";
@@ -44,6 +57,23 @@ namespace RalmeNex.Unit.Tests.Jobs
                 try { context.Response.OutputStream.Write(body, 0, body.Length); context.Response.Close(); }
                 catch (Exception) { }
             }
+        }
+
+        private static void SendFile(HttpListenerContext context, byte[] file, bool slow)
+        {
+            try
+            {
+                context.Response.ContentLength64 = file.Length;
+                context.Response.KeepAlive = false;
+                for (int i = 0; i < file.Length; i += 16384)
+                {
+                    context.Response.OutputStream.Write(file, i, Math.Min(16384, file.Length - i));
+                    if (slow)
+                        Thread.Sleep(100);
+                }
+                context.Response.Close();
+            }
+            catch (Exception) { context.Response.Abort(); }
         }
 
         public int RequestCount(string path)

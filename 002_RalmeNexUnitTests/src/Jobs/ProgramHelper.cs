@@ -29,16 +29,18 @@ namespace RalmeNex.Unit.Tests.Jobs
         /// ProgramVersionChanged before the command line is handled. "-remote -port:N" is added
         /// when remote is true, and Start waits until the API answers. Each run gets a new data
         /// folder unless dataHome names one (e.g. to restart with the settings of a run before).
+        /// It runs in the program folder unless workingDirectory names another (the folder the
+        /// program reads its data files such as devices_new.json from).
         /// </summary>
-        public static ProgramHelper Start(string arguments, string edition = null, bool remote = true, string dataHome = null)
+        public static ProgramHelper Start(string arguments, string edition = null, bool remote = true, string dataHome = null, string workingDirectory = null)
         {
             var helper = new ProgramHelper();
             helper.DataHome = dataHome ?? Path.Combine(Path.GetTempPath(), "ralmenex-job-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(helper.DataHome);
             helper.Port = FreePort();
-            var info = new ProcessStartInfo("mono", (edition == null ? "RalmeNex.exe" : "RalmeNex.JobHost.exe") + (remote ? " -remote -port:" + helper.Port : "") + " " + arguments)
+            var info = new ProcessStartInfo("mono", "\"" + Path.Combine(ProgramFolder, edition == null ? "RalmeNex.exe" : "RalmeNex.JobHost.exe") + "\"" + (remote ? " -remote -port:" + helper.Port : "") + " " + arguments)
             {
-                WorkingDirectory = ProgramFolder,
+                WorkingDirectory = workingDirectory ?? ProgramFolder,
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true
@@ -52,7 +54,11 @@ namespace RalmeNex.Unit.Tests.Jobs
             helper.Process.BeginOutputReadLine();
             helper.Process.BeginErrorReadLine();
             if (remote && !helper.WaitFor(() => helper.Get("Browser") != null, 60))
+            {
+                if (!helper.Process.HasExited)
+                    helper.Process.Kill();
                 throw new Exception("The remote control did not answer:\n" + helper.Output);
+            }
             return helper;
         }
 
@@ -81,6 +87,24 @@ namespace RalmeNex.Unit.Tests.Jobs
             catch (WebException)
             {
                 return null;
+            }
+        }
+
+        /// <summary>
+        /// GETs a remote-control route and returns the HTTP status it answers with (0 when none comes).
+        /// </summary>
+        public int Status(string route, int timeoutSeconds = 30)
+        {
+            var request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + Port + "/" + route);
+            request.Timeout = timeoutSeconds * 1000;
+            try
+            {
+                using (var response = (HttpWebResponse)request.GetResponse())
+                    return (int)response.StatusCode;
+            }
+            catch (WebException e)
+            {
+                return e.Response is HttpWebResponse response ? (int)response.StatusCode : 0;
             }
         }
 

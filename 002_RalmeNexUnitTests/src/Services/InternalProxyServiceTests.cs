@@ -26,6 +26,7 @@ namespace RalmeNex.Unit.Tests.Services
             // OnProxyStarted is subscribed after construction; a start event raised before this
             // line would be missed and leave Setup waiting.
             service.OnProxyStarted += Service_OnProxyStarted;
+            service.Start();
 
             // No timeout: if the proxy never starts, Setup hangs.
             oSignalEvent.WaitOne();
@@ -36,6 +37,12 @@ namespace RalmeNex.Unit.Tests.Services
         private void Service_OnProxyStarted(object sender, EventArgs e)
         {
             oSignalEvent.Set();
+        }
+
+        [Test]
+        public void Start_ListensOnVMProxyPort()
+        {
+            Assert.DoesNotThrow(() => new System.Net.Sockets.TcpClient("127.0.0.1", InternalProxyService.VMProxyPort).Close());
         }
 
         [TearDown]

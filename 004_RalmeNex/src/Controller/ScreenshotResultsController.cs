@@ -391,7 +391,6 @@ namespace RalmeNex.Controller
 
         private void BrowserManager_OnLayoutData(object sender, LayoutEventDataArgs e)
         {
-            Console.WriteLine("DBG layout " + e.BrowserID);
             // The browser manager raises events for all of its callers. Only events for browsers
             // this controller opened, which are tagged with its type name, are handled.
             if (!e.CallingType.Equals(GetType().Name))
@@ -440,7 +439,6 @@ namespace RalmeNex.Controller
 
         private void BrowserManager_OnStatusChanged(object sender, StatusChangedEventArgs e)
         {
-            Console.WriteLine("DBG status " + e.CallingType + " " + e.BrowserID + " " + e.Status + " " + e.Error + " " + e.ErrorMessage);
             if (!e.CallingType.Equals(GetType().Name))
                 return;
 
@@ -549,7 +547,6 @@ namespace RalmeNex.Controller
 
         private void BrowserManager_OnScreenshotCompleted(object sender, ScreenshotCompletedEventArgs e)
         {
-            Console.WriteLine("DBG shot " + e.BrowserID + " " + (e.Screenshot == null ? -1 : e.Screenshot.Length));
             if (!e.CallingType.Equals(GetType().Name))
                 return;
 

@@ -92,13 +92,14 @@ namespace RalmeNex.Controller
 
         void View_CancelDownload(object sender, EventArgs e)
         {
-            // Moving the index to the end of the list makes any later DownloadNextBrowser call
+            // Moving the index to the end of the list makes the DownloadNextBrowser call below
             // take the finishing branch, which re-enables the UI, instead of starting another
             // download.
             this.currentDownloadBrowser = this.browsersToDownload.Count();
             // The id returned by the last DownloadBrowser call tells the manager which running
             // download to close.
             this.browserManager.CloseBrowser(this.currentDownloadBrowserID, false);
+            this.DownloadNextBrowser();
         }
 
         void BrowserManager_OnProgressChanged(object sender, RalmeNex.API.Events.ProgressChangedEventArgs e)
@@ -109,7 +110,7 @@ namespace RalmeNex.Controller
             if (!e.CallingType.Equals(this.GetType().Name))
                 return;
             
-            if ((DateTime.Now - this.lastUpdate).Seconds >= 1)
+            if ((DateTime.Now - this.lastUpdate).TotalSeconds >= 1)
             {
                 // The timestamp is reset only when the view is updated, so progress events in
                 // between are dropped rather than queued.
@@ -319,7 +320,7 @@ namespace RalmeNex.Controller
 
             if (sdk.IsVMAvailable("RalmeNexVM"))
             {
-                sdk.DeleteVM("RalmeNex");
+                sdk.DeleteVM("RalmeNexVM");
             }
 
             sdk.Logoff();
@@ -435,6 +436,8 @@ namespace RalmeNex.Controller
             view.AutomatedUpdates = e.Message.AutomaticUpdated;
             view.BrowserPath = e.Message.BrowserPath;
             view.UseVMProxy = e.Message.UseVMProxy;
+            browserManager.BrowserBasePath = e.Message.BrowserPath;
+            browserManager.UseVMProxy = e.Message.UseVMProxy;
         }
 
         void View_NewLicence(object sender, EventArgs e)

@@ -33,7 +33,7 @@ namespace RalmeNex.Controller
         private BrowserSelectionListController browserSelectionListController;
         private BrowserManager manager = BrowserManager.GetBrowserManager();
 
-        private Dictionary<string, Dictionary<TestCase, string>> errorMap;
+        private Dictionary<string, Dictionary<TestCase, string>> errorMap = new Dictionary<string, Dictionary<TestCase, string>>();
 
         private TestSuite suite;
         private TestCase test;
@@ -106,8 +106,7 @@ namespace RalmeNex.Controller
 
         void View_TestCaseSelected(object sender, TestCaseEventArgs e)
         {
-            // The error map is only created when a run starts. Selecting a test case before any
-            // run would dereference null.
+            // Each run starts a new error map; before the first run it is empty.
             if (errorMap.ContainsKey(e.Browser))
             {
                 if (errorMap[e.Browser].ContainsKey(e.TestCase))
@@ -511,7 +510,7 @@ namespace RalmeNex.Controller
                         break;
                     case "MouseDown":
                         IWebElement elementMouseDown = driver.FindElement(step.ActionData.Element.Document.WindowId, step.ActionData.Element.Document.Index, step.ActionData.Element.Selector.SelectorType, step.ActionData.Element.Selector.SelectorText);
-                        driver.MouseUp(elementMouseDown);
+                        driver.MouseDown(elementMouseDown);
                         break;
                     case "focus":
                         break;

@@ -30,7 +30,7 @@ namespace RalmeNex.Helpers
                 {
                     try
                     {
-                        History = SerializerHelper.Deserialize<History>(System.Text.Encoding.UTF8.GetBytes(System.IO.File.ReadAllText(path)));
+                        History = SerializerHelper.Deserialize<History>(System.IO.File.ReadAllBytes(path));
 
                         // A file that deserializes to nothing or to no item list is treated as
                         // missing and reset.
@@ -69,7 +69,7 @@ namespace RalmeNex.Helpers
             var bytes = SerializerHelper.Serialize(history);
             try
             {
-                System.IO.File.WriteAllText(path, System.Text.Encoding.UTF8.GetString(bytes));
+                System.IO.File.WriteAllBytes(path, bytes);
             }
             catch (System.IO.IOException)
             {
@@ -99,7 +99,7 @@ namespace RalmeNex.Helpers
                 {
                     // The whole history is rewritten on each new address; write failures are
                     // ignored.
-                    System.IO.File.WriteAllText(path, System.Text.Encoding.UTF8.GetString(bytes));
+                    System.IO.File.WriteAllBytes(path, bytes);
                 }
                 catch (UnauthorizedAccessException)
                 { }

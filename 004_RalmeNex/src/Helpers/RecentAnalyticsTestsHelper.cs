@@ -37,7 +37,7 @@ namespace RalmeNex.Helpers
         /// </summary>
         public static void AddAnalyticsTest(AnalyticsTestModel model) 
         {
-            if (recentAnalyticsTests == null) recentAnalyticsTests = new List<AnalyticsTestModel>();
+            LoadFromDisk();
 
 
             // Same length and full intersection means the same browser set, e.g. {A,B} matches

@@ -68,9 +68,7 @@ namespace RalmeNex.Helpers
                     {
                         try
                         {
-                            // The serialized bytes are stored as UTF-8 text, so reading decodes
-                            // the text back to bytes before deserializing.
-                            recentCompareTests = SerializerHelper.Deserialize<IList<CompareTestModel>>(Encoding.UTF8.GetBytes(File.ReadAllText(Path)));
+                            recentCompareTests = SerializerHelper.Deserialize<IList<CompareTestModel>>(File.ReadAllBytes(Path));
                         }
                         catch (Exception)
                         {
@@ -102,7 +100,7 @@ namespace RalmeNex.Helpers
             {
                 // IO failures are swallowed, so a failed save leaves memory and disk out of step
                 // with no notice.
-                File.WriteAllText(Path, Encoding.UTF8.GetString(bytes));
+                File.WriteAllBytes(Path, bytes);
             }
             catch (IOException)
             {

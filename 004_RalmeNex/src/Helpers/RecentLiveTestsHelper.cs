@@ -66,9 +66,7 @@ namespace RalmeNex.Helpers
                     {
                         try
                         {
-                            // The file holds the serialized bytes as UTF-8 text, so it is encoded
-                            // back to bytes first.
-                            recentLiveTests = SerializerHelper.Deserialize<IList<LiveTestModel>>(Encoding.UTF8.GetBytes(File.ReadAllText(Path)));
+                            recentLiveTests = SerializerHelper.Deserialize<IList<LiveTestModel>>(File.ReadAllBytes(Path));
                         }
                         catch (Exception)
                         {
@@ -101,7 +99,7 @@ namespace RalmeNex.Helpers
             {
                 // A failed write is ignored, so the list can live only in memory until the next
                 // save.
-                File.WriteAllText(Path, Encoding.UTF8.GetString(bytes));
+                File.WriteAllBytes(Path, bytes);
             }
             catch (IOException)
             {

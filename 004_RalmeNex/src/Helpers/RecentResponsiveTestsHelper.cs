@@ -32,7 +32,7 @@ namespace RalmeNex.Helpers
         {
             if (model.FromCommandLine) return;
 
-            if (recentResponsiveTests == null) recentResponsiveTests = new List<ResponsiveTestModel>();
+            LoadFromDisk();
 
             // A duplicate needs the same URL and the same browsers in the same order.
             foreach (var test in recentResponsiveTests)
@@ -40,10 +40,8 @@ namespace RalmeNex.Helpers
                 if (!test.Url.Equals(model.Url))
                     continue;
 
-                // A same URL entry with a different browser count ends the search, so later
-                // entries are not compared and the model is added.
                 if (test.Browsers.Count() != model.Browsers.Count())
-                    break;
+                    continue;
 
                 var diff = false;
 

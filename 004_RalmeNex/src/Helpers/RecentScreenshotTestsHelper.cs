@@ -27,7 +27,7 @@ namespace RalmeNex.Helpers
 
         public static void AddScreenshotTest(ScreenshotTestModel model) 
         {
-            if (recentScreenshotTests == null) recentScreenshotTests = new List<ScreenshotTestModel>();
+            LoadFromDisk();
 
             // A duplicate also needs the same full page setting, delay and size; browser order is
             // ignored.

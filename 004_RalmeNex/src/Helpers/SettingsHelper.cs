@@ -410,11 +410,7 @@ namespace RalmeNex.Helpers
             byte[] data = SerializerHelper.Serialize(newSettings);
             try
             {
-                // The serialized bytes are turned into a UTF-8 string before writing. Byte
-                // sequences that are not valid UTF-8 are replaced during that conversion, so the
-                // file may not match data byte for byte. A later load that fails to parse it is
-                // handled by the corrupt-file branches.
-                File.WriteAllText(path, (string) System.Text.Encoding.UTF8.GetString(data));
+                File.WriteAllBytes(path, data);
             }
             catch (IOException)
             {

@@ -72,9 +72,7 @@ namespace RalmeNex.Helpers
                     {
                         try
                         {
-                            // Bytes are stored as UTF-8 text, so the text is re-encoded before
-                            // deserializing.
-                            speedDials = SerializerHelper.Deserialize<IDictionary<string, int>>(Encoding.UTF8.GetBytes(File.ReadAllText(Path)));
+                            speedDials = SerializerHelper.Deserialize<IDictionary<string, int>>(File.ReadAllBytes(Path));
                         }
                         catch (Exception)
                         {
@@ -105,7 +103,7 @@ namespace RalmeNex.Helpers
             try
             {
                 // Write failures are ignored, so counts since the last save can be lost on exit.
-                File.WriteAllText(Path, Encoding.UTF8.GetString(bytes));
+                File.WriteAllBytes(Path, bytes);
             }
             catch (IOException)
             {

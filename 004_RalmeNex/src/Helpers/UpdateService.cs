@@ -70,8 +70,8 @@ namespace RalmeNex.Helpers
         private void checkForUpdateWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // On an unlisted platform DoWork sets no result, so this is null and a null message is
-            // sent.
-            var results = (UpdateCheckResultsAvailable)e.Result;
+            // sent. An answer that could not be read counts as no update available.
+            var results = e.Error == null ? (UpdateCheckResultsAvailable)e.Result : new UpdateCheckResultsAvailable();
             Bus<UpdateCheckResultsAvailable>.Instance.SendMessage(this, results);
         }
 
@@ -113,7 +113,7 @@ namespace RalmeNex.Helpers
                 }
 
                 // The file is expected as "version|download address"; a missing second part or bad
-                // version text throws here, outside the try.
+                // version text throws here, outside the try, and the check ends without an update.
                 var versionInfo = newVersionText.Split('|');
                 var currentVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
                 var newVersion = new Version(versionInfo[0]);

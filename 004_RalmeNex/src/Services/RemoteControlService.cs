@@ -127,6 +127,8 @@ namespace RalmeNex.Services
                 SemaphoreSlim signal = new SemaphoreSlim(0, 1);
                 var handler = new EventHandler<BusEventArgs<RemoteControlPropertyResult>>((object o, BusEventArgs<RemoteControlPropertyResult> e) =>
                 {
+                    // Several controllers may share the view: the first answer counts.
+                    if (signal.CurrentCount > 0) return;
                     bool expectedBool;
                     int expectedInt;
 
@@ -161,7 +163,9 @@ namespace RalmeNex.Services
 
                 Bus<RemoteControlPropertyRequested>.Instance.SendMessage(this, new RemoteControlPropertyRequested() { View = parameters.view, SubView = parameters.subview, Control = parameters.control, Property = parameters.property });
 
-                await signal.WaitAsync();
+                // No controller answers for an unknown view: that is a wrong expectation too.
+                if (!await signal.WaitAsync(TimeSpan.FromSeconds(5)))
+                    result = (HttpStatusCode)HttpStatusCode.NotFound;
                 Bus<RemoteControlPropertyResult>.Instance.MessageRecieved -= handler;
 
                 return result;
@@ -176,6 +180,8 @@ namespace RalmeNex.Services
                 SemaphoreSlim signal = new SemaphoreSlim(0, 1);
                 var handler = new EventHandler<BusEventArgs<RemoteControlPropertyResult>>((object o, BusEventArgs<RemoteControlPropertyResult> e) =>
                 {
+                    // Several controllers may share the view: the first answer counts.
+                    if (signal.CurrentCount > 0) return;
                     bool expectedBool;
                     int expectedInt;
 
@@ -210,7 +216,9 @@ namespace RalmeNex.Services
 
                 Bus<RemoteControlPropertyRequested>.Instance.SendMessage(this, new RemoteControlPropertyRequested() { View = parameters.view, Property = parameters.property });
 
-                await signal.WaitAsync();
+                // No controller answers for an unknown view: that is a wrong expectation too.
+                if (!await signal.WaitAsync(TimeSpan.FromSeconds(5)))
+                    result = (HttpStatusCode)HttpStatusCode.NotFound;
                 Bus<RemoteControlPropertyResult>.Instance.MessageRecieved -= handler;
 
                 return result;
@@ -224,6 +232,8 @@ namespace RalmeNex.Services
                 SemaphoreSlim signal = new SemaphoreSlim(0, 1);
                 var handler = new EventHandler<BusEventArgs<RemoteControlPropertyResult>>((object o, BusEventArgs<RemoteControlPropertyResult> e) =>
                 {
+                    // Several controllers may share the view: the first answer counts.
+                    if (signal.CurrentCount > 0) return;
                     bool expectedBool;
                     int expectedInt;
 
@@ -258,7 +268,9 @@ namespace RalmeNex.Services
 
                 Bus<RemoteControlPropertyRequested>.Instance.SendMessage(this, new RemoteControlPropertyRequested() { View = parameters.view, Control = parameters.control, Property = parameters.property });
 
-                await signal.WaitAsync();
+                // No controller answers for an unknown view: that is a wrong expectation too.
+                if (!await signal.WaitAsync(TimeSpan.FromSeconds(5)))
+                    result = (HttpStatusCode)HttpStatusCode.NotFound;
                 Bus<RemoteControlPropertyResult>.Instance.MessageRecieved -= handler;
 
                 return result;

@@ -32,13 +32,18 @@ namespace RalmeNex.Services
 
 		private void ScreenRecordingStopRequested(object sender, BusEventArgs<ScreenRecordingStopRequested> e)
 		{
-			var worker = new BackgroundWorker();
-			worker.DoWork += StopWorker_DoWork;
-			worker.RunWorkerAsync();
+			// The thread stops the recording running now; a start right after it sets up its own. It is
+			// a foreground thread, so a program that closes right after waits until the file is written.
+			var worker = new Thread(StopWorker_DoWork);
+			worker.Start(Tuple.Create(fFMpegConverter, process));
+			fFMpegConverter = null;
+			process = null;
 		}
 
-		private void StopWorker_DoWork(object sender, DoWorkEventArgs e)
+		private void StopWorker_DoWork(object argument)
 		{
+			var fFMpegConverter = ((Tuple<FFMpegConverter, Process>)argument).Item1;
+			var process = ((Tuple<FFMpegConverter, Process>)argument).Item2;
 			if (fFMpegConverter != null)
 			{
 				// Stop returning false leads to Abort, so the converter never stays running after
@@ -62,17 +67,14 @@ namespace RalmeNex.Services
 				process.Close();
 				process.Dispose();
 			}
-			// Cleared even when no process existed, so the next start request sees both fields
-			// empty.
-			process = null;
 		}
 
 		private void ScreenRecordingStartRequested(object sender, BusEventArgs<ScreenRecordingStartRequested> e)
 		{
 			if (fFMpegConverter != null || process != null)
 			{
-				// Stopping runs on a BackgroundWorker, so the previous recording may still be
-				// shutting down while the new one starts below and assigns the fields.
+				// Stopping runs on its own thread, so the previous recording may still be
+				// shutting down while the new one starts below.
 				ScreenRecordingStopRequested(this, null);
 			}
 
@@ -127,9 +129,10 @@ namespace RalmeNex.Services
 						// An absolute path is used here, while the Mac branch relies on ffmpeg
 						// being found on the PATH.
 						process.StartInfo.FileName = "/usr/bin/ffmpeg";
-						process.StartInfo.Arguments = "-video_size " +
-													  e.Message.Width + "x" + e.Message.Height +
-													  " -framerate 25 -f x11grab -i :0.0+0,0 \"" + e.Message.Filename + "\"";
+						// Without a size ffmpeg grabs the whole screen of the display the program runs on.
+						process.StartInfo.Arguments = (e.Message.Width > 0 && e.Message.Height > 0 ? "-video_size " +
+													  e.Message.Width + "x" + e.Message.Height + " " : "") +
+													  "-y -framerate 25 -f x11grab -i " + Environment.GetEnvironmentVariable("DISPLAY") + "+0,0 \"" + e.Message.Filename + "\"";
 						process.StartInfo.RedirectStandardInput = true;
 						process.StartInfo.UseShellExecute = false;
 						process.Start();

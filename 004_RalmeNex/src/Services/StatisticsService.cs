@@ -51,11 +51,16 @@ namespace RalmeNex.Services
                 Bus<RequestTestRun>.Instance.MessageRecieved += TestRunRequested;
 
                 Bus<RequestProgramClose>.Instance.MessageRecieved += ProgramCloseRequested;
+                Bus<SettingsAvailable>.Instance.MessageRecieved += SettingsAvailable;
 
                 statistics.Start(PlatformHelper.RunningPlatform().ToString());
 
             }
         }
+        private void SettingsAvailable(object sender, BusEventArgs<SettingsAvailable> e) {
+            statistics.ToggleAutoSync(!e.Message.DisableCommunication);
+        }
+
         private void ProgramCloseRequested(object sender, BusEventArgs<RequestProgramClose> e) {
             statistics.Stop(ProxyHelper.GetProxy());
         }

@@ -19,11 +19,8 @@ namespace RalmeNex.Services
 
         private void SaveTestCaseRequested(object sender, BusEventArgs<SaveTestCaseRequested> e) {
             try {
-                var containerPath = Path.GetDirectoryName(e.Message.Path);
-
-                if (Directory.Exists(containerPath)) {
-                    Directory.Delete(containerPath, true);
-                }
+                // Path is the folder that holds the case files (the Scripts folder); the other cases in it stay.
+                var containerPath = e.Message.Path;
 
                 Directory.CreateDirectory(containerPath);
 

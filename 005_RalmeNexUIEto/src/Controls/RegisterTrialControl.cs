@@ -65,7 +65,7 @@ namespace RalmeNex.UI.Eto.Controls
 
         void TxtTrialKey_KeyUp(object sender, KeyEventArgs e)
         {
-            if (e.KeyChar == (int)'G') {
+            if (e.Key == Keys.Enter) {
                 BtnStart_Click(this, EventArgs.Empty);
             }
         }

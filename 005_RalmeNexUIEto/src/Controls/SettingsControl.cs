@@ -548,6 +548,7 @@ namespace RalmeNex.UI.Eto.Controls
                 listResolutions.Items.RemoveAt(index);
                 listResolutions.Items.Insert(index - 1, temp);
                 listResolutions.SelectedIndex = index - 1;
+                ResolutionsChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 
@@ -561,6 +562,7 @@ namespace RalmeNex.UI.Eto.Controls
                 listResolutions.Items.RemoveAt(index);
                 listResolutions.Items.Insert(index + 1, featureItem);
                 listResolutions.SelectedIndex = index + 1;
+                ResolutionsChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 

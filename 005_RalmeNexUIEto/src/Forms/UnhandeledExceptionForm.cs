@@ -60,9 +60,13 @@ namespace RalmeNex.UI.Eto.Forms
             base.Visible = false;
         }
 
+        /// <summary>
+        /// Shown on the UI thread, also for an exception raised on a worker thread, which waits
+        /// until the dialog is closed.
+        /// </summary>
         public void ShowAsDialog()
         {
-            ShowModal();
+            Application.Instance.Invoke(() => ShowModal());
         }
 
         private void btnDont_Click(object sender, EventArgs e)

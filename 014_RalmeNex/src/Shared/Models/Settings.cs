@@ -31,6 +31,7 @@ namespace RalmeNex.Shared.Models
         [XmlElement(Order = 8)]
         public List<string> resolutions = new List<string>();
         [XmlElement(Order = 9)]
+        [System.ComponentModel.DefaultValue(true)]
         public bool automaticUpdateCheck = true;            // Check for update at start of the tool, if true
         [XmlElement(Order = 10)]
         public int windowPosition_Left = 0;

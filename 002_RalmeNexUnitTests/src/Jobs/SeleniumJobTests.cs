@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using NUnit.Framework;
+using OpenQA.Selenium.Chrome;
+using OpenQA.Selenium.Remote;
+using RalmeNex.Resources;
+
+namespace RalmeNex.Unit.Tests.Jobs
+{
+    /// <summary>
+    /// The Selenium grid of the Selenium screen (hub on the fixed port 4444, so these tests run one
+    /// after another), its start checks, and the GridManager agent.
+    /// </summary>
+    [TestFixture, NonParallelizable]
+    public class SeleniumJobTests
+    {
+        [Test]
+        public void GridFromScreenServesRemoteSessionAndStopEndsIt()
+        {
+            // Another run may still hold the hub port.
+            Assert.IsTrue(Until(() => !Accepts(4444), 300), "port 4444 stays in use");
+            using (var site = new LocalSite(new Dictionary<string, string> { { "/grid.html", "<html><head><title>Grid page</title></head></html>" } }))
+            using (var program = ProgramHelper.Start("", "ServerAdmin"))
+            {
+                program.Get("Click/INavigationView/Selenium");
+                Assert.IsTrue(program.WaitForProperty("ISeleniumView/Visible", "true"));
+                program.Get("Select/Selenium/IBrowserSelectionView/BrowserBox/CHROME81");
+                program.Get("Click/ISeleniumView/RequestStart");
+                Assert.IsTrue(program.WaitForProperty("ISeleniumView/StatusLabel/Text", Texte.Running_Browsers, 180), program.Output);
+
+                var driver = new RemoteWebDriver(new Uri("http://localhost:4444/wd/hub"), new ChromeOptions());
+                driver.Navigate().GoToUrl(site.Url + "grid.html");
+                Assert.AreEqual("Grid page", driver.Title);
+                Assert.AreEqual(1, site.RequestCount("/grid.html"));
+
+                // Stop while the session is still open: hub, node, driver and browser all end.
+                var started = Descendants(program.Process.Id).Where(o => new[] { "java", "chromedriver", "chromium" }.Contains(Name(o))).ToList();
+                Assert.AreEqual(2, started.Count(o => Name(o) == "java"), "hub and node");
+                Assert.IsTrue(started.Any(o => Name(o) == "chromedriver"));
+                program.Get("Click/ISeleniumView/RequestStop");
+                Assert.IsTrue(program.WaitForProperty("ISeleniumView/RequestStart/Visible", "true"));
+                Assert.IsTrue(Until(() => !Accepts(4444) && !started.Any(Alive), 30), "left running: " + string.Join(", ", started.Where(Alive).Select(Name)));
+            }
+        }
+
+        [Test]
+        public void StartWithoutBrowserOrHubAddressIsRefused()
+        {
+            using (var program = ProgramHelper.Start("-selenium", "ServerAdmin"))
+            {
+                // No browser saved: -selenium shows the screen and the message.
+                Assert.IsTrue(program.WaitForProperty("ISeleniumView/Visible", "true"));
+                Assert.IsTrue(Until(() => Log(program).Contains(Texte.Select_At_Least_One_Browser), 30), Log(program));
+
+                program.Get("Select/Selenium/IBrowserSelectionView/BrowserBox/CHROME81");
+                program.Get("Click/ISeleniumView/Node");
+                program.Get("Click/ISeleniumView/RequestStart");
+                Assert.IsTrue(Until(() => Log(program).Contains(Texte.No_Hub_Specified), 30), Log(program));
+                Assert.IsNotNull(program.Get("AssertProperty/ISeleniumView/RequestStart/Visible/true"));
+                Assert.IsFalse(Descendants(program.Process.Id).Any(o => Name(o) == "java"));
+            }
+        }
+
+        [Test]
+        public void GridManagerAnswersAndReportsTheMissingJavaOfTheGuest()
+        {
+            var output = new StringBuilder();
+            var info = new ProcessStartInfo("mono", "RalmeNex.GridManager.exe") { WorkingDirectory = ProgramHelper.ProgramFolder, UseShellExecute = false, RedirectStandardOutput = true };
+            using (var process = Process.Start(info))
+            {
+                process.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+                process.BeginOutputReadLine();
+                try
+                {
+                    string body = null;
+                    Assert.IsTrue(Until(() => Request("/", out body) == 200, 60));
+                    Assert.AreEqual(500, Request("/Hub/Start/3.141.59", out body));
+                    StringAssert.Contains("Win32Exception", body);
+                    lock (output)
+                        StringAssert.Contains(@"c:\Program Files\Java\jre1.8.0_191\bin\java.exe -jar E:\Selenium\selenium-server-standalone-3.141.59.jar -role hub", output.ToString());
+                }
+                finally
+                {
+                    process.Kill();
+                    process.WaitForExit();
+                }
+            }
+        }
+
+        private static int Request(string path, out string body)
+        {
+            body = null;
+            try
+            {
+                var request = (HttpWebRequest)WebRequest.Create("http://localhost:23987" + path);
+                request.Timeout = 10000;
+                using (var response = (HttpWebResponse)request.GetResponse())
+                    return (int)response.StatusCode;
+            }
+            catch (WebException e)
+            {
+                var response = e.Response as HttpWebResponse;
+                if (response == null)
+                    return 0;
+                using (var reader = new StreamReader(response.GetResponseStream()))
+                    body = reader.ReadToEnd();
+                return (int)response.StatusCode;
+            }
+        }
+
+        private static bool Until(Func<bool> condition, int timeoutSeconds)
+        {
+            var end = DateTime.Now.AddSeconds(timeoutSeconds);
+            while (!condition())
+            {
+                if (DateTime.Now > end)
+                    return false;
+                Thread.Sleep(500);
+            }
+            return true;
+        }
+
+        private static bool Accepts(int port)
+        {
+            try
+            {
+                using (new TcpClient("localhost", port))
+                    return true;
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }
+
+        private static string Log(ProgramHelper program)
+        {
+            string path = Path.Combine(program.DataHome, "RalmeNex", "Logfiles", "RalmeNex.log");
+            try
+            {
+                using (var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                    return reader.ReadToEnd();
+            }
+            catch (IOException)
+            {
+                return string.Empty;
+            }
+        }
+
+        private static string Stat(int pid)
+        {
+            try { return File.ReadAllText("/proc/" + pid + "/stat"); }
+            catch (IOException) { return null; }
+        }
+
+        private static string Name(int pid)
+        {
+            string stat = Stat(pid);
+            return stat == null ? null : stat.Substring(stat.IndexOf('(') + 1, stat.LastIndexOf(')') - stat.IndexOf('(') - 1);
+        }
+
+        // Ended processes nobody reaps stay as zombies.
+        private static bool Alive(int pid)
+        {
+            string stat = Stat(pid);
+            return stat != null && stat[stat.LastIndexOf(')') + 2] != 'Z';
+        }
+
+        private static List<int> Descendants(int pid)
+        {
+            var parents = new Dictionary<int, int>();
+            foreach (string folder in Directory.GetDirectories("/proc"))
+            {
+                int id;
+                string stat = int.TryParse(Path.GetFileName(folder), out id) ? Stat(id) : null;
+                if (stat != null)
+                    parents[id] = int.Parse(stat.Substring(stat.LastIndexOf(')') + 2).Split(' ')[1]);
+            }
+            var tree = new List<int> { pid };
+            for (int i = 0; i < tree.Count; i++)
+                tree.AddRange(parents.Where(o => o.Value == tree[i]).Select(o => o.Key));
+            tree.RemoveAt(0);
+            return tree;
+        }
+    }
+}
