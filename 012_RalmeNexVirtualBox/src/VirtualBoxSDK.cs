@@ -442,6 +442,7 @@ namespace RalmeNex.VirtualBox
         public void AddHarddiskAndDVD(string machine, string path, string isoFile)
         {
             log.Debug("VirtualBoxSDK: AddHarddiskAndDVD");
+            WaitOnFinishedInitialisation();
             string machine2 = service.IVirtualBox_findMachine(virtualBox, machine);
             service.IMachine_lockMachine(machine2, session, "VM");
 
@@ -462,6 +463,7 @@ namespace RalmeNex.VirtualBox
         public void AddSharedFolderToMachine(string machine, string path, bool removeOld, string name)
         {
             log.Debug("VirtualBoxSDK: AddSharedFolder");
+            WaitOnFinishedInitialisation();
             string machine2 = service.IVirtualBox_findMachine(virtualBox, machine);
             service.IMachine_lockMachine(machine2, session, "VM");
             string machine3 = service.ISession_getMachine(session);
@@ -526,6 +528,7 @@ namespace RalmeNex.VirtualBox
 
         public void RemoveDVD()
         {
+            WaitOnFinishedInitialisation();
             string machine = service.ISession_getMachine(session);
             service.IMachine_unmountMedium(machine, "Windows10", "1");
         }
@@ -615,6 +618,7 @@ namespace RalmeNex.VirtualBox
 
         public string GetHarddiskPath(string name, bool getMainDisk = true)
         {
+            WaitOnFinishedInitialisation();
             string machine = service.IVirtualBox_findMachine(virtualBox, name);
             service.IMachine_lockMachine(machine, session, "VM");
 
@@ -734,7 +738,7 @@ namespace RalmeNex.VirtualBox
             for (int i = 0; i < 10; i++)
             {
                 string reply = service.IMachine_getGuestPropertyValue(machine2, "/VirtualBox/GuestInfo/Net/" + i + "/V4/IP");
-                if (reply.StartsWith("192.168"))
+                if (reply.StartsWith("192.168") || reply.StartsWith("127."))
                     return reply;
             }
             return string.Empty;

@@ -65,13 +65,13 @@ namespace RalmeNex.Unit.Tests.Jobs
                 Assert.IsTrue(program.WaitForProperty("IAnalyticsResultsView/lblCompatibilitySummary/Text", "0"));
                 Assert.IsTrue(program.WaitForProperty("IAnalyticsResultsView/lblHTMLSummary/Text", "1"));
                 Assert.IsTrue(program.WaitForProperty("IAnalyticsResultsView/lblResourcesSummary/Text", "1"));
-                Assert.IsNull(program.Get("AssertProperty/IAnalyticsResultsView/lblLogEntrySummary/Text/0"), "console entries");
+                Assert.AreEqual(404, program.Status("AssertProperty/IAnalyticsResultsView/lblLogEntrySummary/Text/0"), "console entries");
 
                 program.Get("Click/IAnalyticsResultsView/btnNewTest");
                 program.Get("Click/IAnalyticsView/IBrowserSelectionListView/btnClear");
                 RunReport(program, "IE7");
-                Assert.IsNull(program.Get("AssertProperty/IAnalyticsResultsView/lblCompatibilitySummary/Text/0"), "no problems for IE7");
-                Assert.IsNull(program.Get("AssertProperty/IAnalyticsResultsView/lblCompatibilitySummary/Text/%3F"));
+                Assert.AreEqual(404, program.Status("AssertProperty/IAnalyticsResultsView/lblCompatibilitySummary/Text/0"), "no problems for IE7");
+                Assert.AreEqual(404, program.Status("AssertProperty/IAnalyticsResultsView/lblCompatibilitySummary/Text/%3F"));
             }
         }
 
@@ -85,14 +85,14 @@ namespace RalmeNex.Unit.Tests.Jobs
                 program.Get("Type/IAnalyticsView/UrlBox?input=");
                 program.Get("ClearMessageBox");
                 program.Get("Click/IAnalyticsView/StartTest");
-                Assert.IsNotNull(program.Get("AssertMessageBox"), "empty URL");
+                Assert.AreEqual(200, program.Status("AssertMessageBox"), "empty URL");
 
                 program.Get("Type/IAnalyticsView/UrlBox?input=" + Uri.EscapeDataString(site.Url + "index.html"));
                 program.Get("ClearMessageBox");
                 program.Get("Click/IAnalyticsView/StartTest");
-                Assert.IsNotNull(program.Get("AssertMessageBox"), "no browser");
+                Assert.AreEqual(200, program.Status("AssertMessageBox"), "no browser");
 
-                Assert.IsNotNull(program.Get("AssertProperty/IAnalyticsResultsView/Visible/false"));
+                Assert.AreEqual(200, program.Status("AssertProperty/IAnalyticsResultsView/Visible/false"));
                 Assert.AreEqual(0, site.Requests.Count);
             }
         }
@@ -108,7 +108,7 @@ namespace RalmeNex.Unit.Tests.Jobs
                 program.Get("Select/Analytics/IBrowserSelectionView/BrowserBox/" + browser);
                 program.Get("ClearMessageBox");
                 program.Get("Click/IAnalyticsView/StartTest");
-                return program.Get("AssertMessageBox") == null;
+                return program.Status("AssertMessageBox") == 404;
             }, 60), "the report did not start");
             Assert.IsTrue(program.WaitForProperty("IAnalyticsResultsView/btnUpdate/Enabled", "true", 180), program.Output);
         }

@@ -30,9 +30,10 @@ namespace RalmeNex.Unit.Tests.Jobs
         /// when remote is true, and Start waits until the API answers. Each run gets a new data
         /// folder unless dataHome names one (e.g. to restart with the settings of a run before).
         /// It runs in the program folder unless workingDirectory names another (the folder the
-        /// program reads its data files such as devices_new.json from).
+        /// program reads its data files such as devices_new.json from). A home folder, when given,
+        /// is the run's HOME (Mono's Personal folder, where views save their results).
         /// </summary>
-        public static ProgramHelper Start(string arguments, string edition = null, bool remote = true, string dataHome = null, string workingDirectory = null)
+        public static ProgramHelper Start(string arguments, string edition = null, bool remote = true, string dataHome = null, string workingDirectory = null, string home = null)
         {
             var helper = new ProgramHelper();
             helper.DataHome = dataHome ?? Path.Combine(Path.GetTempPath(), "ralmenex-job-" + Guid.NewGuid().ToString("N"));
@@ -46,6 +47,8 @@ namespace RalmeNex.Unit.Tests.Jobs
                 RedirectStandardError = true
             };
             info.EnvironmentVariables["XDG_DATA_HOME"] = helper.DataHome;
+            if (home != null)
+                info.EnvironmentVariables["HOME"] = home;
             if (edition != null)
                 info.EnvironmentVariables["RALMENEX_TEST_EDITION"] = edition;
             helper.Process = Process.Start(info);

@@ -142,9 +142,8 @@ namespace RalmeNex.Controller
             {
                 try
                 {
-                    // The file holds UTF-8 text of the serialized map; a bad file shows an error
-                    // and leaves the current selection as it was.
-                    IDictionary<string, string> lastBrowsers = SerializerHelper.Deserialize<IDictionary<string, string>>(System.Text.Encoding.UTF8.GetBytes(File.ReadAllText(file)));
+                    // A bad file shows an error and leaves the current selection as it was.
+                    IDictionary<string, string> lastBrowsers = SerializerHelper.Deserialize<IDictionary<string, string>>(File.ReadAllBytes(file));
 
                     browsers.Clear();
 
@@ -196,7 +195,7 @@ namespace RalmeNex.Controller
 
             try
             {
-                File.WriteAllText(fileName, System.Text.Encoding.UTF8.GetString(serializedObject));
+                File.WriteAllBytes(fileName, serializedObject);
             }
             catch (Exception)
             {
@@ -211,7 +210,7 @@ namespace RalmeNex.Controller
 
             try
             {
-                IDictionary<string, string> lastBrowsers = SerializerHelper.Deserialize<IDictionary<string, string>>(System.Text.Encoding.UTF8.GetBytes(File.ReadAllText(view.DefaultPath)));
+                IDictionary<string, string> lastBrowsers = SerializerHelper.Deserialize<IDictionary<string, string>>(File.ReadAllBytes(view.DefaultPath));
 
                 browsers.Clear();
 

@@ -110,9 +110,8 @@ namespace RalmeNex.Controller
 
             // Progress events can arrive many times a second; the view is redrawn at most about
             // once per second, while the model fields above are always updated so the next redraw
-            // shows the latest values. Seconds is only the seconds component, so a gap of 1 min
-            // 0.5 s counts as under a second.
-            if ((DateTime.Now - lastUpdate).Seconds < 1)
+            // shows the latest values.
+            if ((DateTime.Now - lastUpdate).TotalSeconds < 1)
                 return;
             else
                 lastUpdate = DateTime.Now;
@@ -365,9 +364,10 @@ namespace RalmeNex.Controller
                     return;
                 }
 
-                // The address comes from the view, not from the message, so it reflects what the
-                // user typed. When validation fails, the unvalidated value is still passed on.
-                string URL = view.URL;
+                // The address comes from the message (the view's text for a test started there,
+                // the -url: value from the command line). When validation fails, the unvalidated
+                // value is still passed on.
+                string URL = e.Message.LiveTestModel.Url;
                 if (URLValidationHelper.ValidateUrl(URL, out URL))
                 {
                     view.URL = URL;

@@ -722,7 +722,6 @@ namespace RalmeNex.Controller
                 view.ToleranceValue = currentScreenshotTest.Tolerance;
 
             view.ResetProgressValue();
-            view.SetProgressMax(currentScreenshotTest.Browsers.Length);
 
             resultsViews = new Dictionary<IScreenshotResultView, ScreenshotState>();
             layoutData = new Dictionary<IScreenshotResultView, LayoutData>();
@@ -740,8 +739,7 @@ namespace RalmeNex.Controller
                 resultView.BrowserName = browserConfig.name;
                 resultView.BrowserIconFilename = browserConfig.GetLogo(false);
                 // A mobile browser gets two views, landscape and portrait, with the same
-                // configuration. The progress maximum counts browsers and not views, so mobile
-                // runs can finish above it.
+                // configuration.
                 resultView.Resolution = browserConfig.isMobileBrowser ? "Landscape" : currentScreenshotTest.Width + "x" + currentScreenshotTest.Height;
                 resultView.BrowserConfig = browserConfig;
                 resultsViews.Add(resultView, ScreenshotState.WAITING);
@@ -757,6 +755,7 @@ namespace RalmeNex.Controller
                 }
             }
 
+            view.SetProgressMax(resultsViews.Count);
             view.AddResultControls(resultsViews.Keys.ToList());
             // The first view becomes the default base browser. This throws when no requested
             // browser had a configuration.

@@ -160,7 +160,7 @@ namespace RalmeNex.Controller
             string sourcePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), PlatformHelper.IsMelraro ? "MelraRo" : "RalmeNex", "browsers");
             string destPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), PlatformHelper.IsMelraro ? "MelraRo" : "RalmeNex", "browsers");
 
-            if (!Directory.Exists(sourcePath))
+            if (!CopyOldBrowsersNecessary())
                 return;
 
             if (!Directory.Exists(destPath))

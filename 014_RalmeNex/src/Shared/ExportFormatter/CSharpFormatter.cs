@@ -188,6 +188,8 @@ using System;
 using OpenQA.Selenium;
 using OpenQA.Selenium.Remote;
 using OpenQA.Selenium.Support.UI;
+using OpenQA.Selenium.Interactions;
+using SeleniumExtras.WaitHelpers;
 using OpenQA.Selenium.Chrome;
 using OpenQA.Selenium.Edge;
 using OpenQA.Selenium.Firefox;
@@ -199,7 +201,7 @@ using System.Collections.ObjectModel;
 
 namespace RalmeNex.Selenium.Test
 {
-    // Add a reference to Selenium.Webdriver and Selenium.Supports to your project (using nuget)
+    // Add a reference to Selenium.Webdriver, Selenium.Supports and DotNetSeleniumExtras.WaitHelpers to your project (using nuget)
     public class Suite
     {
         // Change the hubUri to the Selenium Grid Url show inside RalmeNex's Selenium Tab

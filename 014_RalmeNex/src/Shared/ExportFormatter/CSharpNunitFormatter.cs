@@ -193,6 +193,8 @@ using System;
 using OpenQA.Selenium;
 using OpenQA.Selenium.Remote;
 using OpenQA.Selenium.Support.UI;
+using OpenQA.Selenium.Interactions;
+using SeleniumExtras.WaitHelpers;
 using OpenQA.Selenium.Chrome;
 using OpenQA.Selenium.Edge;
 using OpenQA.Selenium.Firefox;
@@ -206,7 +208,7 @@ using NUnit.Framework;
 
 namespace RalmeNex.Selenium.Test
 {
-    // Add a reference to Selenium.Webdriver, Selenium.Supports and Nunit to your project (using nuget)
+    // Add a reference to Selenium.Webdriver, Selenium.Supports, DotNetSeleniumExtras.WaitHelpers and Nunit to your project (using nuget)
     [TestFixture]
     public class Suite
     {

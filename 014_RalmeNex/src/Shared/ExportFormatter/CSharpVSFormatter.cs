@@ -163,6 +163,8 @@ using System;
 using OpenQA.Selenium;
 using OpenQA.Selenium.Remote;
 using OpenQA.Selenium.Support.UI;
+using OpenQA.Selenium.Interactions;
+using SeleniumExtras.WaitHelpers;
 using OpenQA.Selenium.Chrome;
 using OpenQA.Selenium.Edge;
 using OpenQA.Selenium.Firefox;
@@ -175,7 +177,7 @@ using Microsoft.VisualStudio.TestTools.UnitTesting;
 
 namespace RalmeNex.Selenium.Test
 {
-    // Add a reference to Selenium.Webdriver and Selenium.Supports to your project (using nuget)
+    // Add a reference to Selenium.Webdriver, Selenium.Supports and DotNetSeleniumExtras.WaitHelpers to your project (using nuget)
     [TestClass]
     public class Suite
     {

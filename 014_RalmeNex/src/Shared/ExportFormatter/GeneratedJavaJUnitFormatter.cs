@@ -67,7 +67,7 @@ namespace RalmeNex.Shared.ExportFormatter
             findElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}).sendKeys({char});
 ");
             stepTypes.Add("keyup", @"
-            findElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}).sendKeys({keycode} == 13 ? Keys.ENTER : Keys.BACKSPACE);
+            findElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}).sendKeys({keycode} == 13 ? Keys.ENTER : Keys.BACK_SPACE);
 ");
             stepTypes.Add("input", @"
             findElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}).sendKeys({value});

@@ -67,7 +67,7 @@ namespace RalmeNex.Shared.ExportFormatter
             findElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}).sendKeys({char});
 ");
             stepTypes.Add("keyup", @"
-            findElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}).sendKeys({keycode} == 13 ? Keys.ENTER : Keys.BACKSPACE);
+            findElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}).sendKeys({keycode} == 13 ? Keys.ENTER : Keys.BACK_SPACE);
 ");
             stepTypes.Add("input", @"
             findElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}).sendKeys({value});
@@ -128,7 +128,6 @@ import java.util.Date;
 import java.net.URL;
 import java.util.*;
 import java.util.concurrent.TimeUnit;
-import org.junit.*;
 import org.openqa.selenium.*;
 import org.openqa.selenium.chrome.*;
 import org.openqa.selenium.firefox.*;

@@ -80,7 +80,7 @@ namespace RalmeNex.Shared.ExportFormatter
 ");
             // Only key code 13 becomes Enter; every other recorded code is replayed as Backspace.
             stepTypes.Add("keyup", @"
-            findElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}).sendKeys({keycode} == 13 ? Keys.ENTER : Keys.BACKSPACE);
+            findElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}).sendKeys({keycode} == 13 ? Keys.ENTER : Keys.BACK_SPACE);
 ");
             stepTypes.Add("input", @"
             findElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}).sendKeys({value});

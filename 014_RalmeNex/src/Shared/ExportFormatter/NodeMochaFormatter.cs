@@ -41,7 +41,7 @@ namespace RalmeNex.Shared.ExportFormatter
         }
 
         var screenshot = await driver.takeScreenshot();
-        await fs.writeFile(path.join(screenshotPath, new Date().getTime() + '.png'), screenshot.replace(/^data:image\/png;base64,/, ''), 'base64');
+        await fs.promises.writeFile(path.join(screenshotPath, new Date().getTime() + '.png'), screenshot.replace(/^data:image\/png;base64,/, ''), 'base64');
 ");
             this.stepTypes.Add("mouseout", @"
         await driver.executeScript('window.moveBy(0,0);');
@@ -68,7 +68,7 @@ namespace RalmeNex.Shared.ExportFormatter
 ");
             // Only Enter (keycode 13) is replayed faithfully; every other keyup becomes Backspace.
             this.stepTypes.Add("keyup", @"
-        await (await findElement({windowId}, {frameId}, {selectorType}, {selectorText})).sendKeys({keycode} == 13 ? se.Key.ENTER : se.Key.BACKSPACE);
+        await (await findElement({windowId}, {frameId}, {selectorType}, {selectorText})).sendKeys({keycode} == 13 ? se.Key.ENTER : se.Key.BACK_SPACE);
 ");
             this.stepTypes.Add("input", @"
         await (await findElement({windowId}, {frameId}, {selectorType}, {selectorText})).sendKeys({value});
@@ -143,7 +143,7 @@ async function findElement(windowId, frameId, selectorType, selectorText) {
 
     if (windowId !== currentWindowId) {
         var windows = await driver.getAllWindowHandles();
-        driver.switchTo(windows[windowId -1]);
+        driver.switchTo().window(windows[windowId -1]);
         currentWindowId = windowId;
     }
 
@@ -170,10 +170,10 @@ async function findElement(windowId, frameId, selectorType, selectorText) {
             element = await driver.wait(se.until.elementLocated(se.By.name(selectorText)), 10000);
             break;
         case 'class':
-            element = await driver.wait(se.until.elementLocated(se.By.class(selectorText)), 10000);
+            element = await driver.wait(se.until.elementLocated(se.By.className(selectorText)), 10000);
             break;
         case 'link':
-            element = await driver.wait(se.until.elementLocated(se.By.link(selectorText)), 10000);
+            element = await driver.wait(se.until.elementLocated(se.By.linkText(selectorText)), 10000);
             break;
         case 'tag':
             element = await driver.wait(se.until.elementLocated(se.By.tagName(selectorText)), 10000);

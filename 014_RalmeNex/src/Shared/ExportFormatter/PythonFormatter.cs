@@ -198,7 +198,7 @@ class Suite(unittest.TestCase):
 
     def findElement(self, webDriver, windowId, frameId, selectorType, selectorText):
         if windowId != self.currentWindowId:
-            windows = webDriver.get_window_handles()
+            windows = webDriver.window_handles
             webDriver.switch_to.window(windows[windowId - 1])
             self.currentWindowId = windowId
 

@@ -140,7 +140,7 @@ namespace RalmeNex.Shared.ExportFormatter
             else
                 webDriver.switch_to.default_content
             end
-            assert webDriver.find_elements(:xpath=> ""//*[contains(text(),""{responseText}"")]"").length > 0
+            assert webDriver.find_elements(:xpath=> ""//*[contains(text(),'"" + {responseText} + ""')]"").length > 0
 ");
 
             stepTypes.Add("mb_element_select", @"
@@ -187,7 +187,7 @@ class Suite < Test::Unit::TestCase
 
     def findElement(webDriver, windowId, frameId, selectorType, selectorText)
         if windowId != @@currentWindowId
-            windows = webDriver.get_window_handles
+            windows = webDriver.window_handles
             webDriver.switch_to.window windows[windowId - 1]
             @@currentWindowId = windowId
         end
