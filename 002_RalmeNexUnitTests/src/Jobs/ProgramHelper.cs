@@ -31,7 +31,8 @@ namespace RalmeNex.Unit.Tests.Jobs
         /// folder unless dataHome names one (e.g. to restart with the settings of a run before).
         /// It runs in the program folder unless workingDirectory names another (the folder the
         /// program reads its data files such as devices_new.json from). A home folder, when given,
-        /// is the run's HOME (Mono's Personal folder, where views save their results).
+        /// is the run's HOME (Mono's Personal folder, where views save their results). The VirtualBox
+        /// stand-in of a run keeps its machines in &lt;data folder&gt;/VirtualBox (VBOX_STANDIN_HOME).
         /// </summary>
         public static ProgramHelper Start(string arguments, string edition = null, bool remote = true, string dataHome = null, string workingDirectory = null, string home = null)
         {
@@ -47,6 +48,7 @@ namespace RalmeNex.Unit.Tests.Jobs
                 RedirectStandardError = true
             };
             info.EnvironmentVariables["XDG_DATA_HOME"] = helper.DataHome;
+            info.EnvironmentVariables["VBOX_STANDIN_HOME"] = Path.Combine(helper.DataHome, "VirtualBox");
             if (home != null)
                 info.EnvironmentVariables["HOME"] = home;
             if (edition != null)

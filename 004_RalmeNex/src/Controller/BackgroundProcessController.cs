@@ -10,6 +10,7 @@ namespace RalmeNex.Controller
     public class BackgroundProcessController : BaseController
     {
         private IBackgroundProcessView view;
+        private bool done = true;
 
         public BackgroundProcessController(IBackgroundProcessView view) : base(view)
         {
@@ -30,12 +31,13 @@ namespace RalmeNex.Controller
         private void BackgroundProcessToggle(object sender, BusEventArgs<BackgroundProcessToggle> e)
         {
             // The view is visible only while the process runs in the background.
-            view.SetVisibility(e.Message.IsBackground);
+            view.SetVisibility(e.Message.IsBackground && !done);
         }
 
         private void BackgroundProcessStatus(object sender, BusEventArgs<BackgroundProcessStatus> e)
         {
             view.SetStatus(e.Message.Status, e.Message.Percent);
+            done = e.Message.Done;
             if (e.Message.Done)
             {
                 // Hidden once the task reports it is done, whatever its last toggle state.

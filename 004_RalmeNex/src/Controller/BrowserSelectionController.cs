@@ -59,6 +59,7 @@ namespace RalmeNex.Controller
                 return;
             }
 
+            Helpers.SpeedDialHelper.BrowserSelected(e.Config.browser);
             BrowserSelectionChanged?.Invoke(this, e);
         }
 

@@ -47,37 +47,30 @@ namespace RalmeNex.InstallerHelper
         public void Install() {
 
             log.Debug("Install()");
-            // Each step runs even when an earlier one failed; a failure is logged.
-            RunStep("CreateDirectoryAndSetAccessRights", () => CreateDirectoryAndSetAccessRights(RalmeNexSettingsFolder));
-            RunStep("CreateLicenseFileFolder", CreateLicenseFileFolder);
-            RunStep("SetLicenseKey", SetLicenseKey);
-
-            RunStep("InstallVirtualBox", InstallVirtualBox);
-            RunStep("InstallAppleSupportFiles", InstallAppleSupportFiles);
-            RunStep("AddFirewallExceptions", AddFirewallExceptions);
-
-            RunStep("DisableIEFirstRun", DisableIEFirstRun);
-            RunStep("AddCompareCertificate", AddCompareCertificate);
-        }
-
-        private void RunStep(string name, Action step)
-        {
-            try
+            try  
             {
-                step();
-                log.Debug(name + " done");
+                CreateDirectoryAndSetAccessRights(RalmeNexSettingsFolder);
+                CreateLicenseFileFolder();
+                SetLicenseKey();
+
+                InstallVirtualBox();
+                InstallAppleSupportFiles();
+                AddFirewallExceptions();
+
+                DisableIEFirstRun();
+                AddCompareCertificate();
             }
             catch (Exception ex)
             {
-                log.Debug(name + " failed", ex);
+                log.Debug("Exception", ex);
             }
         }
 
         public void Uninstall()
         {
-            RunStep("DeleteLicenseFile", () => DeleteLicenseFile(RalmeNexSettingsFolder));
-            RunStep("DeleteFileInSettingsPath", () => DeleteFileInSettingsPath(Constant.HistoryFilename));
-            RunStep("RemoveFirewallExceptions", RemoveFirewallExceptions);
+            DeleteLicenseFile(RalmeNexSettingsFolder);
+            DeleteFileInSettingsPath(Constant.HistoryFilename);
+            RemoveFirewallExceptions();
 
             //1. SEND UNREGISTER
             SendUnregisterToServer();
