@@ -71,16 +71,19 @@ namespace RalmeNex.Unit.Tests.Jobs
         [Test]
         public void GridManagerAnswersAndReportsTheMissingJavaOfTheGuest()
         {
+            Assert.IsTrue(Until(() => !Accepts(23987), 300), "port 23987 stays in use");
             var output = new StringBuilder();
-            var info = new ProcessStartInfo("mono", "RalmeNex.GridManager.exe") { WorkingDirectory = ProgramHelper.ProgramFolder, UseShellExecute = false, RedirectStandardOutput = true };
+            var info = new ProcessStartInfo("mono", "RalmeNex.GridManager.exe") { WorkingDirectory = ProgramHelper.ProgramFolder, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
             using (var process = Process.Start(info))
             {
                 process.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+                process.ErrorDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
                 process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
                 try
                 {
                     string body = null;
-                    Assert.IsTrue(Until(() => Request("/", out body) == 200, 60));
+                    Assert.IsTrue(Until(() => Request("/", out body) == 200 || process.HasExited, 60) && !process.HasExited, output.ToString());
                     Assert.AreEqual(500, Request("/Hub/Start/3.141.59", out body));
                     StringAssert.Contains("Win32Exception", body);
                     lock (output)
@@ -88,7 +91,8 @@ namespace RalmeNex.Unit.Tests.Jobs
                 }
                 finally
                 {
-                    process.Kill();
+                    if (!process.HasExited)
+                        process.Kill();
                     process.WaitForExit();
                 }
             }

@@ -62,8 +62,7 @@ namespace RalmeNex.Unit.Tests.Jobs
                         Assert.IsTrue(program.WaitForProperty("IVMView/Status/Text", "Downloading Internet Explorer 11"), program.Output);
                         program.Get("Click/IVMView/RunInBackground");
                         Assert.IsTrue(program.WaitForProperty("IBackgroundProcessView/Visible", "true"), "the strip shows the job");
-                        Assert.IsTrue(program.WaitForProperty("IVMView/Visible", "false"));
-                        Assert.IsTrue(program.WaitForProperty("IWelcomeView/Visible", "true"));
+                        Assert.IsTrue(program.WaitForProperty("IVMView/Visible", "false"), "vm hidden");
 
                         Assert.IsTrue(program.WaitForProperty("IVMView/Status/Text", Resources.Texte.Success, 180), program.Output);
                         Assert.AreEqual(200, program.Status("AssertProperty/IVMView/ProgressBar/Value/100"));

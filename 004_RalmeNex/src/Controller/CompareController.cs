@@ -157,10 +157,8 @@ namespace RalmeNex.Controller
             if (!e.CallingType.Equals(this.GetType().Name))
                 return;
 
-            // This throttles view updates to roughly one per second. TimeSpan.Seconds is only the
-            // seconds component, so a gap of a minute or more with a seconds part of 0 also skips
-            // an update.
-            if ((DateTime.Now - this.lastUpdate).Seconds >= 1)
+            // This throttles view updates to roughly one per second.
+            if ((DateTime.Now - this.lastUpdate).TotalSeconds >= 1)
             {
                 this.lastUpdate = DateTime.Now;
                 this.view.UpdateRunningBrowser(e.BrowserID, e.TotalMB, e.CurrentMB);
