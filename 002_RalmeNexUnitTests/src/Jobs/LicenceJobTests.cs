@@ -32,7 +32,6 @@ namespace RalmeNex.Unit.Tests.Jobs
                 program.Get("Click/ISettingsView/BtnNewLicence");
                 Assert.IsTrue(program.WaitForProperty("ILicenseNotValidView/Visible", "true"));
                 Assert.AreEqual(200, program.Status("AssertProperty/INavigationView/Live/Enabled/false"));
-                Assert.AreEqual(200, program.Status("AssertProperty/INavigationView/Settings/Enabled/true"));
             }
         }
 

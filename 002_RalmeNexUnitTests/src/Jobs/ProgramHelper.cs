@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -133,6 +134,31 @@ namespace RalmeNex.Unit.Tests.Jobs
         public bool WaitForProperty(string path, string expected, int timeoutSeconds = 30)
         {
             return WaitFor(() => Get("AssertProperty/" + path + "/" + Uri.EscapeDataString(expected), 10) != null, timeoutSeconds);
+        }
+
+        /// <summary>
+        /// Ids of the live (not zombie) processes below the program whose name starts with the given text.
+        /// </summary>
+        public System.Collections.Generic.List<int> Descendants(string name)
+        {
+            var parents = new System.Collections.Generic.Dictionary<int, int>();
+            var names = new System.Collections.Generic.Dictionary<int, string>();
+            foreach (var dir in Directory.GetDirectories("/proc"))
+            {
+                int pid;
+                try
+                {
+                    if (!int.TryParse(Path.GetFileName(dir), out pid)) continue;
+                    string[] stat = File.ReadAllText(dir + "/stat").Split(')')[1].Trim().Split(' ');
+                    if (stat[0] == "Z") continue;
+                    parents[pid] = int.Parse(stat[1]);
+                    names[pid] = File.ReadAllText(dir + "/comm").Trim();
+                }
+                catch (IOException) { }
+            }
+            Func<int, bool> below = null;
+            below = pid => parents.ContainsKey(pid) && (parents[pid] == Process.Id || below(parents[pid]));
+            return names.Where(o => o.Value.StartsWith(name) && below(o.Key)).Select(o => o.Key).ToList();
         }
 
         public void Dispose()

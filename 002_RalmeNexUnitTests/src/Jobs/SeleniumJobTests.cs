@@ -86,8 +86,8 @@ namespace RalmeNex.Unit.Tests.Jobs
                     Assert.IsTrue(Until(() => Request("/", out body) == 200 || process.HasExited, 60) && !process.HasExited, output.ToString());
                     Assert.AreEqual(500, Request("/Hub/Start/3.141.59", out body));
                     StringAssert.Contains("Win32Exception", body);
-                    lock (output)
-                        StringAssert.Contains(@"c:\Program Files\Java\jre1.8.0_191\bin\java.exe -jar E:\Selenium\selenium-server-standalone-3.141.59.jar -role hub", output.ToString());
+                    string command = @"c:\Program Files\Java\jre1.8.0_191\bin\java.exe -jar E:\Selenium\selenium-server-standalone-3.141.59.jar -role hub";
+                    Assert.IsTrue(Until(() => { lock (output) return output.ToString().Contains(command); }, 10), output.ToString());
                 }
                 finally
                 {

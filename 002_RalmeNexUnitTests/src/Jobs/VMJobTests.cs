@@ -43,10 +43,13 @@ namespace RalmeNex.Unit.Tests.Jobs
             {
                 using (var site = new LocalSite(new Dictionary<string, string>()))
                 {
+                    // A package of 1.5 MB that does not compress: the first one takes ~10 s to come.
                     var package = new MemoryStream();
+                    var content = new byte[1536 * 1024];
+                    new Random(1).NextBytes(content);
                     using (var zip = new ZipArchive(package, ZipArchiveMode.Create, true))
-                    using (var entry = zip.CreateEntry("IEDriverServer86.exe", CompressionLevel.NoCompression).Open())
-                        entry.Write(new byte[1536 * 1024], 0, 1536 * 1024);
+                    using (var entry = zip.CreateEntry("IEDriverServer86.exe").Open())
+                        entry.Write(content, 0, content.Length);
                     var catalogue = JObject.Parse(File.ReadAllText(Path.Combine(ProgramHelper.ProgramFolder, "devices_new.json")));
                     foreach (var ie in new[] { "IE8", "IE9", "IE10", "IE11" })
                     {
@@ -59,7 +62,8 @@ namespace RalmeNex.Unit.Tests.Jobs
                     using (var program = ProgramHelper.Start("", "Enterprise", dataHome: dataHome, workingDirectory: folder))
                     {
                         Assert.IsTrue(program.WaitForProperty("IVMView/Visible", "true"), program.Output);
-                        Assert.IsTrue(program.WaitForProperty("IVMView/Status/Text", "Downloading Internet Explorer 11"), program.Output);
+                        // The status names the step as the program's BrowserStatus spells it.
+                        Assert.IsTrue(program.WaitForProperty("IVMView/Status/Text", RalmeNex.Enums.BrowserStatus.Downloading + " Internet Explorer 11"), "downloading");
                         program.Get("Click/IVMView/RunInBackground");
                         Assert.IsTrue(program.WaitForProperty("IBackgroundProcessView/Visible", "true"), "the strip shows the job");
                         Assert.IsTrue(program.WaitForProperty("IVMView/Visible", "false"), "vm hidden");

@@ -18,11 +18,12 @@ namespace RalmeNex.Services
         private readonly static log4net.ILog log = log4net.LogManager.GetLogger(typeof(TestRecorderService));
 
         private static bool ignoreNextEvent = false;
+        private static CancellationTokenSource cancellation;
 
         public static void Start(int port) {
             log.Debug("Starting Test Recorder on " + port);
             try {
-                CancellationTokenSource cancellation = new CancellationTokenSource();
+                cancellation = new CancellationTokenSource();
                 var options = new WebSocketListenerOptions();
                 options.PingTimeout = Timeout.InfiniteTimeSpan;
 
@@ -97,6 +98,7 @@ namespace RalmeNex.Services
 
         public static void Stop() {
             if(recorderWebSocketServer != null) {
+                cancellation.Cancel();
                 recorderWebSocketServer.Stop();
                 recorderWebSocketServer = null;
             }
