@@ -20,14 +20,12 @@ using RalmeNex.Views;
 namespace RalmeNex.Unit.Tests.Jobs
 {
     /// <summary>
-    /// Test manager: a suite (.bts + &lt;suite&gt;/&lt;case&gt;.btc) of a local form page (type a name, pick a
-    /// colour, click, check the text the page writes) is run from the command line, exported to
-    /// code, edited and extended by a recording through the browser extension.
+    /// A suite (.bts + &lt;suite&gt;/&lt;case&gt;.btc) of a local form page: run, exported, recorded into, edited.
     /// </summary>
     [TestFixture]
     public class TestManagerJobTests
     {
-        private const string Form = "<html><head><title>Form</title></head><body><input id=\"name\" type=\"text\">" +
+        private const string Form = "<html><body><input id=\"name\">" +
             "<select id=\"color\"><option>red</option><option>green</option><option>blue</option></select>" +
             "<button id=\"go\" onclick=\"document.getElementById('out').textContent='{0} '+document.getElementById('name').value+' in '+document.getElementById('color').value\">Go</button>" +
             "<div id=\"out\"></div></body></html>";
@@ -103,7 +101,6 @@ namespace RalmeNex.Unit.Tests.Jobs
                 {
                     Assert.IsTrue(program.WaitForProperty("ITestSuiteView/Name/Text", "Demo"), program.Output);
 
-                    // A new case recorded through the extension in the recording browser.
                     program.Get("Click/ITestSuiteView/Record");
                     program.Get("Type/ITestRecorderView/TestName?input=Rec");
                     program.Get("Type/ITestRecorderView/Url?input=" + Uri.EscapeDataString(site.Url + "index.html"));
@@ -125,7 +122,7 @@ namespace RalmeNex.Unit.Tests.Jobs
                     program.Get("Click/ITestRecorderView/StopRecording");
                     Assert.IsTrue(program.WaitForProperty("ITestSuiteView/Visible", "true"));
 
-                    // Case1: the first step deleted, then the (new) first step moved down; saving the case saves the suite.
+                    // Case1: first step deleted, the next moved down; saving the case saves the suite.
                     program.Get("Click/ITestSuiteView/ITestCaseEntryView/Edit");
                     Assert.IsTrue(program.WaitForProperty("ITestCaseView/Name/Text", "Case1"));
                     program.Get("Click/ITestCaseView/ITestStepView/DeleteStep");
@@ -148,9 +145,7 @@ namespace RalmeNex.Unit.Tests.Jobs
             }
         }
 
-        /// <summary>
-        /// Writes Demo.bts and Demo/Case1.btc, the steps the recorder sends for the form page.
-        /// </summary>
+        // Demo.bts and Demo/Case1.btc: the steps the recorder sends for the form page.
         private static string WriteSuite(string url)
         {
             string dir = TempFolder();
