@@ -61,7 +61,6 @@ namespace RalmeNex.Unit.Tests.Jobs
 
                     using (var program = ProgramHelper.Start("", "Enterprise", dataHome: dataHome, workingDirectory: folder))
                     {
-                        for (int i = 0; i < 12; i++) { var w = Stopwatch.StartNew(); TestContext.Progress.WriteLine("DBG " + program.Status("AssertProperty/IVMView/Visible/true") + " " + program.Status("AssertProperty/IVMView/Visible/false") + " " + program.Status("AssertProperty/IMainView/Visible/true") + " " + w.ElapsedMilliseconds); System.Threading.Thread.Sleep(500); }
                         Assert.IsTrue(program.WaitForProperty("IVMView/Visible", "true"), program.Output);
                         // The status names the step as the program's BrowserStatus spells it.
                         Assert.IsTrue(program.WaitForProperty("IVMView/Status/Text", RalmeNex.Enums.BrowserStatus.Downloading + " Internet Explorer 11"), "downloading");
