@@ -1,5 +1,5 @@
 // Stand-in for Nancy.Hosting.Self (not served on NuGet): serves the NancyModule subclasses found in the
-// loaded assemblies over System.Net.HttpListener, with a new module instance per request as Nancy does.
+// loaded assemblies that reference Nancy over System.Net.HttpListener, with a new module instance per request as Nancy does.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -38,7 +38,10 @@ namespace Nancy.Hosting.Self
 
         public void Start()
         {
-            var types = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic).SelectMany(LoadableTypes)
+            // As Nancy does, only assemblies that reference Nancy are scanned: scanning all would load further assemblies
+            // (and run their AssemblyLoad handlers) under the runtime's loader lock while other threads run.
+            string nancy = typeof(NancyModule).Assembly.GetName().Name;
+            var types = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic && a.GetReferencedAssemblies().Any(r => r.Name == nancy)).SelectMany(LoadableTypes)
                 .Where(t => t.IsClass && !t.IsAbstract).ToList();
 
             var bootstrapperType = types.FirstOrDefault(t => t.IsSubclassOf(typeof(DefaultNancyBootstrapper))) ?? typeof(DefaultNancyBootstrapper);

@@ -17,8 +17,8 @@ namespace RalmeNex.Unit.Tests.Jobs
     [TestFixture]
     public class LiveTestJobTests
     {
-        // The page reports its window size as a request the site records.
-        private const string Page = "<html><body>live<script>function r(){new Image().src='/size/'+outerWidth+'x'+outerHeight;}r();onresize=r;</script></body></html>";
+        // The page reports its window size every second as a request the site records.
+        private const string Page = "<html><body>live<script>function r(){new Image().src='/size/'+outerWidth+'x'+outerHeight+'?'+Math.random();}r();setInterval(r,1000);</script></body></html>";
 
         private static LocalSite Site()
         {

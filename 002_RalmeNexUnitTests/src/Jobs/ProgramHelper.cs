@@ -169,7 +169,9 @@ namespace RalmeNex.Unit.Tests.Jobs
                 if (!Process.WaitForExit(20000))
                     Process.Kill();
             }
-            Process.WaitForExit();
+            // Bounded: a process the program left behind keeps its output open, and the plain
+            // WaitForExit waits for the end of that output.
+            Process.WaitForExit(20000);
         }
     }
 }

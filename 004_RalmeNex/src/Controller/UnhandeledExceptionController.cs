@@ -44,7 +44,10 @@ namespace RalmeNex.Controller
 
         private void CurrentDomain_AssemblyLoad(object sender, AssemblyLoadEventArgs args)
         {
-            log.Debug("AssemblyLoad: " + args.LoadedAssembly.FullName);
+            // Logged from a pool thread: the runtime raises this event while it holds its loader
+            // lock, and a log call here can wait for a thread that is logging and loading a class.
+            var name = args.LoadedAssembly.FullName;
+            System.Threading.ThreadPool.QueueUserWorkItem(o => log.Debug("AssemblyLoad: " + name));
         }
 
         /// <summary>

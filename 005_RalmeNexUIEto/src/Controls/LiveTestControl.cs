@@ -182,15 +182,16 @@ namespace RalmeNex.UI.Eto.Controls
 
 		public void UpdateRunningLiveTests(IList<LiveTestModel> liveTests, List<string> resolutions)
 		{
+			// A copy taken now, so the caller's list can change while this waits for and runs on the
+			// UI thread.
+			var tests = liveTests.ToList();
 			Application.Instance.AsyncInvoke(() =>
 			{
 				SuspendLayout();
 
-				RunningTestsHeadline.Visible = liveTests.Count != 0;
+				RunningTestsHeadline.Visible = tests.Count != 0;
 
-				// Iterates a copy so the caller's list can change while this runs on the UI
-				// thread.
-				foreach(var liveTest in liveTests.ToList())
+				foreach(var liveTest in tests)
 				{
 					var browserConfiguration = BrowserConfiguration.GetBrowserConfiguration(liveTest.Browser);
 					if(browserConfiguration == null) continue;
@@ -241,7 +242,7 @@ namespace RalmeNex.UI.Eto.Controls
 				{
 					// Each control ID is parsed back to an int, so only numeric IDs should ever be
 					// added to this panel.
-					if(liveTests.Any(o => o.ID == Convert.ToInt32(control.ID)))
+					if(tests.Any(o => o.ID == Convert.ToInt32(control.ID)))
 					{
 						continue;
 					}
