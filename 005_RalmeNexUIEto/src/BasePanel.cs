@@ -1,5 +1,6 @@
 using Eto.Forms;
 using System;
+using System.Linq;
 using System.Reflection;
 using GApplication = Eto.Forms.Application;
 using RalmeNex.Views;
@@ -132,7 +133,9 @@ namespace RalmeNex.UI.Eto
         {
             GApplication.Instance.Invoke(new Action(() => {
                 PropertyInfo info = this.GetType().GetProperty(control);
-                ComboBox cb = (ComboBox)info.GetValue(this);
+                // A panel holding combo boxes (such as a resolution picker) gives the one whose Tag
+                // is the identifier.
+                ComboBox cb = info.GetValue(this) as ComboBox ?? ((Container)info.GetValue(this)).Children.OfType<ComboBox>().First(o => identifier.Equals(o.Tag));
                 // An empty identifier skips the tag check and always selects.
                 if(!string.IsNullOrEmpty(identifier))
                 {

@@ -26,7 +26,7 @@ namespace RalmeNex.Unit.Tests.Jobs
         }
 
         [Test]
-        public void FromTheView_OpensChromiumAtTheResolution_CloseEndsIt()
+        public void FromTheView_OpensChromiumAtTheResolution_ResizesIt_CloseEndsIt()
         {
             using (var site = Site())
             using (var program = ProgramHelper.Start("", "Enterprise"))
@@ -40,6 +40,9 @@ namespace RalmeNex.Unit.Tests.Jobs
                 Assert.IsTrue(program.WaitFor(() => Seen(site, "/live ", "Chrome/") && Seen(site, "/size/1280x1024 ", "Chrome/"), 120), string.Join("\n", site.Requests) + program.Output);
                 Assert.IsTrue(program.WaitForProperty("ILiveTestView/IRunningTestListEntryView/ResolutionSelectionControl/Enabled", "true", 60), "Running");
                 Assert.IsTrue(program.WaitForProperty("ILiveTestView/IRunningTestListEntryView/StatusLabel/Text", "Chrome 81"));
+                // The user picks another resolution in the running entry: the open browser resizes.
+                program.Get("Select/resolution/IRunningTestListEntryView/ResolutionSelectionControl/1024x768");
+                Assert.IsTrue(program.WaitFor(() => Seen(site, "/size/1024x768 ", "Chrome/"), 60), string.Join("\n", site.Requests));
                 Assert.IsTrue(program.WaitForProperty("ILiveTestView/RecentTestsHeadline/Visible", "true"));
                 StringAssert.Contains(site.Url + "live", File.ReadAllText(Path.Combine(program.DataHome, "RalmeNex", "RecentLiveTests2.dat")));
                 StringAssert.Contains(site.Url + "live", File.ReadAllText(Path.Combine(program.DataHome, "RalmeNex", "History.dat")));

@@ -73,6 +73,7 @@ namespace RalmeNex.Controller
             this.view.TestRestarted += View_TestRestarted;
             this.view.CloseTest += View_CloseTest;
             this.view.ResolutionChanged += View_ResolutionChanged;
+            Bus<RemoteControlSelectRequested>.Instance.MessageRecieved += RunningTestSelectRequested;
 
             browserManager.OnStatusChanged += BrowserManager_OnStatusChanged;
             browserManager.OnProgressChanged += BrowserManager_OnProgressChanged;
@@ -205,6 +206,16 @@ namespace RalmeNex.Controller
             // Every status change redraws immediately, with no one-second throttle as in the
             // progress handler, so changes such as Closed show at once.
             view.UpdateRunningLiveTests(currentLiveTests, resolutions);
+        }
+
+        /// <summary>
+        /// The running entries are sub-views of this view without a controller of their own, so a
+        /// remote select for them goes to the first running entry, as sub-view clicks do.
+        /// </summary>
+        private void RunningTestSelectRequested(object sender, BusEventArgs<RemoteControlSelectRequested> e)
+        {
+            if (e.Message.View == nameof(IRunningTestListEntryView))
+                view.RunningTestView?.SimulateSelect(e.Message.Identifier, e.Message.Control, e.Message.Value);
         }
 
         private void View_ResolutionChanged(object sender, ResolutionChangedEventArgs e)

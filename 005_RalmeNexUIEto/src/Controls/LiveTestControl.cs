@@ -38,6 +38,7 @@ namespace RalmeNex.UI.Eto.Controls
 
 		public IBrowserSelectionView BrowserSelectionView => this.browserSelectionControl;
 		public IResolutionSelectionView ResolutionSelectionView => this.resolutionSelectionControl;
+		public IRunningTestListEntryView RunningTestView => Application.Instance.Invoke(() => this.RunningTestsPanel.Controls.OfType<IRunningTestListEntryView>().FirstOrDefault());
 
 		public string URL
 		{

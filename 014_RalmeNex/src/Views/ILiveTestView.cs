@@ -81,6 +81,11 @@ namespace RalmeNex.Views
         IResolutionSelectionView ResolutionSelectionView { get; }
 
         /// <summary>
+        /// The first running test entry, or null while none runs
+        /// </summary>
+        IRunningTestListEntryView RunningTestView { get; }
+
+        /// <summary>
         /// Updates the view with the newest history entry
         /// </summary>
         /// <param name="history">the history</param>
