@@ -324,8 +324,7 @@ namespace RalmeNex.Reporting
             List<Problem> result = new List<Problem>();
 
             // ExCSS 4 offers no list of parse errors: what it cannot parse it drops without a
-            // report, so the parse runs but yields no problems here.
-            new StylesheetParser(true, true, true, true).Parse(resource.Content);
+            // report, so no problems come from here.
 
             return result;
         }

@@ -35,7 +35,6 @@ namespace RalmeNex.API
         int top;
         Orientation orientation;
         double scalingFactor;
-        bool useVMProxy;
         bool isRunning;
         bool closed;
         Process nodeProcess;
@@ -101,7 +100,6 @@ namespace RalmeNex.API
             this.top = top;
             this.orientation = orientation;
             this.scalingFactor = scalingFactor;
-            this.useVMProxy = useVMProxy;
         }
 
         #region Paths
@@ -180,17 +178,10 @@ namespace RalmeNex.API
         #region Download
 
         /// <summary>
-        /// Download only: ends with Ready once the package is extracted. Without sync the work
-        /// runs on a thread of its own.
+        /// Download only: ends with Ready once the package is extracted.
         /// </summary>
         public void DownloadBrowser(ProxyConfiguration proxy, bool sync)
         {
-            if (!sync)
-            {
-                new Thread(() => DownloadBrowser(proxy, true)) { IsBackground = true }.Start();
-                return;
-            }
-
             try
             {
                 DownloadAndExtract(proxy);
@@ -493,7 +484,7 @@ namespace RalmeNex.API
             // A node of a hub on this machine is reached on the same loopback name.
             string hubHost = HubUrl.Substring(0, HubUrl.LastIndexOf(':'));
             string arguments = (driverProperty != null && !string.IsNullOrEmpty(driver) ? "-D" + driverProperty + "=\"" + driver + "\" " : "")
-                + "-jar \"" + Path.Combine(SeleniumFolder, SeleniumServerJar) + "\" -role node -hub http://" + HubUrl + "/grid/register -port " + GetFreePort()
+                + "-jar \"" + Path.Combine(SeleniumFolder, SeleniumServerJar) + "\" -role node -hub http://" + HubUrl + "/grid/register -port " + TCPPortHelper.FreeTcpPort()
                 + (hubHost == "localhost" || hubHost.StartsWith("127.") ? " -host " + hubHost : "")
                 + (SeleniumSettings != null && SeleniumSettings.MaxSessionsValue > 0 ? " -maxSession " + SeleniumSettings.MaxSessionsValue : "")
                 + " -browser \"" + capabilities + "\"";
@@ -535,15 +526,6 @@ namespace RalmeNex.API
                 if (i == 240)
                     throw new TimeoutException("The hub at " + HubUrl + " did not register the node for " + Browser.browser);
             }
-        }
-
-        static int GetFreePort()
-        {
-            var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         /// <summary>

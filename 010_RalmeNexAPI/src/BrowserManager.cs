@@ -83,8 +83,8 @@ namespace RalmeNex.API
         }
 
         public int OpenBrowser(string callingType, string browser, ProxyConfiguration proxy, string startUrl, 
-            int width, int height, Orientation orientation, bool showUI = true, double scalingFactor = 1.0, 
-            bool startWithoutWebdriver = false, int left = 1, int top = 1, string loadExtension = "", string remoteControlUrl = "")
+            int width, int height, Orientation orientation, bool showUI, double scalingFactor, 
+            bool startWithoutWebdriver, int left = 1, int top = 1, string loadExtension = "", string remoteControlUrl = "")
         {
             BrowserConfiguration config = BrowserConfiguration.GetBrowserConfiguration(browser);
 

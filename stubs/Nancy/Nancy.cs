@@ -25,7 +25,6 @@ namespace Nancy
         public Action<Stream> Contents { get; set; } = s => { };
 
         public static implicit operator Response(HttpStatusCode statusCode) => new Response { StatusCode = statusCode };
-        public static implicit operator Response(int statusCode) => new Response { StatusCode = (HttpStatusCode)statusCode };
         public static implicit operator Response(string body) => new Response
         {
             Contents = s => { var b = Encoding.UTF8.GetBytes(body); s.Write(b, 0, b.Length); }
@@ -37,7 +36,6 @@ namespace Nancy
             {
                 case Response r: return r;
                 case HttpStatusCode c: return c;
-                case int i: return i;
                 case null: return HttpStatusCode.OK;
                 default: return result.ToString();
             }
@@ -75,8 +73,6 @@ namespace Nancy
 
     public class Request
     {
-        public string Method { get; internal set; }
-        public string Path { get; internal set; }
         public dynamic Query { get; internal set; } = new DynamicDictionary();
         public dynamic Form { get; internal set; } = new DynamicDictionary();
         public RequestHeaders Headers { get; internal set; } = new RequestHeaders();

@@ -22,7 +22,7 @@ namespace Nancy.Hosting.Self
         public UrlReservations UrlReservations { get; set; } = new UrlReservations();
     }
 
-    public class NancyHost : IDisposable
+    public class NancyHost
     {
         private readonly Uri[] baseUris;
         private readonly HostConfiguration configuration;
@@ -88,11 +88,6 @@ namespace Nancy.Hosting.Self
             cancellation?.Cancel();
             try { listener?.Stop(); listener?.Close(); } catch (ObjectDisposedException) { }
             listener = null;
-        }
-
-        public void Dispose()
-        {
-            Stop();
         }
 
         private static IEnumerable<Type> LoadableTypes(Assembly assembly)
@@ -170,8 +165,6 @@ namespace Nancy.Hosting.Self
 
             var request = new Request
             {
-                Method = httpRequest.HttpMethod,
-                Path = Uri.UnescapeDataString(rawPath),
                 Query = ToDictionary(q < 0 ? string.Empty : raw.Substring(q + 1)),
                 Headers = new RequestHeaders { UserAgent = httpRequest.UserAgent }
             };

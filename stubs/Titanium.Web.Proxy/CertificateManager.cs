@@ -18,7 +18,7 @@ namespace Titanium.Web.Proxy.Network
 
         public string RootCertificateIssuerName { get; set; } = "Titanium";
         public string RootCertificateName { get; set; } = "Titanium Root Certificate Authority";
-        public X509Certificate2 RootCertificate { get; private set; }
+        private X509Certificate2 RootCertificate { get; set; }
 
         private static string RootCertificatePath
         {

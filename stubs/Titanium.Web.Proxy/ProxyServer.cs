@@ -19,15 +19,12 @@ namespace Titanium.Web.Proxy.Models
         {
             IpAddress = ipAddress;
             Port = port;
-            DecryptSsl = decryptSsl;
         }
 
         public IPAddress IpAddress { get; }
 
         /// <summary>The listening port; a requested port 0 is replaced by the one the system chose at Start.</summary>
         public int Port { get; internal set; }
-
-        public bool DecryptSsl { get; }
 
         internal TcpListener Listener;
     }
@@ -50,7 +47,7 @@ namespace Titanium.Web.Proxy.Models
 
 namespace Titanium.Web.Proxy
 {
-    public class ProxyServer : IDisposable
+    public class ProxyServer
     {
         private readonly List<ProxyEndPoint> endPoints = new List<ProxyEndPoint>();
         private readonly HashSet<TcpClient> connections = new HashSet<TcpClient>();
@@ -98,11 +95,6 @@ namespace Titanium.Web.Proxy
                     connection.Close();
                 connections.Clear();
             }
-        }
-
-        public void Dispose()
-        {
-            Stop();
         }
 
         private void Listen(ProxyEndPoint endPoint)

@@ -1,6 +1,6 @@
 // Stand-in for VirtualBox's command line tool (VBoxManage): the few commands the program runs (setproperty,
-// hostonlyif, dhcpserver) and those that set up or inspect the stand-in's machines (createvm, unregistervm, list,
-// showvminfo, controlvm poweroff, guestproperty), working on the state shared with the web service (Program.cs).
+// hostonlyif, dhcpserver) and those the tests use to set up or inspect the stand-in's machines (createvm,
+// list vms, showvminfo), working on the state shared with the web service (Program.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -51,12 +51,9 @@ namespace VBoxStandIn
             switch (Arg(args, 0))
             {
                 case "setproperty":
-                    switch (Arg(args, 1))
-                    {
-                        case "websrvauthlibrary": state.WebServiceAuthLibrary = Arg(args, 2); break;
-                        case "machinefolder": state.DefaultMachineFolder = Arg(args, 2); break;
-                        default: throw new VBoxError("Invalid parameter '" + args[1] + "'");
-                    }
+                    if (Arg(args, 1) != "websrvauthlibrary")
+                        throw new VBoxError("Invalid parameter '" + args[1] + "'");
+                    state.WebServiceAuthLibrary = Arg(args, 2);
                     return "";
 
                 case "hostonlyif":
@@ -111,23 +108,10 @@ namespace VBoxStandIn
                     return "Virtual machine '" + name + "' is created" + (created.Registered ? " and registered." : ".") +
                         "\nUUID: " + created.Id + "\nSettings file: '" + created.SettingsFile + "'";
 
-                case "unregistervm":
-                    Machine machine = state.FindRegistered(Arg(args, 1));
-                    List<string> media = state.Unregister(machine, "DetachAllReturnHardDisksOnly");
-                    if (args.Contains("--delete"))
-                        state.DeleteConfig(machine, media);
-                    return "";
-
                 case "list":
-                    switch (Arg(args, 1))
-                    {
-                        case "vms":
-                        case "runningvms":
-                            return string.Join("\n", state.Machines.Where(m => m.Registered && (args[1] == "vms" || m.Running)).Select(m => "\"" + m.Name + "\" {" + m.Id + "}"));
-                        case "hostonlyifs":
-                            return string.Join("\n\n", state.HostOnlyInterfaces.Select(h => "Name:            " + h.Name + "\nIPAddress:       " + h.IP + "\nNetworkMask:     " + h.NetMask));
-                    }
-                    throw new VBoxError("Invalid parameter '" + args[1] + "'");
+                    if (Arg(args, 1) != "vms")
+                        throw new VBoxError("Invalid parameter '" + args[1] + "'");
+                    return string.Join("\n", state.Machines.Where(m => m.Registered).Select(m => "\"" + m.Name + "\" {" + m.Id + "}"));
 
                 case "showvminfo":
                     Machine shown = state.FindRegistered(Arg(args, 1));
@@ -144,30 +128,6 @@ namespace VBoxStandIn
                     lines.AddRange(shown.Snapshots.Select(x => "SnapshotName=\"" + x.Name + "\" SnapshotUUID=\"" + x.Id + "\""));
                     lines.AddRange(shown.ExtraData.Select(x => "ExtraData \"" + x.Key + "\"=\"" + x.Value + "\""));
                     return string.Join("\n", lines);
-
-                case "controlvm":
-                    Machine controlled = state.FindRegistered(Arg(args, 1));
-                    if (Arg(args, 2) != "poweroff")
-                        throw new VBoxError("Invalid parameter '" + args[2] + "'");
-                    if (!controlled.Running)
-                        throw new VBoxError("Machine '" + controlled.Name + "' is not currently running");
-                    state.PowerDown(controlled, "PoweredOff");
-                    return "";
-
-                case "guestproperty":
-                    Machine guest = state.FindRegistered(Arg(args, 2));
-                    switch (Arg(args, 1))
-                    {
-                        case "get":
-                            string value = Machine.Get(guest.GuestProperties, Arg(args, 3));
-                            return value == "" ? "No value set!" : "Value: " + value;
-                        case "set":
-                            Machine.Set(guest.GuestProperties, Arg(args, 3), args.Count > 4 ? args[4] : "");
-                            return "";
-                        case "enumerate":
-                            return string.Join("\n", guest.GuestProperties.Select(x => "Name: " + x.Key + ", value: " + x.Value));
-                    }
-                    throw new VBoxError("Invalid parameter '" + args[1] + "'");
             }
             throw new VBoxError("Invalid command '" + args[0] + "'");
         }

@@ -40,12 +40,11 @@ namespace vtortola.WebSockets
         }
     }
 
-    public class WebSocketListener : IDisposable
+    public class WebSocketListener
     {
         private const string Rfc6455Guid = "258EAFA5-E914-47DA-95CA-C5AB0DC85B11";
 
         private readonly TcpListener listener;
-        private readonly WebSocketListenerOptions options;
         private readonly ConcurrentQueue<WebSocket> accepted = new ConcurrentQueue<WebSocket>();
         private readonly SemaphoreSlim acceptedCount = new SemaphoreSlim(0);
 
@@ -54,7 +53,6 @@ namespace vtortola.WebSockets
         public WebSocketListener(IPEndPoint endpoint, WebSocketListenerOptions options)
         {
             this.listener = new TcpListener(endpoint);
-            this.options = options;
         }
 
         public Task StartAsync()
@@ -67,11 +65,6 @@ namespace vtortola.WebSockets
         public void Stop()
         {
             listener.Stop();
-        }
-
-        public void Dispose()
-        {
-            Stop();
         }
 
         /// <summary>Waits for the next client that completed the opening handshake.</summary>

@@ -35,11 +35,11 @@ namespace RalmeNex.Unit.Tests.Jobs
                 Assert.IsTrue(program.WaitForProperty("ICompareView/IRunningTestListEntryView/StatusLabel/Text", "Chrome 81", 60));
                 Assert.IsTrue(program.WaitForProperty("ICompareView/RecentTestsHeadline/Visible", "true"));
                 StringAssert.Contains(site.Url + "page", File.ReadAllText(Path.Combine(program.DataHome, "RalmeNex", "RecentCompareTests2.dat")));
-                Assert.AreEqual(2, Browsers(program.Process.Id, "chromedriver"));
+                Assert.AreEqual(2, program.Descendants("chromedriver").Count);
 
                 program.Get("Click/ICompareView/EndTest");
                 Assert.IsTrue(program.WaitForProperty("ICompareView/StartTest/Visible", "true", 60));
-                Assert.IsTrue(program.WaitFor(() => Browsers(program.Process.Id, "chrom") == 0, 60), "browsers left running");
+                Assert.IsTrue(program.WaitFor(() => program.Descendants("chrom").Count == 0, 60), "browsers left running");
             }
         }
 
@@ -65,7 +65,7 @@ namespace RalmeNex.Unit.Tests.Jobs
 
                 Assert.IsTrue(program.WaitFor(() => Proxied(site, "/page", "X11"), 120), string.Join("\n", site.Requests));
                 program.Get("Click/ILiveTestView/IRunningTestListEntryView/RequestClose");
-                Assert.IsTrue(program.WaitFor(() => Browsers(program.Process.Id, "chrom") == 0, 60), "browser left running");
+                Assert.IsTrue(program.WaitFor(() => program.Descendants("chrom").Count == 0, 60), "browser left running");
             }
             proxy.Stop();
         }
@@ -96,23 +96,6 @@ namespace RalmeNex.Unit.Tests.Jobs
         {
             lock (site.Requests)
                 return site.Requests.Any(o => o.StartsWith(path + " ") && o.Contains(userAgent) && o.EndsWith("(proxy)"));
-        }
-
-        /// <summary>
-        /// Counts the live processes below root whose name starts with the given text.
-        /// </summary>
-        private static int Browsers(int root, string name)
-        {
-            var processes = new Dictionary<int, string[]>();
-            foreach (var dir in Directory.GetDirectories("/proc"))
-            {
-                int pid;
-                try { if (int.TryParse(Path.GetFileName(dir), out pid)) processes[pid] = File.ReadAllText(dir + "/stat").Split(')')[1].Trim().Split(' ').Concat(new[] { File.ReadAllText(dir + "/comm").Trim() }).ToArray(); }
-                catch (IOException) { }
-            }
-            Func<int, bool> below = null;
-            below = pid => processes.ContainsKey(pid) && (int.Parse(processes[pid][1]) == root || below(int.Parse(processes[pid][1])));
-            return processes.Count(o => o.Value[0] != "Z" && o.Value.Last().StartsWith(name) && below(o.Key));
         }
     }
 }

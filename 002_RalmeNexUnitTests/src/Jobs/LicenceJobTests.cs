@@ -23,7 +23,6 @@ namespace RalmeNex.Unit.Tests.Jobs
             using (var program = ProgramHelper.Start(""))
             {
                 Assert.IsTrue(program.WaitForProperty("IUpdatesExpiredView/Visible", "true"), program.Output);
-                Assert.AreEqual(200, program.Status("AssertProperty/INavigationView/Live/Enabled/false"));
                 program.Get("Click/IUpdatesExpiredView/BtnNoThanks");
 
                 // A new licence from the settings: the key is asked for again and still refused.

@@ -51,7 +51,7 @@ namespace RalmeNex.Unit.Tests.Jobs
                 Assert.IsTrue(browsers.Count >= 2, "chromedriver and chromium");
                 program.Get("Click/ILiveTestView/IRunningTestListEntryView/RequestClose");
                 Assert.IsTrue(program.WaitForProperty("ILiveTestView/RunningTestsPanel/Visible", "false", 60));
-                Assert.IsTrue(program.WaitFor(() => !browsers.Any(Alive), 60), "browser processes left running");
+                Assert.IsTrue(program.WaitFor(() => !browsers.Any(ProgramHelper.Alive), 60), "browser processes left running");
             }
         }
 
@@ -71,7 +71,7 @@ namespace RalmeNex.Unit.Tests.Jobs
                 int chromium = program.Descendants("chromium").First(o => drivers.Contains(Parent(o)));
                 System.Diagnostics.Process.Start("kill", chromium.ToString()).WaitForExit();
                 Assert.IsTrue(program.WaitForProperty("ILiveTestView/RunningTestsPanel/Visible", "false", 60));
-                Assert.IsTrue(program.WaitFor(() => !browsers.Any(Alive), 60), "browser processes left running");
+                Assert.IsTrue(program.WaitFor(() => !browsers.Any(ProgramHelper.Alive), 60), "browser processes left running");
 
                 int before = site.RequestCount("/cli");
                 program.Get("Click/ILiveTestView/IRecentTestListEntryView/StartTest");
@@ -79,7 +79,7 @@ namespace RalmeNex.Unit.Tests.Jobs
                 Assert.IsTrue(program.WaitForProperty("ILiveTestView/IRunningTestListEntryView/ResolutionSelectionControl/Enabled", "true", 60), "Running again");
                 browsers = program.Descendants("chrom");
                 program.Get("Click/ILiveTestView/IRunningTestListEntryView/RequestClose");
-                Assert.IsTrue(program.WaitFor(() => !browsers.Any(Alive), 60), "browser processes left running");
+                Assert.IsTrue(program.WaitFor(() => !browsers.Any(ProgramHelper.Alive), 60), "browser processes left running");
             }
         }
 
@@ -92,10 +92,10 @@ namespace RalmeNex.Unit.Tests.Jobs
                 program.Get("Click/INavigationView/Live");
                 program.Get("Type/ILiveTestView/UrlBox?input=");
                 program.Get("Click/ILiveTestView/StartTest");
-                Assert.IsTrue(program.WaitFor(() => Log(program).Contains("ErrorMessageRequested: " + Resources.Texte.Valid_URL_Error), 20), "bad url");
+                Assert.IsTrue(program.WaitFor(() => program.Log().Contains("ErrorMessageRequested: " + Resources.Texte.Valid_URL_Error), 20), "bad url");
                 program.Get("Type/ILiveTestView/UrlBox?input=" + Uri.EscapeDataString(site.Url + "live"));
                 program.Get("Click/ILiveTestView/StartTest");
-                Assert.IsTrue(program.WaitFor(() => Log(program).Contains("ErrorMessageRequested: " + Resources.Texte.Valid_Browser_Error), 20), "no browser");
+                Assert.IsTrue(program.WaitFor(() => program.Log().Contains("ErrorMessageRequested: " + Resources.Texte.Valid_Browser_Error), 20), "no browser");
                 Assert.AreEqual(200, program.Status("AssertProperty/ILiveTestView/RunningTestsPanel/Visible/false"));
                 Assert.AreEqual(0, site.Requests.Count);
             }
@@ -135,7 +135,7 @@ namespace RalmeNex.Unit.Tests.Jobs
                         Assert.IsTrue(program.WaitForProperty("ILiveTestView/IRunningTestListEntryView/StatusLabel/Text", "Chrome 58", 60));
                         var processes = program.Descendants("chrom");
                         program.Get("Click/ILiveTestView/IRunningTestListEntryView/RequestClose");
-                        Assert.IsTrue(program.WaitFor(() => !processes.Any(Alive), 60), "browser processes left running");
+                        Assert.IsTrue(program.WaitFor(() => !processes.Any(ProgramHelper.Alive), 60), "browser processes left running");
                     }
                 }
             }
@@ -166,19 +166,6 @@ namespace RalmeNex.Unit.Tests.Jobs
         {
             try { return int.Parse(File.ReadAllText("/proc/" + pid + "/stat").Split(')')[1].Trim().Split(' ')[1]); }
             catch (IOException) { return 0; }
-        }
-
-        private static bool Alive(int pid)
-        {
-            try { return File.ReadAllText("/proc/" + pid + "/stat").Split(')')[1].Trim()[0] != 'Z'; }
-            catch (IOException) { return false; }
-        }
-
-        private static string Log(ProgramHelper program)
-        {
-            using (var stream = new FileStream(Path.Combine(program.DataHome, "RalmeNex", "Logfiles", "RalmeNex.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
-            using (var reader = new StreamReader(stream))
-                return reader.ReadToEnd();
         }
     }
 }

@@ -137,6 +137,32 @@ namespace RalmeNex.Unit.Tests.Jobs
         }
 
         /// <summary>
+        /// The program's log so far (RalmeNex.log in its data folder; empty while there is none).
+        /// </summary>
+        public string Log()
+        {
+            try
+            {
+                using (var stream = new FileStream(Path.Combine(DataHome, "RalmeNex", "Logfiles", "RalmeNex.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+                using (var reader = new StreamReader(stream))
+                    return reader.ReadToEnd();
+            }
+            catch (IOException)
+            {
+                return string.Empty;
+            }
+        }
+
+        /// <summary>
+        /// Whether the process runs (ended processes nobody reaps stay as zombies).
+        /// </summary>
+        public static bool Alive(int pid)
+        {
+            try { return File.ReadAllText("/proc/" + pid + "/stat").Split(')')[1].Trim()[0] != 'Z'; }
+            catch (IOException) { return false; }
+        }
+
+        /// <summary>
         /// Ids of the live (not zombie) processes below the program whose name starts with the given text.
         /// </summary>
         public System.Collections.Generic.List<int> Descendants(string name)

@@ -129,7 +129,7 @@ namespace RalmeNex.Unit.Tests.Jobs
                         Assert.IsTrue(program.WaitFor(() => program.Get("AssertMessageBox") != null, 20), screen + ": no message for '" + url + "'");
                     }
                 }
-                string log = Log(program);
+                string log = program.Log();
                 Assert.AreEqual(2, Count(log, "ErrorMessageRequested: " + Texte.Valid_URL_Error), log);
                 Assert.AreEqual(2, Count(log, "ErrorMessageRequested: " + Texte.Select_At_Least_One_Browser), log);
                 Assert.AreEqual(0, site.Requests.Count);
@@ -151,13 +151,6 @@ namespace RalmeNex.Unit.Tests.Jobs
             byte[] b = File.ReadAllBytes(file);
             Func<int, int> int32 = o => (b[o] << 24) | (b[o + 1] << 16) | (b[o + 2] << 8) | b[o + 3];
             return int32(16) + "x" + int32(20);
-        }
-
-        private static string Log(ProgramHelper program)
-        {
-            using (var stream = new FileStream(Path.Combine(program.DataHome, "RalmeNex", "Logfiles", "RalmeNex.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
-            using (var reader = new StreamReader(stream))
-                return reader.ReadToEnd();
         }
 
         private static int Count(string text, string part)

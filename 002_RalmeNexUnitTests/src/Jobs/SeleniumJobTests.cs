@@ -41,12 +41,14 @@ namespace RalmeNex.Unit.Tests.Jobs
                 Assert.AreEqual(1, site.RequestCount("/grid.html"));
 
                 // Stop while the session is still open: hub, node, driver and browser all end.
-                var started = Descendants(program.Process.Id).Where(o => new[] { "java", "chromedriver", "chromium" }.Contains(Name(o))).ToList();
-                Assert.AreEqual(2, started.Count(o => Name(o) == "java"), "hub and node");
-                Assert.IsTrue(started.Any(o => Name(o) == "chromedriver"));
+                var java = program.Descendants("java");
+                var drivers = program.Descendants("chromedriver");
+                var started = java.Concat(drivers).Concat(program.Descendants("chromium")).ToList();
+                Assert.AreEqual(2, java.Count, "hub and node");
+                Assert.IsNotEmpty(drivers);
                 program.Get("Click/ISeleniumView/RequestStop");
                 Assert.IsTrue(program.WaitForProperty("ISeleniumView/RequestStart/Visible", "true"));
-                Assert.IsTrue(Until(() => !Accepts(4444) && !started.Any(Alive), 30), "left running: " + string.Join(", ", started.Where(Alive).Select(Name)));
+                Assert.IsTrue(Until(() => !Accepts(4444) && !started.Any(ProgramHelper.Alive), 30), "left running: " + string.Join(", ", started.Where(ProgramHelper.Alive)));
             }
         }
 
@@ -57,14 +59,14 @@ namespace RalmeNex.Unit.Tests.Jobs
             {
                 // No browser saved: -selenium shows the screen and the message.
                 Assert.IsTrue(program.WaitForProperty("ISeleniumView/Visible", "true"));
-                Assert.IsTrue(Until(() => Log(program).Contains(Texte.Select_At_Least_One_Browser), 30), Log(program));
+                Assert.IsTrue(Until(() => program.Log().Contains(Texte.Select_At_Least_One_Browser), 30), program.Log());
 
                 program.Get("Select/Selenium/IBrowserSelectionView/BrowserBox/CHROME81");
                 program.Get("Click/ISeleniumView/Node");
                 program.Get("Click/ISeleniumView/RequestStart");
-                Assert.IsTrue(Until(() => Log(program).Contains(Texte.No_Hub_Specified), 30), Log(program));
+                Assert.IsTrue(Until(() => program.Log().Contains(Texte.No_Hub_Specified), 30), program.Log());
                 Assert.IsNotNull(program.Get("AssertProperty/ISeleniumView/RequestStart/Visible/true"));
-                Assert.IsFalse(Descendants(program.Process.Id).Any(o => Name(o) == "java"));
+                Assert.IsEmpty(program.Descendants("java"));
             }
         }
 
@@ -142,56 +144,6 @@ namespace RalmeNex.Unit.Tests.Jobs
             {
                 return false;
             }
-        }
-
-        private static string Log(ProgramHelper program)
-        {
-            string path = Path.Combine(program.DataHome, "RalmeNex", "Logfiles", "RalmeNex.log");
-            try
-            {
-                using (var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-                    return reader.ReadToEnd();
-            }
-            catch (IOException)
-            {
-                return string.Empty;
-            }
-        }
-
-        private static string Stat(int pid)
-        {
-            try { return File.ReadAllText("/proc/" + pid + "/stat"); }
-            catch (IOException) { return null; }
-        }
-
-        private static string Name(int pid)
-        {
-            string stat = Stat(pid);
-            return stat == null ? null : stat.Substring(stat.IndexOf('(') + 1, stat.LastIndexOf(')') - stat.IndexOf('(') - 1);
-        }
-
-        // Ended processes nobody reaps stay as zombies.
-        private static bool Alive(int pid)
-        {
-            string stat = Stat(pid);
-            return stat != null && stat[stat.LastIndexOf(')') + 2] != 'Z';
-        }
-
-        private static List<int> Descendants(int pid)
-        {
-            var parents = new Dictionary<int, int>();
-            foreach (string folder in Directory.GetDirectories("/proc"))
-            {
-                int id;
-                string stat = int.TryParse(Path.GetFileName(folder), out id) ? Stat(id) : null;
-                if (stat != null)
-                    parents[id] = int.Parse(stat.Substring(stat.LastIndexOf(')') + 2).Split(' ')[1]);
-            }
-            var tree = new List<int> { pid };
-            for (int i = 0; i < tree.Count; i++)
-                tree.AddRange(parents.Where(o => o.Value == tree[i]).Select(o => o.Key));
-            tree.RemoveAt(0);
-            return tree;
         }
     }
 }

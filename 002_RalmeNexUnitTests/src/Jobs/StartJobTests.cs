@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.IO;
 using NUnit.Framework;
 
 namespace RalmeNex.Unit.Tests.Jobs
@@ -28,7 +27,7 @@ namespace RalmeNex.Unit.Tests.Jobs
                 program.Get("Close", 5);
                 Assert.IsTrue(program.Process.WaitForExit(20000), "still running after /Close");
                 Assert.AreEqual(0, program.Process.ExitCode);
-                string log = File.ReadAllText(Path.Combine(program.DataHome, "RalmeNex", "Logfiles", "RalmeNex.log"));
+                string log = program.Log();
                 StringAssert.Contains("Services started", log);
                 StringAssert.Contains("Controllers started", log);
                 StringAssert.Contains("ProgramVersionChanged", log);

@@ -109,7 +109,7 @@ namespace RalmeNex.Controller
                 view.AddResultControls(views);
             view.SetVisibility(true);
 
-            if (!string.IsNullOrEmpty(currentTest.SavePath) && !Directory.Exists(currentTest.SavePath))
+            if (!Directory.Exists(currentTest.SavePath))
                 Directory.CreateDirectory(currentTest.SavePath);
 
             if (views.Count == 0)
@@ -240,8 +240,7 @@ namespace RalmeNex.Controller
 
         private void SaveScreenshot(byte[] screenshot, IResponsiveResultView resultView)
         {
-            string folder = string.IsNullOrEmpty(currentTest.SavePath) ? Path.GetTempPath() : currentTest.SavePath;
-            string savepath = Path.Combine(folder, resultView.BrowserConfig.browser + " " + resultView.Resolution + " " + DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss") + ".png");
+            string savepath = Path.Combine(currentTest.SavePath, resultView.BrowserConfig.browser + " " + resultView.Resolution + " " + DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss") + ".png");
             File.WriteAllBytes(savepath, screenshot);
 
             // The longer side of the thumbnail gets the full thumbnail size and the other keeps

@@ -117,7 +117,7 @@ namespace RalmeNex.UI.Eto.Controls
 			var browsers = new List<BrowserConfiguration>();
 			foreach (var browser in entryView.Browsers)
 			{
-				var config = browser == null ? null : BrowserConfiguration.GetBrowserConfiguration(browser);
+				var config = BrowserConfiguration.GetBrowserConfiguration(browser);
 				if (config != null)
 					browsers.Add(config);
 			}
