@@ -323,8 +323,16 @@ namespace RalmeNex.Reporting
         {
             List<Problem> result = new List<Problem>();
 
-            // ExCSS 4 offers no list of parse errors: what it cannot parse it drops without a
-            // report, so no problems come from here.
+            foreach (NUglify.UglifyError sps in NUglify.Uglify.Css(resource.Content).Errors.Where(o => o.IsError))
+            {
+                Error e = new Error();
+                e.Category = ProblemCategories.CSS;
+                e.Line = sps.StartLine;
+                e.LinePos = sps.StartColumn;
+                e.Message = sps.Message;
+                e.Filename = resource.Location.OriginalString;
+                result.Add(e);
+            }
 
             return result;
         }

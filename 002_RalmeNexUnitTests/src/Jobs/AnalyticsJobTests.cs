@@ -8,8 +8,9 @@ using RalmeNex.Resources;
 namespace RalmeNex.Unit.Tests.Jobs
 {
     /// <summary>
-    /// The page compatibility report: a local page with features old browsers lack, a stylesheet, a
-    /// missing image, an HTML slip and a console error, checked for an old IE and a current Chrome.
+    /// The page compatibility report: a local page with features old browsers lack, a stylesheet
+    /// with a stray brace, a missing image, an HTML slip and a console error, checked for an old IE
+    /// and a current Chrome.
     /// </summary>
     [TestFixture]
     public class AnalyticsJobTests
@@ -20,7 +21,7 @@ namespace RalmeNex.Unit.Tests.Jobs
                 "<canvas width=\"10\" height=\"10\"></canvas>\n<video src=\"movie.mp4\" controls></video>\n<img src=\"missing.png\">\n" +
                 "<div><p>text</span></div>\n<script>console.error(\"boom from page\");</script>\n</body>\n</html>\n" },
             { "/style.css", "@font-face { font-family: \"A\"; src: url(\"a.woff\") format(\"woff\"); }\n" +
-                ".box {\n  display: flex;\n  font-size: 1.5rem;\n}\n" }
+                ".box {\n  display: flex;\n  font-size: 1.5rem;\n}\n}\n" }
         };
 
         [Test]
@@ -47,6 +48,8 @@ namespace RalmeNex.Unit.Tests.Jobs
                 StringAssert.Contains("(Start tag <span>", content);
                 StringAssert.Contains("Failed to load resource", content);
                 StringAssert.Contains("missing.png", content);
+                // The CSS chapter's row: line 6, column 1, the parser's message.
+                StringAssert.IsMatch(@"\(6\)Tj[^()]+\(1\)Tj[^()]+\(Unexpected token,", content);
                 StringAssert.Contains("(IE7: ", content);
                 StringAssert.DoesNotContain("CHROME81: ", content);
             }
@@ -64,6 +67,7 @@ namespace RalmeNex.Unit.Tests.Jobs
                 RunReport(program, "CHROME81");
                 Assert.IsTrue(program.WaitForProperty("IAnalyticsResultsView/lblCompatibilitySummary/Text", "0"));
                 Assert.IsTrue(program.WaitForProperty("IAnalyticsResultsView/lblHTMLSummary/Text", "1"));
+                Assert.IsTrue(program.WaitForProperty("IAnalyticsResultsView/lblCSSSummary/Text", "1"), "only the stray brace");
                 Assert.IsTrue(program.WaitForProperty("IAnalyticsResultsView/lblResourcesSummary/Text", "1"));
                 Assert.AreEqual(404, program.Status("AssertProperty/IAnalyticsResultsView/lblLogEntrySummary/Text/0"), "console entries");
 
