@@ -32,8 +32,8 @@ namespace RalmeNex.UI.Tests
             RemoteHelper.Select("Analytics", "IBrowserSelectionView", "BrowserBox", BrowsersHelper.GetLatestChrome());
             RemoteHelper.Click("IAnalyticsView", "StartTest");
 
-            // The version in this string has to match the installed Chrome, or the wait times out.
-            Assert.IsTrue(RemoteHelper.WaitForBrowser("Chrome/65", TestSettingsHelper.TimeoutSec));
+            // This string matches any installed Chrome version.
+            Assert.IsTrue(RemoteHelper.WaitForBrowser("Chrome/", TestSettingsHelper.TimeoutSec));
 
             // The result of this wait is not asserted, so a slow analysis only uses up time and
             // does not fail the test.
@@ -45,7 +45,7 @@ namespace RalmeNex.UI.Tests
             RemoteHelper.ClearBrowsers();
             RemoteHelper.WaitForProperty("IAnalyticsView", "Visible", "true", TestSettingsHelper.TimeoutSec * 2);
             RemoteHelper.Click("IAnalyticsView", "IRecentAnalyticsTestListEntryView", "StartTest");
-            Assert.IsTrue(RemoteHelper.WaitForBrowser("Chrome/65", TestSettingsHelper.TimeoutSec));
+            Assert.IsTrue(RemoteHelper.WaitForBrowser("Chrome/", TestSettingsHelper.TimeoutSec));
 
             RemoteHelper.WaitForProperty("IAnalyticsResultsView", "btnUpdate", "Enabled", "true", TestSettingsHelper.TimeoutSec * 2);
         }
