@@ -2,6 +2,7 @@ using RalmeNex.Devices;
 using RalmeNex.Shared.Enums;
 using RalmeNex.Shared.Helper;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace RalmeNex.UI.Tests.Helpers
@@ -21,11 +22,10 @@ namespace RalmeNex.UI.Tests.Helpers
         public static string[] GetAllFirefox()
         {
             List<string> browsers = new List<string>();
-            // Versions are compared as strings, so "9" sorts above "10"; the order is newest first
-            // only when the versions have equal length.
+            // Versions are compared by numeric value, so "10" sorts above "9"; the order is newest first.
             IOrderedEnumerable<KeyValuePair<string, BrowserConfiguration>> filteredOrder = BrowserConfiguration.GetAllBrowserConfigurations()
                                                                                                                .Where(o => o.Value.canIUseBrowser.Equals("firefox"))
-                                                                                                               .OrderByDescending(o => o.Value.canIUseVersion);
+                                                                                                               .OrderByDescending(o => VersionKey(o.Value.canIUseVersion)).ThenByDescending(o => o.Value.canIUseVersion);
 
             // The newest five Firefox entries are taken before the platform filter runs, so on a
             // host that supports only some of them the result can hold fewer than five, or none.
@@ -183,7 +183,7 @@ namespace RalmeNex.UI.Tests.Helpers
         {
             return BrowserConfiguration.GetAllBrowserConfigurations()
                 .Where(o => o.Value.canIUseBrowser.Equals("firefox"))
-                .OrderByDescending(o => o.Value.canIUseVersion).First().Value;
+                .OrderByDescending(o => VersionKey(o.Value.canIUseVersion)).ThenByDescending(o => o.Value.canIUseVersion).First().Value;
         }
 
         public static string GetLatestLegacyFirefox()
@@ -214,14 +214,14 @@ namespace RalmeNex.UI.Tests.Helpers
         {
             return BrowserConfiguration.GetAllBrowserConfigurations()
                 .Where(o => o.Value.canIUseBrowser.Equals("chrome"))
-                .OrderByDescending(o => o.Value.canIUseVersion).First().Value;
+                .OrderByDescending(o => VersionKey(o.Value.canIUseVersion)).ThenByDescending(o => o.Value.canIUseVersion).First().Value;
         }
 
         public static BrowserConfiguration GetLatestOperaConfiguration()
         {
             return BrowserConfiguration.GetAllBrowserConfigurations()
                 .Where(o => o.Value.canIUseBrowser.Equals("opera"))
-                .OrderByDescending(o => o.Value.canIUseVersion).First().Value;
+                .OrderByDescending(o => VersionKey(o.Value.canIUseVersion)).ThenByDescending(o => o.Value.canIUseVersion).First().Value;
         }
 
         /// <summary>
@@ -232,7 +232,7 @@ namespace RalmeNex.UI.Tests.Helpers
         {
             var firefoxConfiguration = BrowserConfiguration.GetAllBrowserConfigurations()
                 .Where(o => o.Value.canIUseBrowser.Equals("firefox"))
-                .OrderByDescending(o => o.Value.canIUseVersion).First().Value;
+                .OrderByDescending(o => VersionKey(o.Value.canIUseVersion)).ThenByDescending(o => o.Value.canIUseVersion).First().Value;
             return "Firefox/" + firefoxConfiguration.canIUseVersion;
         }
 
@@ -267,7 +267,7 @@ namespace RalmeNex.UI.Tests.Helpers
         {
             var chromeConfiguration = BrowserConfiguration.GetAllBrowserConfigurations()
                                     .Where(o => o.Value.canIUseBrowser.Equals("chrome"))
-                                    .OrderByDescending(o => o.Value.canIUseVersion)
+                                    .OrderByDescending(o => VersionKey(o.Value.canIUseVersion)).ThenByDescending(o => o.Value.canIUseVersion)
                                     .First().Value;
             return "Chrome/" + chromeConfiguration.canIUseVersion;
         }
@@ -306,8 +306,14 @@ namespace RalmeNex.UI.Tests.Helpers
         {
             var operaConfiguration = BrowserConfiguration.GetAllBrowserConfigurations()
                 .Where(o => o.Value.canIUseBrowser.Equals("opera"))
-                .OrderByDescending(o => o.Value.canIUseVersion).First().Value;
+                .OrderByDescending(o => VersionKey(o.Value.canIUseVersion)).ThenByDescending(o => o.Value.canIUseVersion).First().Value;
             return "OPR/" + operaConfiguration.canIUseVersion;
+        }
+
+        private static double VersionKey(string version)
+        {
+            double value;
+            return double.TryParse(version, NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : 0;
         }
     }
 }
