@@ -47,7 +47,7 @@ namespace Titanium.Web.Proxy.Models
 
 namespace Titanium.Web.Proxy
 {
-    public class ProxyServer
+    public class ProxyServer : IDisposable
     {
         private readonly List<ProxyEndPoint> endPoints = new List<ProxyEndPoint>();
         private readonly HashSet<TcpClient> connections = new HashSet<TcpClient>();
@@ -95,6 +95,11 @@ namespace Titanium.Web.Proxy
                     connection.Close();
                 connections.Clear();
             }
+        }
+
+        public void Dispose()
+        {
+            Stop();
         }
 
         private void Listen(ProxyEndPoint endPoint)

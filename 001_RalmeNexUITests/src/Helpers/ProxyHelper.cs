@@ -8,17 +8,18 @@ namespace RalmeNex.UI.Tests.Helpers
     public static class ProxyHelper
     {
         static Thread proxyThread;
+        static ProxyServer proxyServer;
 
         /// <summary>
-        /// Runs the proxy on its own thread, which sleeps in a loop forever so the server is never
-        /// disposed. Calling this twice replaces the stored thread, and the first one can then no
+        /// Runs the proxy on its own thread, which sleeps in a loop until StopProxy stops and
+        /// disposes the server. Calling this twice replaces the stored thread, and the first one can then no
         /// longer be stopped through StopProxy.
         /// </summary>
         public static void StartProxy(int port)
         {
             proxyThread = new Thread(() =>
             {
-                var proxyServer = new ProxyServer(true, false, false);
+                proxyServer = new ProxyServer(true, false, false);
                 // Listens on all interfaces at the given port.
                 var explicitEndPoint = new ExplicitProxyEndPoint(IPAddress.Any, port, true);
 
@@ -36,6 +37,8 @@ namespace RalmeNex.UI.Tests.Helpers
         public static void StopProxy()
         {
             // Throws a NullReferenceException if StartProxy was never called.
+            proxyServer?.Stop();
+            proxyServer?.Dispose();
             proxyThread.Abort();
         }
     }
