@@ -145,13 +145,13 @@ namespace RalmeNex.UI.Tests
             RemoteHelper.WaitForProperty("IScreenshotResultsView", "BaseBrowserBox", "Enabled", "true", TestSettingsHelper.TimeoutSec);
             // With Chrome as the base browser and the default tolerance, the layout page is
             // expected to show exactly one difference.
-            RemoteHelper.WaitForProperty("IScreenshotResultsView", "IScreenshotResultView", "DifferencesLabel", "1 Layout Differences", TestSettingsHelper.TimeoutSec);
+            Assert.IsTrue(RemoteHelper.WaitForProperty("IScreenshotResultsView", "IScreenshotResultView", "DifferencesLabel", "1 Layout Differences", TestSettingsHelper.TimeoutSec));
             // A tolerance of 999 is large enough that the same difference is no longer counted, so
             // the label must change to 0.
             RemoteHelper.Type("IScreenshotResultsView", "Tolerance", "999");
             RemoteHelper.Click("IScreenshotResultsView", "ToleranceUpdate");
             RemoteHelper.WaitForProperty("IScreenshotResultsView", "BaseBrowserBox", "Enabled", "true", TestSettingsHelper.TimeoutSec);
-            RemoteHelper.WaitForProperty("IScreenshotResultsView", "IScreenshotResultView", "DifferencesLabel", "0 Layout Differences", TestSettingsHelper.TimeoutSec);
+            Assert.IsTrue(RemoteHelper.WaitForProperty("IScreenshotResultsView", "IScreenshotResultView", "DifferencesLabel", "0 Layout Differences", TestSettingsHelper.TimeoutSec));
         }
         [Test]
         public void TestLayoutComparisonCommandline()
@@ -191,7 +191,7 @@ namespace RalmeNex.UI.Tests
             // test, and starting that entry must produce results again.
             RemoteHelper.Click("INavigationView", "Screenshots");
             RemoteHelper.Click("IScreenshotView", "IRecentScreenshotTestListEntryView", "StartTest");
-            RemoteHelper.WaitForProperty("IScreenshotResultsView", "BaseBrowserBox", "Enabled", "true", TestSettingsHelper.TimeoutSec);
+            Assert.IsTrue(RemoteHelper.WaitForProperty("IScreenshotResultsView", "BaseBrowserBox", "Enabled", "true", TestSettingsHelper.TimeoutSec));
         }
     }
 }
