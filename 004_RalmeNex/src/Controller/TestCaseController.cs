@@ -59,7 +59,7 @@ namespace RalmeNex.Controller
 
             // The last step cannot move down. Remove then Insert at index + 1 swaps the step with
             // its successor; for example, index 2 of 5 moves to 3.
-            if(index < currentTestCase.TestSteps.Count - 1)
+            if(index >= 0 && index < currentTestCase.TestSteps.Count - 1)
             {
                 currentTestCase.TestSteps.Remove(e.Step);
                 int newPosition = index + 1;
