@@ -417,6 +417,16 @@ namespace RalmeNex.Controller
 
         private void VmCreationWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                log.Error("VM creation failed", e.Error);
+                Bus<BackgroundProcessStatus>.Instance.SendMessage(this, new BackgroundProcessStatus()
+                {
+                    Status = e.Error.Message,
+                    Percent = 0
+                });
+                return;
+            }
             Bus<VMStatusChanged>.Instance.SendMessage(this, new VMStatusChanged()
             {
                 Available = true
