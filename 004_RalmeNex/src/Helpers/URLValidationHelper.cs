@@ -35,8 +35,8 @@ namespace RalmeNex.Helpers
                         url = "https://" + url;
             }
 
-            // Undoes the http prefix added above so about: pages stay as typed.
-            if (url.Contains("about:")) url = url.Replace("http://", "");
+            // Undoes the http or https prefix added above so about: pages stay as typed.
+            if (url.Contains("about:")) url = url.Replace("http://", "").Replace("https://", "");
 
             try
             {
