@@ -73,7 +73,7 @@ namespace RalmeNex.Services
                     }
 
                     //ignore recorder events
-                    if (eventToLog.Type == "click" && eventToLog.ActionData != null && eventToLog.ActionData.Element != null && eventToLog.ActionData.Element.Selector.SelectorText.StartsWith("#ralmeNex")) {
+                    if (eventToLog.Type == "click" && eventToLog.ActionData != null && eventToLog.ActionData.Element != null && eventToLog.ActionData.Element.Selector != null && eventToLog.ActionData.Element.Selector.SelectorText.StartsWith("#ralmeNex")) {
                         continue;
                     }
                     if (eventToLog.Response != null && !string.IsNullOrEmpty(eventToLog.Response.Selector) && (eventToLog.Response.Selector.StartsWith("#ralmeNex") || eventToLog.Response.Selector.StartsWith("#recorderDiv"))) {
