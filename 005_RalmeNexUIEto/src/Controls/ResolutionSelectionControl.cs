@@ -159,11 +159,11 @@ namespace RalmeNex.UI.Eto.Controls
             {
                 if (o.Text.Equals("Landscape") && !isPortrait)
                 {
-                    MobileModeSelect.SelectedValue = o.Text;
+                    MobileModeSelect.SelectedValue = o;
                 }
                 else if (o.Text.Equals("Portrait") & isPortrait)
                 {
-                    MobileModeSelect.SelectedValue = o.Text;
+                    MobileModeSelect.SelectedValue = o;
                 }
             }
         }
