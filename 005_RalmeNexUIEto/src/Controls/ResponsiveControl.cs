@@ -275,7 +275,10 @@ namespace RalmeNex.UI.Eto.Controls
         {
             // The browser list can be empty if nothing is checked. The receiver must handle that
             // case.
-            this.GenerateScreenshots?.Invoke(this, new ResponsiveTestEventArgs { URL = UrlBox.Text, Browsers = GetSelectedBrowsers() });
+            // A picked history item shows its URL without the scheme, so its stored Key is sent instead.
+            ListItem selectedItem = UrlBox.SelectedValue as ListItem;
+            string url = selectedItem != null && selectedItem.Text == UrlBox.Text ? selectedItem.Key : UrlBox.Text;
+            this.GenerateScreenshots?.Invoke(this, new ResponsiveTestEventArgs { URL = url, Browsers = GetSelectedBrowsers() });
         }
 
         private void OpenFile_Click(object sender, EventArgs e)
