@@ -120,9 +120,8 @@ namespace RalmeNex.UI.Eto.Controls
             // and bounce the state back.
             Hub.CheckedChanged -= Hub_CheckedChanged;
             Node.CheckedChanged -= Node_CheckedChanged;
-            // Toggles Hub instead of copying Node's state, so the pair stays opposite only while
-            // they already disagreed.
-            Hub.Checked = !(Hub.Checked);
+            // Sets Hub to the opposite of Node's state, so the pair always stays opposite.
+            Hub.Checked = !(Node.Checked);
             // IsHub follows Node rather than Hub, matching the Hub handler's rule.
             settings.IsHub = !(Node.Checked);
             SettingsUpdated?.Invoke(this, new SeleniumSettingsEventArgs { Settings = this.settings });
