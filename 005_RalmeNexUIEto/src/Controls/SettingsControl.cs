@@ -810,9 +810,9 @@ namespace RalmeNex.UI.Eto.Controls
                 }
                 foreach (IListItem item in listDevices.Items)
                 {
-                    // Prefix match on the displayed text. A new name is rejected when any existing
-                    // entry starts with it, e.g. "Pad" when "Pad Pro (800x600)" exists.
-                    if (item.Text.StartsWith(txtDeviceName.Text))
+                    // Exact match on the stored device name. A new name is rejected when an
+                    // existing entry has the same name.
+                    if (txtDeviceName.Text.Equals(item.Key))
                     {
                         ErrorMessageRequested?.Invoke(this, new ErrorMessageEventArgs() { ErrorTitle = Texte.Information, ErrorText = Texte.Duplicated_Device });
                         return;
