@@ -183,6 +183,7 @@ namespace RalmeNex.UI.Eto.Controls
                 if (view != null)
                 {
                     view.Step = step;
+                    view.DeleteRequested -= View_DeleteRequested;
                     view.DeleteRequested += View_DeleteRequested;
                 }
                     
