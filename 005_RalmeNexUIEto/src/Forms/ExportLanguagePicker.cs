@@ -17,7 +17,7 @@ namespace RalmeNex.UI.Eto.Forms
 
         #region Member
         /// <summary>
-        /// Set only by the button handlers; closing the window any other way leaves it false.
+        /// Set to true before each showing and cleared only by Ok; closing the window any other way leaves it true.
         /// </summary>
         private bool canceled = false;
         #endregion
@@ -46,6 +46,7 @@ namespace RalmeNex.UI.Eto.Forms
         /// </summary>
         public ExportLanguage PickLanguage()
         {
+            canceled = true;
             ShowModal();
 
             if (canceled)
