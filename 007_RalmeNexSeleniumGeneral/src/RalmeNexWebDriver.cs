@@ -291,9 +291,9 @@ namespace RalmeNex.Selenium.General
 
         public void MouseOut()
         {
-            // MoveByOffset(0, 0) moves relative to the current pointer position, so the pointer
-            // stays where it is.
-            var move = new Actions(webDriver).MoveByOffset(0, 0);
+            // Moves the pointer to the top-left corner of the viewport, away from the hovered
+            // element.
+            var move = new Actions(webDriver).MoveToLocation(0, 0);
             move.Build().Perform();
         }
 
@@ -360,15 +360,14 @@ namespace RalmeNex.Selenium.General
                     js.ExecuteScript("arguments[0].pause()", element);
                     break;
                 case MediaAction.VolumeChange:
-                    // The value becomes a string such as "(float)0.5" and is written as an HTML
-                    // attribute through setAttribute, not assigned as a media property.
-                    SetAttribute(element, "volume", "(float)" + arg);
+                    // The value is assigned directly to the media property as a number.
+                    js.ExecuteScript("arguments[0].volume = arguments[1]", element, arg);
                     break;
                 case MediaAction.RateChange:
-                    SetAttribute(element, "playbackRate", "(float)" + arg);
+                    js.ExecuteScript("arguments[0].playbackRate = arguments[1]", element, arg);
                     break;
                 case MediaAction.Seeked:
-                    SetAttribute(element, "currentTime", "(float)" + arg);
+                    js.ExecuteScript("arguments[0].currentTime = arguments[1]", element, arg);
                     break;
             }
         }
@@ -673,10 +672,6 @@ namespace RalmeNex.Selenium.General
             edgeDriverService.HideCommandPromptWindow = true;
             
             var driver = new EdgeDriver(edgeDriverService, options);
-
-            // Blocks until a line is read from standard input, so Edge startup does not return
-            // without console input.
-            Console.ReadLine();
 
             var processId = edgeDriverService.ProcessId;
 
