@@ -96,6 +96,8 @@ namespace RalmeNex.Reporting.Helper
         public string Text { get; internal set; }
 
         public override void GetObjectData(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
-        { }
+        {
+            base.GetObjectData(info, context);
+        }
     }
 }
