@@ -55,7 +55,8 @@ namespace RalmeNex.VirtualBox
                             if (hive != null)
                             {
                                 string installDir = Convert.ToString(hive.GetValue("InstallDir"));
-                                virtualBoxWebserviceExecutable = Path.Combine(installDir, "VBoxWebSrv.exe");
+                                vboxpath = installDir;
+                                virtualBoxWebserviceExecutable = Path.Combine(vboxpath, "VBoxWebSrv.exe");
                             }
                         }
                     }
@@ -686,6 +687,8 @@ namespace RalmeNex.VirtualBox
                 {
                     if (isCancelled)
                         break;
+                    ProcessRunning = false;
+                    throw;
                 }
                 finally
                 {
