@@ -41,9 +41,8 @@ namespace RalmeNex.Models
                 proxy.Credentials = CredentialCache.DefaultNetworkCredentials;
             }
 
-            // The cast throws InvalidCastException if the default proxy is not a WebProxy, and
-            // NullReferenceException if it is null.
-            if (PlatformHelper.RunningPlatform() == Platform.Linux && ((WebProxy)proxy).Address == null)
+            // On Linux a default WebProxy without an address means no system proxy is set.
+            if (configuration == null && PlatformHelper.RunningPlatform() == Platform.Linux && proxy is WebProxy && ((WebProxy)proxy).Address == null)
             {
                 return null;
             }
