@@ -141,29 +141,32 @@ namespace RalmeNex.Shared.ExportFormatter
             stepTypes.Add("pause", @"
                 ((IJavaScriptExecutor)webDriver).ExecuteScript(""arguments[0].pause()"", FindElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}));
 ");
-            // The value reaches setAttribute as the text "(float)" followed by the number.
+            // The value is passed as text and parsed to a number before the media property is set.
             stepTypes.Add("volumechange", @"
-                SetAttribute(webDriver, FindElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), ""volume"", ""(float)"" + {volume});
+                ((IJavaScriptExecutor)webDriver).ExecuteScript(""arguments[0].volume = parseFloat(arguments[1]);"", FindElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), {volume});
 ");
             stepTypes.Add("ratechange", @"
-                SetAttribute(webDriver, FindElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), ""playbackRate"", ""(float)"" + {playbackRate});
+                ((IJavaScriptExecutor)webDriver).ExecuteScript(""arguments[0].playbackRate = parseFloat(arguments[1]);"", FindElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), {playbackRate});
 ");
             stepTypes.Add("seeked", @"
-                SetAttribute(webDriver, FindElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), ""currentTime"", ""(float)"" + {currentTime});
+                ((IJavaScriptExecutor)webDriver).ExecuteScript(""arguments[0].currentTime = parseFloat(arguments[1]);"", FindElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), {currentTime});
 ");
-            // The frame is switched by index without updating currentFrameId, so later FindElement
-            // calls may skip a needed switch.
+            // The frame is switched by index from the top document and currentFrameId is updated
+            // to match, so later FindElement calls start from the right context.
             stepTypes.Add("mb_text_select", @"
                 if ({responseIndex} > -1)
                 {
+                    webDriver.SwitchTo().DefaultContent();
                     webDriver.SwitchTo().Frame({responseIndex});
+                    currentFrameId = {responseIndex};
                 } 
                 else
                 {
                     webDriver.SwitchTo().DefaultContent();
+                    currentFrameId = -1;
                 }
 
-                if (webDriver.FindElements(By.XPath(""//*[contains(text(),'"" + {responseText} + ""')]"")).Count == 0)
+                if (webDriver.FindElements(By.XPath(""//*[contains(text(),concat('"" + {responseText}.Replace(""'"", ""',\""'\"",'"") + ""',''))]"")).Count == 0)
                 {
                     throw new Exception(""Text not found: "" + {responseText});
                 }
@@ -252,6 +255,7 @@ namespace RalmeNex.Selenium.Test
             }
             else if (currentFrameId != frameId)
             {
+                webDriver.SwitchTo().DefaultContent();
                 webDriver.SwitchTo().Frame(frameId);
                 currentFrameId = frameId;
             }
@@ -338,6 +342,7 @@ namespace RalmeNex.Selenium.Test
         {
             IWebDriver webDriver = new RemoteWebDriver(hubUri, capabilities);            
             webDriver.Manage().Timeouts().ImplicitWait = TimeSpan.FromSeconds(timeout);
+            currentFrameId = -1;
 
             try
             {
@@ -497,8 +502,8 @@ namespace RalmeNex.Selenium.Test
         }
 
         /// <summary>
-        /// Replaces every character that is not a letter, digit or underscore with '_'. Duplicate
-        /// or digit-led results are not prevented.
+        /// Replaces every character that is not a letter, digit or underscore with '_'. A digit-led
+        /// or empty result gets a leading '_', and a changed name gets a suffix from its hash.
         /// </summary>
         private static string ToIdentifier(string name)
         {
@@ -507,7 +512,19 @@ namespace RalmeNex.Selenium.Test
             {
                 sb.Append(char.IsLetterOrDigit(c) || c == '_' ? c : '_');
             }
+            if (sb.Length == 0 || char.IsDigit(sb[0])) sb.Insert(0, '_');
+            if (sb.ToString() != name) sb.Append('_').Append(NameHash(name).ToString("x8"));
             return sb.ToString();
+        }
+
+        private static uint NameHash(string name)
+        {
+            uint h = 2166136261;
+            foreach (char c in name)
+            {
+                h = unchecked((h ^ c) * 16777619);
+            }
+            return h;
         }
     }
 }
