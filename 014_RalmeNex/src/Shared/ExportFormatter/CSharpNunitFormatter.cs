@@ -246,6 +246,7 @@ namespace RalmeNex.Selenium.Test
             }
             else if (currentFrameId != frameId)
             {
+                webDriver.SwitchTo().DefaultContent();
                 webDriver.SwitchTo().Frame(frameId);
                 currentFrameId = frameId;
             }
