@@ -109,7 +109,7 @@ namespace RalmeNex.Shared.ExportFormatter
                 webDriver.switchTo().defaultContent();
             }
 
-            assertFalse(webDriver.findElements(By.xpath(""//*[contains(text(),'"" + {responseText} + ""')]"")).isEmpty());
+            assertFalse(webDriver.findElements(By.xpath(""//*[contains(text(),"" + {responseText} + "")]"")).isEmpty());
 ");
             stepTypes.Add("mb_element_select", @"
             assertFalse(webDriver.findElements(By.cssSelector({responseSelector})).isEmpty());
@@ -360,7 +360,7 @@ public class Suite
                 }
                 if (exportString.Contains("{responseText"))
                 {
-                    exportString = exportString.Replace("{responseText}", ToJavaStringLiteral(step.Response.Text));
+                    exportString = exportString.Replace("{responseText}", ToJavaStringLiteral(ToXPathLiteral(Convert.ToString(step.Response.Text) ?? String.Empty)));
                 }
                 if (exportString.Contains("{responseSelector"))
                 {
@@ -379,6 +379,13 @@ public class Suite
             }
 
             return String.Empty;
+        }
+
+        private static string ToXPathLiteral(string text)
+        {
+            if (!text.Contains("'")) return "'" + text + "'";
+            if (!text.Contains("\"")) return "\"" + text + "\"";
+            return "concat('" + text.Replace("'", "', \"'\", '") + "')";
         }
 
         private static string ToJavaStringLiteral(object value)
