@@ -106,26 +106,29 @@ namespace RalmeNex.Shared.ExportFormatter
             stepTypes.Add("pause", @"
             ((JavascriptExecutor)webDriver).executeScript(""arguments[0].pause()"", findElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}));
 ");
-            // The value reaches setAttribute as a string such as "(float)0.5", prefix included.
+            // The value is parsed to a number in Java and assigned to the media element property.
             stepTypes.Add("volumechange", @"
-            setAttribute(webDriver, findElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), ""volume"", ""(float)"" + {volume});
+            ((JavascriptExecutor)webDriver).executeScript(""arguments[0].volume = arguments[1];"", findElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), Double.parseDouble({volume}));
 ");
             stepTypes.Add("ratechange", @"
-            setAttribute(webDriver, findElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), ""playbackRate"", ""(float)"" + {playbackRate});
+            ((JavascriptExecutor)webDriver).executeScript(""arguments[0].playbackRate = arguments[1];"", findElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), Double.parseDouble({playbackRate}));
 ");
             stepTypes.Add("seeked", @"
-            setAttribute(webDriver, findElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), ""currentTime"", ""(float)"" + {currentTime});
+            ((JavascriptExecutor)webDriver).executeScript(""arguments[0].currentTime = arguments[1];"", findElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), Double.parseDouble({currentTime}));
 ");
             // A non-negative response index switches into that frame before the text search; -1 or
             // lower goes back to the top document.
             stepTypes.Add("mb_text_select", @"
             if ({responseIndex} > -1) {
+                webDriver.switchTo().defaultContent();
                 webDriver.switchTo().frame({responseIndex});
+                currentFrameId = {responseIndex};
             } else {
                 webDriver.switchTo().defaultContent();
+                currentFrameId = -1;
             }
 
-            if (webDriver.findElements(By.xpath(""//*[contains(text(),'"" + {responseText} + ""')]"")).isEmpty())
+            if (webDriver.findElements(By.xpath(""//*[contains(text(),"" + xpathLiteral({responseText}) + "")]"")).isEmpty())
             {
                 throw new Exception(""Text not found: "" + {responseText});
             }
@@ -139,8 +142,9 @@ namespace RalmeNex.Shared.ExportFormatter
         }
 
         /// <summary>
-        /// Test method names are derived by replacing spaces with underscores; other characters are
-        /// kept, and two tests that map to the same name would yield duplicate methods.
+        /// Test method names are derived by replacing characters other than letters, digits and
+        /// underscores with underscores, prefixing an underscore before a leading digit; two tests
+        /// that map to the same name would yield duplicate methods.
         /// </summary>
         public string GetStart(TestSuite suite)
         {
@@ -188,10 +192,11 @@ public class Suite
             foreach (TestCase test in suite.TestCases)
             {
                 result += Environment.NewLine + @"
-        suite." + test.Name.Replace(" ", "_") + "();";
+        suite." + MethodName(test.Name) + "();";
             }
-            // The emitted findElement only switches windows or frames when the recorded id differs
-            // from the tracked one. Window ids are 1-based positions in the handle set, for
+            // The emitted findElement only switches windows when the recorded id differs from the
+            // tracked one, and enters frames from the top document on every call. Window ids are
+            // 1-based positions in the handle set, for
             // example id 2 picks the second handle. An unknown selector type returns null.
             result += Environment.NewLine + @"
     }
@@ -210,8 +215,9 @@ public class Suite
             webDriver.switchTo().defaultContent();
             currentFrameId = -1;
         }
-        else if (currentFrameId != frameId)
+        else
         {
+            webDriver.switchTo().defaultContent();
             webDriver.switchTo().frame(frameId);
             currentFrameId = frameId;
         }
@@ -267,6 +273,13 @@ public class Suite
         }
     }
 
+    private String xpathLiteral(String value)
+    {
+        if (!value.contains(""'""))
+            return ""'"" + value + ""'"";
+        return ""concat('"" + value.replace(""'"", ""', \""'\"", '"") + ""')"";
+    }
+
         ";
 
             return result;
@@ -290,7 +303,7 @@ public class Suite
             // step throws.
             StringBuilder builder = new StringBuilder();
             builder.Append(@"
-    public void " + test.Name.Replace(" ", "_") + @"() throws Exception {
+    public void " + MethodName(test.Name) + @"() throws Exception {
         WebDriver webDriver = new RemoteWebDriver(new URL(hubUri), capabilities);
         webDriver.manage().timeouts().implicitlyWait(timeout, TimeUnit.SECONDS);
         try {
@@ -307,6 +320,19 @@ public class Suite
     }
 ");
             return builder.ToString();
+        }
+
+        /// <summary>
+        /// Builds a Java method name from a test name.
+        /// </summary>
+        private static string MethodName(string name)
+        {
+            StringBuilder id = new StringBuilder();
+            foreach (char c in name ?? string.Empty)
+                id.Append(char.IsLetterOrDigit(c) || c == '_' ? c : '_');
+            if (id.Length == 0 || char.IsDigit(id[0]) || id.ToString() == "_")
+                id.Insert(0, '_');
+            return id.ToString();
         }
 
         /// <summary>
