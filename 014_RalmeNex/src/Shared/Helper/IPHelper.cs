@@ -55,8 +55,9 @@ namespace RalmeNex.Shared.Helper
                         continue;
                     }
 
-                    // The first DHCP address returns at once and skips the startsWith check below.
-                    return address.Address.ToString();
+                    // The first DHCP address is chosen at once and gets the same startsWith check.
+                    string dhcpResult = address.Address.ToString();
+                    return dhcpResult.StartsWith(startsWith) ? dhcpResult : string.Empty;
                 }
             }
 
