@@ -18,9 +18,9 @@ namespace RalmeNex.Reporting.Data {
 
             foreach (JProperty item in jsonObjs) {
                 Resource res = new Resource(item.Name);
-                // Each value is deserialized as plain Problem objects, so Error or Warning
-                // subtypes come back as the base type.
-                List<Problem> problems = (List<Problem>)item.Value.ToObject(typeof(List<Problem>));;
+                // Each value is deserialized with the calling serializer, so its settings decide
+                // how Error or Warning subtypes are restored.
+                List<Problem> problems = (List<Problem>)item.Value.ToObject(typeof(List<Problem>), serializer);;
                 // Add throws on a second property that maps to an equal Resource, meaning two
                 // names with the same location.
                 target.Add(res, problems);
