@@ -12,6 +12,7 @@ using RalmeNex.Shared.Models;
 using RalmeNex.Views;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 
@@ -69,7 +70,7 @@ namespace RalmeNex.Controller
 			//add all responsive browsers from settings
 			BrowserConfiguration latestBrowser = BrowserConfiguration.GetAllBrowserConfigurations()
 				.Where(o => o.Key.StartsWith("CHROME"))
-				.OrderByDescending(o => o.Value.canIUseVersion)
+				.OrderByDescending(o => double.TryParse(o.Value.canIUseVersion, NumberStyles.Float, CultureInfo.InvariantCulture, out double version) ? version : 0)
 				.First()
 				.Value;
 

@@ -12,6 +12,7 @@ using RalmeNex.Views;
 using log4net;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 
@@ -127,7 +128,7 @@ namespace RalmeNex.Controller
             var browsers = new List<ResponsiveTestBrowser>();
             BrowserConfiguration latestBrowser = BrowserConfiguration.GetAllBrowserConfigurations()
                 .Where(o => o.Key.StartsWith("CHROME"))
-                .OrderByDescending(o => o.Value.canIUseVersion)
+                .OrderByDescending(o => double.TryParse(o.Value.canIUseVersion, NumberStyles.Float, CultureInfo.InvariantCulture, out double version) ? version : 0)
                 .First()
                 .Value;
             foreach (string resolution in SettingsHelper.Resolutions.Where(o => !o.Equals("Fullscreen")))

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using RalmeNex.Devices;
@@ -77,7 +78,7 @@ namespace RalmeNex.Controller
 
 			// Picks the chrome entry with the highest canIUseVersion; First throws if there is no
 			// chrome entry.
-			config.TestBrowsers.Add(BrowserConfiguration.GetAllBrowserConfigurations().Where(o => o.Value.canIUseBrowser.Equals("chrome")).OrderByDescending(o => o.Value.canIUseVersion).First().Value.browser);
+			config.TestBrowsers.Add(BrowserConfiguration.GetAllBrowserConfigurations().Where(o => o.Value.canIUseBrowser.Equals("chrome")).OrderByDescending(o => double.TryParse(o.Value.canIUseVersion, NumberStyles.Float, CultureInfo.InvariantCulture, out double version) ? version : 0).First().Value.browser);
 			
 			return new TestSuite
 			{

@@ -12,6 +12,7 @@ using RalmeNex.Shared.Models;
 using RalmeNex.Views;
 using log4net;
 using System;
+using System.Globalization;
 using System.Linq;
 
 namespace RalmeNex.Controller
@@ -38,7 +39,7 @@ namespace RalmeNex.Controller
 
             // Uses the Chrome configuration with the highest canIUseVersion. First throws if no
             // "CHROME" configuration exists.
-            recordingBrowser = BrowserConfiguration.GetAllBrowserConfigurations().Where(o => o.Key.StartsWith("CHROME")).OrderByDescending(o => o.Value.canIUseVersion).First().Value.browser;
+            recordingBrowser = BrowserConfiguration.GetAllBrowserConfigurations().Where(o => o.Key.StartsWith("CHROME")).OrderByDescending(o => double.TryParse(o.Value.canIUseVersion, NumberStyles.Float, CultureInfo.InvariantCulture, out double version) ? version : 0).First().Value.browser;
             explainController = new ExplainController(view.GetExplainView());
 
             Bus<RequestProgramClose>.Instance.MessageRecieved += ProgramCloseRequested;
