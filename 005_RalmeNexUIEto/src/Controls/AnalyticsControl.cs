@@ -27,7 +27,7 @@ namespace RalmeNex.UI.Eto.Controls
 
 		public string Url
 		{
-			get { return UrlBox.Text; }
+			get { ListItem selectedItem = UrlBox.SelectedValue as ListItem; return selectedItem != null && selectedItem.Text == UrlBox.Text ? selectedItem.Key : UrlBox.Text; }
 			set { UrlBox.Text = value; }
 		}
 

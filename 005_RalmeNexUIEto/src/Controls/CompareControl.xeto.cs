@@ -52,7 +52,8 @@ namespace RalmeNex.UI.Eto.Controls
         {
             get
             {
-                return UrlBox.Text;
+                ListItem selectedItem = UrlBox.SelectedValue as ListItem;
+                return selectedItem != null && selectedItem.Text == UrlBox.Text ? selectedItem.Key : UrlBox.Text;
             }
             set
             {

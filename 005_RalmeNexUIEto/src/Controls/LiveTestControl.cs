@@ -42,7 +42,7 @@ namespace RalmeNex.UI.Eto.Controls
 
 		public string URL
 		{
-			get { return UrlBox.Text; }
+			get { ListItem selectedItem = UrlBox.SelectedValue as ListItem; return selectedItem != null && selectedItem.Text == UrlBox.Text ? selectedItem.Key : UrlBox.Text; }
 			set { UrlBox.Text = value; }
 		}
 

@@ -49,7 +49,7 @@ namespace RalmeNex.UI.Eto.Controls
 
         public string StartUrl
         {
-            get { return Url.Text; }
+            get { ListItem selectedItem = Url.SelectedValue as ListItem; return selectedItem != null && selectedItem.Text == Url.Text ? selectedItem.Key : Url.Text; }
         }
 
         #endregion
