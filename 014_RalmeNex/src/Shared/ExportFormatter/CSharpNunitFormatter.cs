@@ -151,30 +151,32 @@ namespace RalmeNex.Shared.ExportFormatter
             stepTypes.Add("pause", @"
                 ((IJavaScriptExecutor)webDriver).ExecuteScript(""arguments[0].pause()"", FindElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}));
 ");
-            // The value reaches setAttribute as the text "(float)" followed by the number, so the
-            // attribute receives that prefix as part of its string.
+            // The value is passed as text and parsed to a number before the media property is set.
             stepTypes.Add("volumechange", @"
-                SetAttribute(webDriver, FindElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), ""volume"", ""(float)"" + {volume});
+                ((IJavaScriptExecutor)webDriver).ExecuteScript(""arguments[0].volume = parseFloat(arguments[1]);"", FindElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), {volume});
 ");
             stepTypes.Add("ratechange", @"
-                SetAttribute(webDriver, FindElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), ""playbackRate"", ""(float)"" + {playbackRate});
+                ((IJavaScriptExecutor)webDriver).ExecuteScript(""arguments[0].playbackRate = parseFloat(arguments[1]);"", FindElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), {playbackRate});
 ");
             stepTypes.Add("seeked", @"
-                SetAttribute(webDriver, FindElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), ""currentTime"", ""(float)"" + {currentTime});
+                ((IJavaScriptExecutor)webDriver).ExecuteScript(""arguments[0].currentTime = parseFloat(arguments[1]);"", FindElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), {currentTime});
 ");
-            // The frame is switched by index before the check and is not recorded in
-            // currentFrameId, so the next FindElement may skip a needed frame switch.
+            // The frame is switched by index from the top document before the check and is
+            // recorded in currentFrameId, so the next FindElement starts from the right context.
             stepTypes.Add("mb_text_select", @"
                 if ({responseIndex} > -1)
                 {
+                    webDriver.SwitchTo().DefaultContent();
                     webDriver.SwitchTo().Frame({responseIndex});
+                    currentFrameId = {responseIndex};
                 } 
                 else
                 {
                     webDriver.SwitchTo().DefaultContent();
+                    currentFrameId = -1;
                 }
 
-                Assert.IsTrue(webDriver.FindElements(By.XPath(""//*[contains(text(),'"" + {responseText} + ""')]"")).Count > 0, ""Text not found: "" + {responseText});
+                Assert.IsTrue(webDriver.FindElements(By.XPath(""//*[contains(text(),concat('"" + {responseText}.Replace(""'"", ""',\""'\"",'"") + ""',''))]"")).Count > 0, ""Text not found: "" + {responseText});
 ");
             // The response selector is always matched as CSS, whatever selector type was recorded.
             stepTypes.Add("mb_element_select", @"
@@ -340,6 +342,7 @@ namespace RalmeNex.Selenium.Test
         {
             IWebDriver webDriver = new RemoteWebDriver(hubUri, capabilities);
             webDriver.Manage().Timeouts().ImplicitWait = TimeSpan.FromSeconds(timeout);
+            currentFrameId = -1;
 
             try
             {
@@ -506,8 +509,7 @@ namespace RalmeNex.Selenium.Test
 
         /// <summary>
         /// Maps every character that is not a letter, digit or underscore to '_', for example "Log
-        /// in!" becomes "Log_in_". A name that starts with a digit still gives an invalid
-        /// identifier.
+        /// in!" becomes "Log_in_". A digit-led or empty result gets a leading '_'.
         /// </summary>
         private static string ToIdentifier(string name)
         {
@@ -516,6 +518,7 @@ namespace RalmeNex.Selenium.Test
             {
                 sb.Append(char.IsLetterOrDigit(c) || c == '_' ? c : '_');
             }
+            if (sb.Length == 0 || char.IsDigit(sb[0])) sb.Insert(0, '_');
             return sb.ToString();
         }
     }

@@ -120,30 +120,32 @@ namespace RalmeNex.Shared.ExportFormatter
             stepTypes.Add("pause", @"
                 ((IJavaScriptExecutor)webDriver).ExecuteScript(""arguments[0].pause()"", FindElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}));
 ");
-            // The attribute value is sent as text with a "(float)" prefix, for example
-            // "(float)0.5".
+            // The value is sent as text and parsed to a number before the media property is set.
             stepTypes.Add("volumechange", @"
-                SetAttribute(webDriver, FindElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), ""volume"", ""(float)"" + {volume});
+                ((IJavaScriptExecutor)webDriver).ExecuteScript(""arguments[0].volume = parseFloat(arguments[1]);"", FindElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), {volume});
 ");
             stepTypes.Add("ratechange", @"
-                SetAttribute(webDriver, FindElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), ""playbackRate"", ""(float)"" + {playbackRate});
+                ((IJavaScriptExecutor)webDriver).ExecuteScript(""arguments[0].playbackRate = parseFloat(arguments[1]);"", FindElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), {playbackRate});
 ");
             stepTypes.Add("seeked", @"
-                SetAttribute(webDriver, FindElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), ""currentTime"", ""(float)"" + {currentTime});
+                ((IJavaScriptExecutor)webDriver).ExecuteScript(""arguments[0].currentTime = parseFloat(arguments[1]);"", FindElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), {currentTime});
 ");
-            // Index -1 or lower searches the top document; otherwise the frame at that index is
-            // searched. The text sits inside single quotes in the XPath, so an apostrophe in it
-            // breaks the expression.
+            // Index -1 or lower searches the top document; otherwise the frame at that index,
+            // entered from the top document, is searched, and currentFrameId is updated to match.
+            // The text is split at apostrophes into an XPath concat(), so it may hold any quote.
             stepTypes.Add("mb_text_select", @"
                 if ({responseIndex} > -1)
                 {
+                    webDriver.SwitchTo().DefaultContent();
                     webDriver.SwitchTo().Frame({responseIndex});
+                    currentFrameId = {responseIndex};
                 } 
                 else
                 {
                     webDriver.SwitchTo().DefaultContent();
+                    currentFrameId = -1;
                 }
-                Assert.IsTrue(webDriver.FindElements(By.XPath(""//*[contains(text(),'"" + {responseText} + ""')]"")).Count > 0, ""Text not found: "" + {responseText});
+                Assert.IsTrue(webDriver.FindElements(By.XPath(""//*[contains(text(),concat('"" + {responseText}.Replace(""'"", ""',\""'\"",'"") + ""',''))]"")).Count > 0, ""Text not found: "" + {responseText});
 ");
             stepTypes.Add("mb_element_select", @"
                 Assert.IsTrue(webDriver.FindElements(By.CssSelector({responseSelector})).Count > 0, ""Element not found: "" + {responseSelector});
@@ -215,6 +217,7 @@ namespace RalmeNex.Selenium.Test
             }
             else if (currentFrameId != frameId)
             {
+                webDriver.SwitchTo().DefaultContent();
                 webDriver.SwitchTo().Frame(frameId);
                 currentFrameId = frameId;
             }
@@ -287,16 +290,18 @@ namespace RalmeNex.Selenium.Test
         }
 
         /// <summary>
-        /// Method names come from test names with spaces replaced by underscores, so they must
-        /// otherwise already be valid C# identifiers. The driver is quit in finally whatever the
-        /// outcome.
+        /// Method names come from test names with every character other than a letter, digit or
+        /// underscore replaced by an underscore, and a leading '_' before a digit or for an empty
+        /// name. The driver is quit in finally whatever the outcome.
         /// </summary>
         public string ExportTestCase(TestCase test)
         {
             StringBuilder builder = new StringBuilder();
+            string name = System.Text.RegularExpressions.Regex.Replace(test.Name, @"\W", "_");
+            if (name.Length == 0 || char.IsDigit(name[0])) name = "_" + name;
             builder.Append(@"
         [TestMethod]
-        public void " + test.Name.Replace(" ", "_") + @"()
+        public void " + name + @"()
         {
             IWebDriver webDriver = new RemoteWebDriver(hubUri, capabilities);
             webDriver.Manage().Timeouts().ImplicitWait = TimeSpan.FromSeconds(timeout);

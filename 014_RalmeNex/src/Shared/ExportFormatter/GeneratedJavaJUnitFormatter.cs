@@ -94,21 +94,24 @@ namespace RalmeNex.Shared.ExportFormatter
             ((JavascriptExecutor)webDriver).executeScript(""arguments[0].pause()"", findElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}));
 ");
             stepTypes.Add("volumechange", @"
-            setAttribute(webDriver, findElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), ""volume"", ""(float)"" + {volume});
+            ((JavascriptExecutor)webDriver).executeScript(""arguments[0].volume = arguments[1];"", findElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), Double.parseDouble({volume}));
 ");
             stepTypes.Add("ratechange", @"
-            setAttribute(webDriver, findElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), ""playbackRate"", ""(float)"" + {playbackRate});
+            ((JavascriptExecutor)webDriver).executeScript(""arguments[0].playbackRate = arguments[1];"", findElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), Double.parseDouble({playbackRate}));
 ");
             stepTypes.Add("seeked", @"
-            setAttribute(webDriver, findElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), ""currentTime"", ""(float)"" + {currentTime});
+            ((JavascriptExecutor)webDriver).executeScript(""arguments[0].currentTime = arguments[1];"", findElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), Double.parseDouble({currentTime}));
 ");
             stepTypes.Add("mb_text_select", @"
             if ({responseIndex} > -1) {
+                webDriver.switchTo().defaultContent();
                 webDriver.switchTo().frame({responseIndex});
+                currentFrameId = {responseIndex};
             } else {
                 webDriver.switchTo().defaultContent();
+                currentFrameId = -1;
             }
-            assertFalse(webDriver.findElements(By.xpath(""//*[contains(text(),'"" + {responseText} + ""')]"")).isEmpty());
+            assertFalse(webDriver.findElements(By.xpath(""//*[contains(text(),concat('"" + {responseText}.replace(""'"", ""',\""'\"",'"") + ""',''))]"")).isEmpty());
 ");
             stepTypes.Add("mb_element_select", @"
             assertFalse(webDriver.findElements(By.cssSelector({responseSelector})).isEmpty());
@@ -172,6 +175,7 @@ public class Suite
         }
         else if (currentFrameId != frameId)
         {
+            webDriver.switchTo().defaultContent();
             webDriver.switchTo().frame(frameId);
             currentFrameId = frameId;
         }
@@ -245,9 +249,12 @@ public class Suite
         public string ExportTestCase(RalmeNex.Shared.Models.TestCase test)
         {
             StringBuilder b = new StringBuilder();
+            string name = System.Text.RegularExpressions.Regex.Replace(test.Name, @"\W", "_");
+            if (name.Length == 0 || char.IsDigit(name[0])) name = "_" + name;
+            if (name == "_") name = "__";
             b.Append(@"
     @Test
-    public void " + test.Name.Replace(" ", "_") + @"() throws Exception {
+    public void " + name + @"() throws Exception {
         WebDriver webDriver = new RemoteWebDriver(new URL(hubUri), capabilities);
         webDriver.manage().timeouts().implicitlyWait(60, TimeUnit.SECONDS);
 

@@ -95,24 +95,27 @@ namespace RalmeNex.Shared.ExportFormatter
         await driver.executeScript('arguments[0].pause();', await findElement({windowId}, {frameId}, {selectorType}, {selectorText}));
 ");
             this.stepTypes.Add("volumechange", @"
-        await setAttribute(await findElement({windowId}, {frameId}, {selectorType}, {selectorText}), 'volume', {volume});
+        await driver.executeScript('arguments[0].volume = parseFloat(arguments[1]);', await findElement({windowId}, {frameId}, {selectorType}, {selectorText}), {volume});
 ");
             this.stepTypes.Add("ratechange", @"
-        await setAttribute(await findElement({windowId}, {frameId}, {selectorType}, {selectorText}), 'playbackRate', {playbackRate});
+        await driver.executeScript('arguments[0].playbackRate = parseFloat(arguments[1]);', await findElement({windowId}, {frameId}, {selectorType}, {selectorText}), {playbackRate});
 ");
             this.stepTypes.Add("seeked", @"
-        await setAttribute(await findElement({windowId}, {frameId}, {selectorType}, {selectorText}), 'currentTime', {currentTime});
+        await driver.executeScript('arguments[0].currentTime = parseFloat(arguments[1]);', await findElement({windowId}, {frameId}, {selectorType}, {selectorText}), {currentTime});
 ");
             // A responseIndex of -1 means the text was found in the top document rather than in a
             // frame.
             this.stepTypes.Add("mb_text_select", @"
         if ({responseIndex} > -1) {
+            await driver.switchTo().defaultContent();
             await driver.switchTo().frame({responseIndex});
+            currentFrameId = {responseIndex};
         } else {
             await driver.switchTo().defaultContent();
+            currentFrameId = -1;
         }
 
-        expect(await driver.findElements(se.By.xpath(""//*[contains(text(),'"" + {responseText} + ""')]""))).to.not.have.length(0);
+        expect(await driver.findElements(se.By.xpath(""//*[contains(text(),concat('"" + {responseText}.replace(/'/g, ""',\""'\"",'"") + ""',''))]""))).to.not.have.length(0);
 ");
             this.stepTypes.Add("mb_element_select", @"
         expect(await driver.findElements(se.By.css({responseSelector}))).to.not.have.length(0);
@@ -152,6 +155,7 @@ async function findElement(windowId, frameId, selectorType, selectorText) {
         currentFrameId = -1;
     }
     else if (currentFrameId !== frameId) {
+        await driver.switchTo().defaultContent();
         driver.switchTo().frame(frameId);
         currentFrameId = frameId;
     }
@@ -205,6 +209,7 @@ describe(""Inner Suite 1"", function(){
         }
 
         driver = new se.Builder().usingServer('http://localhost:4444/wd/hub').withCapabilities(caps).build();    
+        currentFrameId = -1;
     });
  
     afterEach(function(){
@@ -338,7 +343,7 @@ describe(""Inner Suite 1"", function(){
                 if (stepCommand.Contains("{volume}"))
                 {
                     // Numbers use the current culture, so commas become dots; e.g. 0,5 becomes
-                    // "0.5". The value is passed as a string to setAttribute.
+                    // "0.5". The value is passed as a string and parsed to a number in the page.
                     stepCommand = stepCommand.Replace("{volume}", "\"" + step.ActionData.Data.Volume.ToString().Replace(",", ".") + "\"");
                 }
 

@@ -122,29 +122,32 @@ namespace RalmeNex.Shared.ExportFormatter
             self.webDriver.execute_script('arguments[0].pause()', self.findElement(self.webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}))
 ");
 
-            // The value reaches setAttribute as one string. For example, volume 0.5 gives
-            // '(float)' + '0.5', which is the attribute text '(float)0.5'.
+            // The value is parsed to a number in Python and assigned to the media element property.
+            // For example, volume 0.5 gives float('0.5').
             stepTypes.Add("volumechange", @"
-            self.setAttribute(self.webDriver, self.findElement(self.webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), 'volume', '(float)' + {volume})
+            self.webDriver.execute_script('arguments[0].volume = arguments[1];', self.findElement(self.webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), float({volume}))
 ");
 
             stepTypes.Add("ratechange", @"
-            self.setAttribute(self.webDriver, self.findElement(self.webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), 'playbackRate', '(float)' + {playbackRate})
+            self.webDriver.execute_script('arguments[0].playbackRate = arguments[1];', self.findElement(self.webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), float({playbackRate}))
 ");
 
             stepTypes.Add("seeked", @"
-            self.setAttribute(self.webDriver, self.findElement(self.webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), 'currentTime', '(float)' + {currentTime})
+            self.webDriver.execute_script('arguments[0].currentTime = arguments[1];', self.findElement(self.webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), float({currentTime}))
 ");
 
             // A response index above -1 selects that frame. Any other index returns to the top
             // document before the text is searched.
             stepTypes.Add("mb_text_select", @"
             if {responseIndex} > -1:
+                self.webDriver.switch_to.default_content()
                 self.webDriver.switch_to.frame({responseIndex})
+                self.currentFrameId = {responseIndex}
             else:
                 self.webDriver.switch_to.default_content()
+                self.currentFrameId = -1
 
-            assert len(self.webDriver.find_elements_by_xpath('//*[contains(text(),""{responseText}"")]')) > 0
+            assert len(self.webDriver.find_elements_by_xpath('//*[contains(text(),concat(""{responseText}"",""""))]')) > 0
 ");
 
             stepTypes.Add("mb_element_select", @"
@@ -161,8 +164,8 @@ namespace RalmeNex.Shared.ExportFormatter
         {
             // The header opens class Suite. Each test method appended after it is indented four
             // spaces so it stays inside the class, and GetEnd then adds module-level code.
-            // currentWindowId and currentFrameId are class attributes until findElement first
-            // assigns them on the instance. findElement treats windowId as 1-based
+            // currentWindowId and currentFrameId are class attributes until the generated code
+            // first assigns them on the instance. findElement treats windowId as 1-based
             // (windows[windowId - 1]) and frameId -1 as the top document.
             string start = @"
 from selenium import webdriver
@@ -206,6 +209,7 @@ class Suite(unittest.TestCase):
             webDriver.switch_to.default_content()
             self.currentFrameId = -1
         elif self.currentFrameId != frameId:
+            webDriver.switch_to.default_content()
             webDriver.switch_to.frame(frameId)
             self.currentFrameId = frameId
     
@@ -421,8 +425,9 @@ if __name__ == '__main__':
                 if (script.Contains("{responseText"))
                 {
                     // No quotes are added here, because the template already encloses this token
-                    // in double quotes inside the XPath. Escape turns a " in the text into \".
-                    script = script.Replace("{responseText}", Escape(step.Response.Text));
+                    // in double quotes inside an XPath concat(). Each " in the text is split out
+                    // as the separate argument '"', so it cannot end the XPath string.
+                    script = script.Replace("{responseText}", Escape((step.Response.Text ?? String.Empty).Replace("\"", "\",'\"',\"")));
                 }
 
                 if (script.Contains("{responseSelector"))

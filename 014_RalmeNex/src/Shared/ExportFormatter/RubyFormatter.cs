@@ -120,27 +120,30 @@ namespace RalmeNex.Shared.ExportFormatter
             webDriver.execute_script(""arguments[0].pause()"", findElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}))
 ");
 
-            // The value reaches setAttribute as one string. For example, volume 0.5 gives
-            // "(float)" + "0.5", which is the attribute text "(float)0.5".
+            // The value is parsed to a number in Ruby and assigned to the media element property.
+            // For example, volume 0.5 gives "0.5".to_f.
             stepTypes.Add("volumechange", @"
-            setAttribute(webDriver, findElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), ""volume"", ""(float)"" + {volume})
+            webDriver.execute_script(""arguments[0].volume = arguments[1];"", findElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), {volume}.to_f)
 ");
 
             stepTypes.Add("ratechange", @"
-            setAttribute(webDriver, findElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), ""playbackRate"", ""(float)"" + {playbackRate})
+            webDriver.execute_script(""arguments[0].playbackRate = arguments[1];"", findElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), {playbackRate}.to_f)
 ");
 
             stepTypes.Add("seeked", @"
-            setAttribute(webDriver, findElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), 'currentTime', ""(float)"" + {currentTime})
+            webDriver.execute_script(""arguments[0].currentTime = arguments[1];"", findElement(webDriver, {windowId}, {frameId}, {selectorType}, {selectorText}), {currentTime}.to_f)
 ");
 
             stepTypes.Add("mb_text_select", @"
             if {responseIndex} > -1
+                webDriver.switch_to.default_content
                 webDriver.switch_to.frame {responseIndex}
+                @@currentFrameId = {responseIndex}
             else
                 webDriver.switch_to.default_content
+                @@currentFrameId = -1
             end
-            assert webDriver.find_elements(:xpath=> ""//*[contains(text(),'"" + {responseText} + ""')]"").length > 0
+            assert webDriver.find_elements(:xpath=> ""//*[contains(text(),concat('"" + {responseText}.gsub(""'"", ""',\""'\"",'"") + ""',''))]"").length > 0
 ");
 
             stepTypes.Add("mb_element_select", @"
@@ -196,6 +199,7 @@ class Suite < Test::Unit::TestCase
             webDriver.switch_to.default_content
             @@currentFrameId = -1
         elsif @@currentFrameId != frameId
+            webDriver.switch_to.default_content
             webDriver.switch_to.frame frameId
             @@currentFrameId = frameId
         end
@@ -282,6 +286,7 @@ end
 
         webDriver = Selenium::WebDriver.for :remote, url: @@hubUri, desired_capabilities: @@capabilities
         webDriver.manage.timeouts.implicit_wait = @@timeout
+        @@currentFrameId = -1
 
         begin
 
