@@ -86,6 +86,14 @@ namespace RalmeNex.Unit.Tests.Jobs
                 Assert.IsNotNull(program.Get("Click/IScreenshotResultsView/IScreenshotResultView/ThumbnailControl"), program.Output);
                 Assert.AreEqual(1, Directory.GetFiles(Path.Combine(home, "RalmeNex"), "CHROME81 *.png").Length);
                 Assert.IsNotEmpty(Directory.GetFiles(Path.Combine(home, "RalmeNex"), "APPLE_IPHONE_8 *.png"));
+
+                // The address picked from the history (shown without its scheme) is run as stored.
+                int requests = site.RequestCount("/index.html");
+                program.Get("Click/IScreenshotResultsView/btnNewTest");
+                program.Get("Select/IScreenshotView/UrlBox/" + Uri.EscapeDataString(site.Url + "index.html"));
+                Assert.IsTrue(program.WaitForProperty("IScreenshotView/UrlBox/Text", site.Url.Substring("http://".Length) + "index.html"));
+                program.Get("Click/IScreenshotView/StartTest");
+                Assert.IsTrue(program.WaitFor(() => site.RequestCount("/index.html") > requests, 90), program.Output);
             }
         }
 
