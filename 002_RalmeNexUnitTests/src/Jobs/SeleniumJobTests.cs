@@ -55,8 +55,10 @@ namespace RalmeNex.Unit.Tests.Jobs
         [Test]
         public void StartWithoutBrowserOrHubAddressIsRefused()
         {
+            string dataHome;
             using (var program = ProgramHelper.Start("-selenium", "ServerAdmin"))
             {
+                dataHome = program.DataHome;
                 // No browser saved: -selenium shows the screen and the message.
                 Assert.IsTrue(program.WaitForProperty("ISeleniumView/Visible", "true"));
                 Assert.IsTrue(Until(() => program.Log().Contains(Texte.Select_At_Least_One_Browser), 30), program.Log());
@@ -67,6 +69,13 @@ namespace RalmeNex.Unit.Tests.Jobs
                 Assert.IsTrue(Until(() => program.Log().Contains(Texte.No_Hub_Specified), 30), program.Log());
                 Assert.IsNotNull(program.Get("AssertProperty/ISeleniumView/RequestStart/Visible/true"));
                 Assert.IsEmpty(program.Descendants("java"));
+            }
+
+            // The node mode saved above comes back with Node alone checked.
+            using (var program = ProgramHelper.Start("-selenium", "ServerAdmin", dataHome: dataHome))
+            {
+                Assert.IsTrue(program.WaitForProperty("ISeleniumView/Node/Checked", "true"), program.Output);
+                Assert.IsTrue(program.WaitForProperty("ISeleniumView/Hub/Checked", "false"));
             }
         }
 
