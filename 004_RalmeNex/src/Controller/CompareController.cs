@@ -49,9 +49,9 @@ namespace RalmeNex.Controller
 
             // Replaces the process-wide certificate callback, so it affects every HTTPS request in
             // the application. It accepts a certificate only when there are no policy errors.
-            System.Net.ServicePointManager.ServerCertificateValidationCallback = delegate (object e, System.Security.Cryptography.X509Certificates.X509Certificate o, System.Security.Cryptography.X509Certificates.X509Chain s, System.Net.Security.SslPolicyErrors @as)
+            System.Net.ServicePointManager.ServerCertificateValidationCallback = delegate (object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
           {
-              return @as == System.Net.Security.SslPolicyErrors.None;
+              return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
           };
 
             browserSelectionListController = new BrowserSelectionListController(view.GetBrowserSelectionListView(), true, RalmeNex.Enums.BrowserCapability.DesktopBrowser | RalmeNex.Enums.BrowserCapability.SmartphoneBrowser);
@@ -186,9 +186,9 @@ namespace RalmeNex.Controller
 
                     // If the virtual machine is not running, the VirtualBox executable beside this
                     // program is launched, when it exists, so the user can start the machine.
-                    var virtualBoxManger = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(UI.ApplicationWrapper.ExecutablePath()), "VirtualBox.exe");
-                    if (System.IO.File.Exists(virtualBoxManger))
-                        System.Diagnostics.Process.Start(virtualBoxManger);
+                    var virtualBoxExe = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(UI.ApplicationWrapper.ExecutablePath()), "VirtualBox.exe");
+                    if (System.IO.File.Exists(virtualBoxExe))
+                        System.Diagnostics.Process.Start(virtualBoxExe);
                 }
 
                 else if (e.Error == RalmeNex.Enums.ErrorCode.SAFARI_MACOS)
@@ -313,18 +313,18 @@ namespace RalmeNex.Controller
 
             if (ValidateTestParameters(browsers.ToArray()))
             {
-                int width;
                 int height;
-                bool swappedWidthHeight;
-                this.view.ResolutionSelectionView.GetSelectedResolution(out width, out height, out swappedWidthHeight);
+                int width;
+                bool fullscreen;
+                this.view.ResolutionSelectionView.GetSelectedResolution(out height, out width, out fullscreen);
                 string mobileOrientationMode = this.view.ResolutionSelectionView.GetSelectedMobileMode();
 
                 CompareTestModel testModel = new CompareTestModel()
                 {
                     Url = this.view.Url,
                     Browsers = browsers.ToArray(),
-                    Width = height.ToString(),
-                    Height = width.ToString(),
+                    Width = width.ToString(),
+                    Height = height.ToString(),
                     Orientation = mobileOrientationMode
                 };
 
