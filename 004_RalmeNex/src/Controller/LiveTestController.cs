@@ -419,7 +419,7 @@ namespace RalmeNex.Controller
                 // orientation, desktop browsers leave orientation empty.
                 int height = 0;
                 int width = 0;
-                bool rotated = false;
+                bool fullscreen = false;
                 string orientation = string.Empty;
 
                 BrowserConfiguration config = BrowserConfiguration.GetBrowserConfiguration(view.Browser);
@@ -428,7 +428,7 @@ namespace RalmeNex.Controller
                     orientation = view.ResolutionSelectionView.GetSelectedMobileMode();
                 } else
                 {
-                    view.ResolutionSelectionView.GetSelectedResolution(out height, out width, out rotated);
+                    view.ResolutionSelectionView.GetSelectedResolution(out height, out width, out fullscreen);
                 }
                 LiveTestModel liveTest = new LiveTestModel()
                 {

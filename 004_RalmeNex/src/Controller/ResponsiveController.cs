@@ -74,10 +74,10 @@ namespace RalmeNex.Controller
 				.First()
 				.Value;
 
-			foreach (string responsiveBrowser in e.Message.Resolutions)
+			foreach (string resolution in e.Message.Resolutions)
 			{
 				// "Fullscreen" is skipped, so only sized resolutions appear as desktop options.
-				if (responsiveBrowser.Equals("Fullscreen"))
+				if (resolution.Equals("Fullscreen"))
 				{
 					//fullscreen is not added as a browser option
 				}
@@ -87,7 +87,7 @@ namespace RalmeNex.Controller
 					{
 						Browser = latestBrowser.browser,
 						Name = latestBrowser.name,
-						Resolution = responsiveBrowser
+						Resolution = resolution
 					});
 				}
 			}

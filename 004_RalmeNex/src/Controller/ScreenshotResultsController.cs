@@ -72,23 +72,23 @@ namespace RalmeNex.Controller
         {
             view.ToggleToleranceUpdate(false);
 
-            string baseBrowserView = view.GetBaseBrowser();
+            string baseBrowserName = view.GetBaseBrowser();
 
-            var s = resultsViews.Where(o => o.Key.BrowserConfig.browser.Equals(baseBrowserView)).FirstOrDefault();
+            var baseEntry = resultsViews.Where(o => o.Key.BrowserConfig.browser.Equals(baseBrowserName)).FirstOrDefault();
             // No result view matches the selected base browser, so the comparison stays as it was
             // and the tolerance control stays disabled.
-            if (s.Equals(default(KeyValuePair<IScreenshotResultView, ScreenshotState>)))
+            if (baseEntry.Equals(default(KeyValuePair<IScreenshotResultView, ScreenshotState>)))
                 return;
 
-            baseBrowser = s.Key;
+            baseBrowser = baseEntry.Key;
 
             // Every view is set back to COMPARING so that the loop in
             // ComputeAllPossibleLayoutDifferences measures all of them again against the new base
             // and the new tolerance.
             for (var ct = 0; ct < resultsViews.Count; ct++)
             {
-                var @do = resultsViews.ElementAt(ct);
-                resultsViews[@do.Key] = ScreenshotState.COMPARING;
+                var entry = resultsViews.ElementAt(ct);
+                resultsViews[entry.Key] = ScreenshotState.COMPARING;
             }
 
             ComputeAllPossibleLayoutDifferences();

@@ -501,8 +501,8 @@ namespace RalmeNex.Controller
                         driver.MouseOut();
                         break;
                     case "mouseover":
-                        IWebElement oldElement = driver.FindElement(step.ActionData.Element.Document.WindowId, step.ActionData.Element.Document.Index, step.ActionData.Element.Selector.SelectorType, step.ActionData.Element.Selector.SelectorText);
-                        driver.MouseOver(oldElement);
+                        IWebElement elementMouseOver = driver.FindElement(step.ActionData.Element.Document.WindowId, step.ActionData.Element.Document.Index, step.ActionData.Element.Selector.SelectorType, step.ActionData.Element.Selector.SelectorText);
+                        driver.MouseOver(elementMouseOver);
                         break;
                     case "mouseup":
                         IWebElement elementMouseUp = driver.FindElement(step.ActionData.Element.Document.WindowId, step.ActionData.Element.Document.Index, step.ActionData.Element.Selector.SelectorType, step.ActionData.Element.Selector.SelectorText);
@@ -586,8 +586,8 @@ namespace RalmeNex.Controller
                         driver.PerformMediaAction(mediaControlRatechangeElement, MediaAction.RateChange, step.ActionData.Data.PlaybackRate);
                         break;
                     case "seeked":
-                        IWebElement mediaControSeekedlElement = driver.FindElement(step.ActionData.Element.Document.WindowId, step.ActionData.Element.Document.Index, step.ActionData.Element.Selector.SelectorType, step.ActionData.Element.Selector.SelectorText);
-                        driver.PerformMediaAction(mediaControSeekedlElement, MediaAction.Seeked, step.ActionData.Data.CurrentTime);
+                        IWebElement mediaControlSeekedElement = driver.FindElement(step.ActionData.Element.Document.WindowId, step.ActionData.Element.Document.Index, step.ActionData.Element.Selector.SelectorType, step.ActionData.Element.Selector.SelectorText);
+                        driver.PerformMediaAction(mediaControlSeekedElement, MediaAction.Seeked, step.ActionData.Data.CurrentTime);
                         break;
                     //Validators   
                     case "mb_text_select":

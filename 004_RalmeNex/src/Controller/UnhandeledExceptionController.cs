@@ -91,8 +91,8 @@ namespace RalmeNex.Controller
 			
 			// Frame 0 is the frame where the exception was thrown; reading it assumes the trace
 			// has at least one frame.
-			var o = new StackTrace(currentException, true);
-			Bus<ExceptionOccured>.Instance.SendMessage(this, new ExceptionOccured { ClassName = o.GetFrame(0).GetMethod().DeclaringType.ToString(), MethodName = o.GetFrame(0).GetMethod().Name, Exception = currentException,Log = GenerateLog(), StackTrace = GenerateStacktrace(currentException, false) });
+			var stackTrace = new StackTrace(currentException, true);
+			Bus<ExceptionOccured>.Instance.SendMessage(this, new ExceptionOccured { ClassName = stackTrace.GetFrame(0).GetMethod().DeclaringType.ToString(), MethodName = stackTrace.GetFrame(0).GetMethod().Name, Exception = currentException,Log = GenerateLog(), StackTrace = GenerateStacktrace(currentException, false) });
 
             view.ShowAsDialog();
 		}
@@ -103,11 +103,11 @@ namespace RalmeNex.Controller
             if (this.LogContent != null && this.LogContent.Length > 0)
             {
                 builder.Append("<br/><br/>");
-                foreach (var log in this.LogContent)
+                foreach (var loggingEvent in this.LogContent)
                 {
                     // Each line follows the pattern date, thread, level, logger and message, e.g.
                     // "2020-01-02 03:04:05,006 [1] INFO App: started<br/>".
-                    var value = log.TimeStamp.ToString("yyyy-MM-dd HH:mm:ss,fff") + " [" + log.ThreadName + "] " + log.Level + " " + log.LoggerName + ": " + log.RenderedMessage + "<br/>";
+                    var value = loggingEvent.TimeStamp.ToString("yyyy-MM-dd HH:mm:ss,fff") + " [" + loggingEvent.ThreadName + "] " + loggingEvent.Level + " " + loggingEvent.LoggerName + ": " + loggingEvent.RenderedMessage + "<br/>";
                     builder.Append(value);
 
                 }
