@@ -388,7 +388,7 @@ namespace RalmeNex.Controller
                 receiveMBTotal = ISOFileSizeMB;
 
                 if (receiveMBTotal > 0)
-                    percent = Convert.ToInt32((receivedMB * 100)) / receiveMBTotal;
+                    percent = receivedMB * 100 / receiveMBTotal;
 
                 if (percent > 100)
                     percent = 100;
@@ -491,7 +491,7 @@ namespace RalmeNex.Controller
                 {
                     try
                     {
-                        var result = wc.DownloadString("http://" + ip + ":23987/");
+                        wc.DownloadString("http://" + ip + ":23987/");
                         ipReceived = true;
                     }
                     catch (Exception)

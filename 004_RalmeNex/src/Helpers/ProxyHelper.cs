@@ -76,8 +76,8 @@ namespace RalmeNex.Helpers
                 {
                     // On Linux a system proxy with no address means none is configured, so null is
                     // returned to make requests go direct.
-                    var job = proxySettings as WebProxy;
-                    if (job != null && job.Address == null)
+                    var webProxy = proxySettings as WebProxy;
+                    if (webProxy != null && webProxy.Address == null)
                         return null;
                 }
                 

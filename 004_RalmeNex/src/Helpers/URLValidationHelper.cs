@@ -40,13 +40,11 @@ namespace RalmeNex.Helpers
 
             try
             {
-                var fixerer = new Uri(url);
-                fixedUrl = fixerer.ToString();
-
-                var result = new Uri(url);
+                var uri = new Uri(url);
+                fixedUrl = uri.ToString();
 
                 // File URIs pass even when not well formed, which lets local paths through.
-                if (!Uri.IsWellFormedUriString(url, UriKind.Absolute) && !result.IsFile)
+                if (!Uri.IsWellFormedUriString(url, UriKind.Absolute) && !uri.IsFile)
                 {
                     return false;
                 }

@@ -121,7 +121,7 @@ namespace RalmeNex.Services
 
             Get("/AssertProperty/{view}/{subview}/{control}/{property}/{expected}", async (parameters, ct) =>
             {
-                var result = (HttpStatusCode)HttpStatusCode.OK;
+                var result = HttpStatusCode.OK;
 
                 string expectedString = (string)parameters.expected;
                 SemaphoreSlim signal = new SemaphoreSlim(0, 1);
@@ -137,7 +137,7 @@ namespace RalmeNex.Services
                         bool value = Convert.ToBoolean(e.Message.Result);
                         if (value != expectedBool)
                         {
-                            result = (HttpStatusCode)HttpStatusCode.NotFound;
+                            result = HttpStatusCode.NotFound;
                         }
                     }
                     else if(int.TryParse(expectedString, out expectedInt))
@@ -145,7 +145,7 @@ namespace RalmeNex.Services
                         int value = Convert.ToInt32(e.Message.Result);
                         if (value != expectedInt)
                         {
-                            result = (HttpStatusCode)HttpStatusCode.NotFound;
+                            result = HttpStatusCode.NotFound;
                         }
                     }
                     else
@@ -153,7 +153,7 @@ namespace RalmeNex.Services
                         string value = Convert.ToString(e.Message.Result);
                         if (value != expectedString)
                         {
-                            result = (HttpStatusCode)HttpStatusCode.NotFound;
+                            result = HttpStatusCode.NotFound;
                         }
                     }
                     signal.Release();
@@ -165,7 +165,7 @@ namespace RalmeNex.Services
 
                 // No controller answers for an unknown view: that is a wrong expectation too.
                 if (!await signal.WaitAsync(TimeSpan.FromSeconds(5)))
-                    result = (HttpStatusCode)HttpStatusCode.NotFound;
+                    result = HttpStatusCode.NotFound;
                 Bus<RemoteControlPropertyResult>.Instance.MessageRecieved -= handler;
 
                 return result;
@@ -174,7 +174,7 @@ namespace RalmeNex.Services
 
             Get("/AssertProperty/{view}/{property}/{expected}", async (parameters, ct) =>
             {
-                var result = (HttpStatusCode)HttpStatusCode.OK;
+                var result = HttpStatusCode.OK;
 
                 string expectedString = (string)parameters.expected;
                 SemaphoreSlim signal = new SemaphoreSlim(0, 1);
@@ -190,7 +190,7 @@ namespace RalmeNex.Services
                         bool value = Convert.ToBoolean(e.Message.Result);
                         if (value != expectedBool)
                         {
-                            result = (HttpStatusCode)HttpStatusCode.NotFound;
+                            result = HttpStatusCode.NotFound;
                         }
                     }
                     else if (int.TryParse(expectedString, out expectedInt))
@@ -198,7 +198,7 @@ namespace RalmeNex.Services
                         int value = Convert.ToInt32(e.Message.Result);
                         if (value != expectedInt)
                         {
-                            result = (HttpStatusCode)HttpStatusCode.NotFound;
+                            result = HttpStatusCode.NotFound;
                         }
                     }
                     else
@@ -206,7 +206,7 @@ namespace RalmeNex.Services
                         string value = Convert.ToString(e.Message.Result);
                         if (value != expectedString)
                         {
-                            result = (HttpStatusCode)HttpStatusCode.NotFound;
+                            result = HttpStatusCode.NotFound;
                         }
                     }
                     signal.Release();
@@ -218,7 +218,7 @@ namespace RalmeNex.Services
 
                 // No controller answers for an unknown view: that is a wrong expectation too.
                 if (!await signal.WaitAsync(TimeSpan.FromSeconds(5)))
-                    result = (HttpStatusCode)HttpStatusCode.NotFound;
+                    result = HttpStatusCode.NotFound;
                 Bus<RemoteControlPropertyResult>.Instance.MessageRecieved -= handler;
 
                 return result;
@@ -226,7 +226,7 @@ namespace RalmeNex.Services
 
             Get("/AssertProperty/{view}/{control}/{property}/{expected}", async (parameters, ct) =>
             {
-                var result = (HttpStatusCode)HttpStatusCode.OK;
+                var result = HttpStatusCode.OK;
 
                 string expectedString = (string)parameters.expected;
                 SemaphoreSlim signal = new SemaphoreSlim(0, 1);
@@ -242,7 +242,7 @@ namespace RalmeNex.Services
                         bool value = Convert.ToBoolean(e.Message.Result);
                         if(value != expectedBool)
                         {
-                            result = (HttpStatusCode)HttpStatusCode.NotFound;
+                            result = HttpStatusCode.NotFound;
                         }
                     }
                     else if (int.TryParse(expectedString, out expectedInt))
@@ -250,7 +250,7 @@ namespace RalmeNex.Services
                         int value = Convert.ToInt32(e.Message.Result);
                         if (value != expectedInt)
                         {
-                            result = (HttpStatusCode)HttpStatusCode.NotFound;
+                            result = HttpStatusCode.NotFound;
                         }
                     }
                     else
@@ -258,7 +258,7 @@ namespace RalmeNex.Services
                         string value = Convert.ToString(e.Message.Result);
                         if (value != expectedString)
                         {
-                            result = (HttpStatusCode)HttpStatusCode.NotFound;
+                            result = HttpStatusCode.NotFound;
                         }
                     }
                     signal.Release();
@@ -270,7 +270,7 @@ namespace RalmeNex.Services
 
                 // No controller answers for an unknown view: that is a wrong expectation too.
                 if (!await signal.WaitAsync(TimeSpan.FromSeconds(5)))
-                    result = (HttpStatusCode)HttpStatusCode.NotFound;
+                    result = HttpStatusCode.NotFound;
                 Bus<RemoteControlPropertyResult>.Instance.MessageRecieved -= handler;
 
                 return result;
