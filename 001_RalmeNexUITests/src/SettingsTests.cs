@@ -117,9 +117,9 @@ namespace RalmeNex.UI.Tests
 
             // Settings.dat is removed by hand because it is written after SetUp's cleanup and
             // holds the proxy credentials typed above.
-            var configz = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + Path.DirectorySeparatorChar + TestSettingsHelper.ApplicationName + Path.DirectorySeparatorChar + "Settings.dat";
-            if (File.Exists(configz))
-                File.Delete(configz);
+            var settingsFile = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + Path.DirectorySeparatorChar + TestSettingsHelper.ApplicationName + Path.DirectorySeparatorChar + "Settings.dat";
+            if (File.Exists(settingsFile))
+                File.Delete(settingsFile);
         }
     }
 }

@@ -1677,23 +1677,23 @@ namespace RalmeNex.VirtualBox
                 return new string[] { };
             }
 
-            string[] mediums = new string[result.Count];
+            string[] folderNames = new string[result.Count];
 
             for (int i = 0; i < result.Count; i++)
             {
-                string medium = "";
+                string folderName = "";
                 foreach (XmlNode node in result[i].ChildNodes)
                 {
                     if (node.Name.Equals("name"))
                     {
-                        medium = node.InnerText;
+                        folderName = node.InnerText;
                     }
                 }
 
-                mediums[i] = medium;
+                folderNames[i] = folderName;
             }
 
-            return mediums;
+            return folderNames;
         }
 
         public void IMachine_removeSharedFolder(string machine, string name)

@@ -489,14 +489,14 @@ namespace RalmeNex.VirtualBox
             try
             {
                 WaitOnFinishedInitialisation();
-                string consol = service.ISession_getConsole(session);
-                string machine = service.IConsole_getMachine(consol);
+                string console = service.ISession_getConsole(session);
+                string machine = service.IConsole_getMachine(console);
 
                 string state = service.IMachine_getState(machine);
                 if (state != "Running")
                     return;
 
-                string progress = service.IConsole_powerDown(consol);
+                string progress = service.IConsole_powerDown(console);
                 WaitOnCompletion(progress);
             }
             catch(VirtualBoxException)

@@ -90,7 +90,7 @@ namespace RalmeNex.UI.Eto.Controls
         {
             foreach (ListItem item in BrowserBox.Items)
             {
-                if (((string)item.Key).Equals(browser))
+                if (item.Key.Equals(browser))
                 {
                     BrowserBox.SelectedKey = item.Key;
                     break;

@@ -150,8 +150,8 @@ namespace RalmeNex.UI.Eto.Controls
                             box.Items.Add(res);
                             // Preselects the resolution that matches the stored value; with no
                             // match the box stays empty.
-                            if (res.ToString().Equals(pair.Value))
-                                box.SelectedKey = res.ToString();
+                            if (res.Equals(pair.Value))
+                                box.SelectedKey = res;
                         }
                         // The handler is attached after preselection so filling the box does not
                         // raise ChangeBrowserResolution.

@@ -138,7 +138,7 @@ namespace RalmeNex.UI.Eto.Controls
                 foreach (KeyValuePair<string, int> kvp in test.IDs)
                 {
                     IRunningTestListEntryView stack = new RunningTestListEntryControl(true);
-                    BrowserConfiguration config = BrowserConfiguration.GetBrowserConfiguration((string)kvp.Key);
+                    BrowserConfiguration config = BrowserConfiguration.GetBrowserConfiguration(kvp.Key);
 
                     stack.ID = kvp.Value.ToString();
                     stack.BrowserIconFilename = config.GetLogo(false);

@@ -172,12 +172,12 @@ namespace RalmeNex.UI.Eto.Controls
         {
             // Matching is done on the item Key. When there is no match, an empty key is set rather
             // than keeping the previous selection.
-            IListItem pos = ResolutionSelect.Items.Where(o => o.Key.Equals(resolution)).FirstOrDefault();
+            IListItem match = ResolutionSelect.Items.Where(o => o.Key.Equals(resolution)).FirstOrDefault();
 
-            if (pos == null)
+            if (match == null)
                 ResolutionSelect.SelectedKey = string.Empty;
             else
-                ResolutionSelect.SelectedKey = pos.Key;
+                ResolutionSelect.SelectedKey = match.Key;
         }
 
         /// <summary>

@@ -544,9 +544,9 @@ namespace RalmeNex.UI.Eto.Controls
             if (listResolutions.SelectedIndex > 0)
             {
                 int index = listResolutions.SelectedIndex;
-                IListItem temp = listResolutions.Items[listResolutions.SelectedIndex];
+                IListItem selectedItem = listResolutions.Items[listResolutions.SelectedIndex];
                 listResolutions.Items.RemoveAt(index);
-                listResolutions.Items.Insert(index - 1, temp);
+                listResolutions.Items.Insert(index - 1, selectedItem);
                 listResolutions.SelectedIndex = index - 1;
                 ResolutionsChanged?.Invoke(this, EventArgs.Empty);
             }
@@ -558,9 +558,9 @@ namespace RalmeNex.UI.Eto.Controls
             if (listResolutions.SelectedIndex > -1 && listResolutions.SelectedIndex < listResolutions.Items.Count - 1)
             {
                 int index = listResolutions.SelectedIndex;
-                IListItem featureItem = listResolutions.Items[listResolutions.SelectedIndex];
+                IListItem selectedItem = listResolutions.Items[listResolutions.SelectedIndex];
                 listResolutions.Items.RemoveAt(index);
-                listResolutions.Items.Insert(index + 1, featureItem);
+                listResolutions.Items.Insert(index + 1, selectedItem);
                 listResolutions.SelectedIndex = index + 1;
                 ResolutionsChanged?.Invoke(this, EventArgs.Empty);
             }
@@ -584,7 +584,7 @@ namespace RalmeNex.UI.Eto.Controls
             }
             // Reached only after a successful removal. Listeners are told so they can read the new
             // list through Resolutions.
-            Resolutions.Remove(itemToRemove.Text.ToString());
+            Resolutions.Remove(itemToRemove.Text);
             ResolutionsChanged?.Invoke(this, EventArgs.Empty);
         }
         #endregion Resolutions
