@@ -323,13 +323,13 @@ namespace RalmeNex.Reporting
         {
             List<Problem> result = new List<Problem>();
 
-            foreach (NUglify.UglifyError sps in NUglify.Uglify.Css(resource.Content).Errors.Where(o => o.IsError))
+            foreach (NUglify.UglifyError uglifyError in NUglify.Uglify.Css(resource.Content).Errors.Where(o => o.IsError))
             {
                 Error e = new Error();
                 e.Category = ProblemCategories.CSS;
-                e.Line = sps.StartLine;
-                e.LinePos = sps.StartColumn;
-                e.Message = sps.Message;
+                e.Line = uglifyError.StartLine;
+                e.LinePos = uglifyError.StartColumn;
+                e.Message = uglifyError.Message;
                 e.Filename = resource.Location.OriginalString;
                 result.Add(e);
             }
@@ -433,7 +433,7 @@ namespace RalmeNex.Reporting
                 {
                     string content = resource.Content;
 
-                    // Always false here, because line 397 already requires non-empty content. This
+                    // Always false here, because the enclosing if already requires non-empty content. This
                     // fetch branch never runs, so a resource that was not fetched and stored
                     // earlier is skipped rather than fetched.
                     if (String.IsNullOrEmpty(content))
@@ -458,7 +458,7 @@ namespace RalmeNex.Reporting
 
                         #region FontFace Rules
 
-                        // The font-face problems create the list that lines 436-438 append to. If
+                        // The font-face problems create the list that the style-rule loop below appends to. If
                         // the same resource appears twice, the second pass keeps the first list
                         // and adds its rule problems to it again.
                         if (!result.ContainsKey(resource))

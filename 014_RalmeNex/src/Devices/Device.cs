@@ -231,7 +231,7 @@ namespace RalmeNex.Devices
 
             // Custom devices borrow the driver and executable paths of the APPLE_IPHONE_8 entry;
             // if that entry is missing, building them throws a NullReferenceException.
-            BrowserConfiguration includeUseragents = GetBrowserConfiguration("APPLE_IPHONE_8");
+            BrowserConfiguration customDeviceTemplate = GetBrowserConfiguration("APPLE_IPHONE_8");
             foreach (Shared.Models.CustomDevice custom in CustomDevicesHelper.GetCustomDevices())
             {
                 // A custom device whose upper-cased name equals an existing id makes Add throw.
@@ -255,15 +255,15 @@ namespace RalmeNex.Devices
                     manufacturer = "[Custom]",
                     canIUseBrowser = "custom",
                     canIUseVersion = "0",
-                    downloadUrl_linux = includeUseragents.downloadUrl_linux,
-                    downloadUrl_mac = includeUseragents.downloadUrl_mac,
-                    downloadUrl_windows = includeUseragents.downloadUrl_windows,
-                    driverExecutable_linux = includeUseragents.driverExecutable_linux,
-                    driverExecutable_mac = includeUseragents.driverExecutable_mac,
-                    driverExecutable_windows = includeUseragents.driverExecutable_windows,
-                    externalExecutable_linux = includeUseragents.externalExecutable_linux,
-                    externalExecutable_mac = includeUseragents.externalExecutable_mac,
-                    externalExecutable_windows = includeUseragents.externalExecutable_windows,
+                    downloadUrl_linux = customDeviceTemplate.downloadUrl_linux,
+                    downloadUrl_mac = customDeviceTemplate.downloadUrl_mac,
+                    downloadUrl_windows = customDeviceTemplate.downloadUrl_windows,
+                    driverExecutable_linux = customDeviceTemplate.driverExecutable_linux,
+                    driverExecutable_mac = customDeviceTemplate.driverExecutable_mac,
+                    driverExecutable_windows = customDeviceTemplate.driverExecutable_windows,
+                    externalExecutable_linux = customDeviceTemplate.externalExecutable_linux,
+                    externalExecutable_mac = customDeviceTemplate.externalExecutable_mac,
+                    externalExecutable_windows = customDeviceTemplate.externalExecutable_windows,
                     WebDriver = "ChromeDriver"
                 });
             }

@@ -368,7 +368,7 @@ public class Suite
                 }
                 if (exportString.Contains("{responseText"))
                 {
-                    exportString = exportString.Replace("{responseText}", ToJavaStringLiteral(ToXPathLiteral(Convert.ToString(step.Response.Text) ?? String.Empty)));
+                    exportString = exportString.Replace("{responseText}", ToJavaStringLiteral(ToXPathLiteral(step.Response.Text ?? String.Empty)));
                 }
                 if (exportString.Contains("{responseSelector"))
                 {

@@ -64,15 +64,7 @@ namespace RalmeNex.Shared.Helper
             string result = mostSuitableIp != null ? mostSuitableIp.Address.ToString() : String.Empty;
             // With no candidate the result is empty, and empty only starts with an empty prefix,
             // so an empty string comes back either way.
-            bool bResult = result.StartsWith(startsWith);
-            if (bResult)
-            {
-                return result;
-            }
-            else
-            {
-                return string.Empty;
-            }
+            return result.StartsWith(startsWith) ? result : string.Empty;
         }
     }
 }
