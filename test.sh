@@ -6,7 +6,7 @@ dotnet build RalmeNex.sln -nodeReuse:false
 log=$(mktemp)
 # the tests keep the user's data and the VirtualBox stand-in's state in folders of their own
 export XDG_DATA_HOME=$(mktemp -d) VBOX_STANDIN_HOME=$(mktemp -d)
-for project in 002_RalmeNexUnitTests/RalmeNex.Unit.Tests.csproj 003_RalmeNexVirtualBoxUnitTests/RalmeNex.VirtualBox.Unit.Tests.csproj; do
+for project in RalmeNex.Unit.Tests/RalmeNex.Unit.Tests.csproj RalmeNex.VirtualBox.Unit.Tests/RalmeNex.VirtualBox.Unit.Tests.csproj; do
   xvfb-run -a -s "-screen 0 1920x1200x24" dotnet test "$project" --no-build --logger "console;verbosity=normal" 2>&1 | tee -a "$log"
 done
 python3 - "$log" <<'PY'
