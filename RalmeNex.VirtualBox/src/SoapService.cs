@@ -962,9 +962,7 @@ namespace RalmeNex.VirtualBox
             }
 
             // Only the first "returnval" is used. Any further ones are ignored.
-            string value = result[0].InnerText;
-
-            progress = value;
+            progress = result[0].InnerText;
         }
 
         /// <summary>

@@ -116,8 +116,7 @@ namespace RalmeNex.UI.Eto.Controls
         }
         public double GetScalingFactor()
         {
-            var primary = Screen.PrimaryScreen;
-            return primary.RealScale;
+            return Screen.PrimaryScreen.RealScale;
         }
 
         public void SetProgressMax(int max)

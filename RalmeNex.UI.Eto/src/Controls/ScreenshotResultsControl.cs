@@ -162,9 +162,7 @@ namespace RalmeNex.UI.Eto.Controls
 
 		public double GetScalingFactor()
 		{
-			Screen screen = Screen.PrimaryScreen;
-			//Get the Scale factor ...
-			return screen.RealScale;
+			return Screen.PrimaryScreen.RealScale;
 		}
 
 		public int GetScreenHeight ()

@@ -724,8 +724,7 @@ namespace RalmeNex.UI.Eto.Controls
                 if (totalMB == 0)
                     return;
                 SetDownloadStatus(currentStatus);
-                Label l = DownloadStatus;
-                l.Text += " (" + currentMB + "MB / " + totalMB + "MB)";
+                DownloadStatus.Text += " (" + currentMB + "MB / " + totalMB + "MB)";
             });
 
         } 

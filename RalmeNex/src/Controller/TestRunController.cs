@@ -50,7 +50,7 @@ namespace RalmeNex.Controller
             : base(view)
         {
             this.view = view;
-            MessageBus.Bus<RequestTestRun>.Instance.MessageRecieved += RequestRestRun;
+            MessageBus.Bus<RequestTestRun>.Instance.MessageRecieved += RequestTestRun;
             Bus<RequestProgramClose>.Instance.MessageRecieved += RequestProgramClose;
             Bus<RemoteControlEnabled>.Instance.MessageRecieved += RemoteControlEnabled;
 
@@ -191,7 +191,7 @@ namespace RalmeNex.Controller
 
         }
 
-        private void textExecutionWorker(object sender, DoWorkEventArgs e)
+        private void TestExecutionWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             log.Debug("Test Execution Triggered");
 
@@ -699,13 +699,13 @@ namespace RalmeNex.Controller
             // A new worker is created for each run. The completed handler runs on the thread that
             // started the worker, which is the UI thread when started from the view.
             testExecutionWorker = new BackgroundWorker();
-            testExecutionWorker.DoWork += new DoWorkEventHandler(textExecutionWorker);
+            testExecutionWorker.DoWork += new DoWorkEventHandler(TestExecutionWorker_DoWork);
             testExecutionWorker.WorkerSupportsCancellation = true;
             testExecutionWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(testExecutionWorkerCompleted);
             testExecutionWorker.RunWorkerAsync();
         }
 
-        private void RequestRestRun(object sender, BusEventArgs<RequestTestRun> e)
+        private void RequestTestRun(object sender, BusEventArgs<RequestTestRun> e)
         {
             suite = e.Message.TestSuite;
             test = e.Message.TestCase;

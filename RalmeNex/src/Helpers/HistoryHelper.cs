@@ -17,8 +17,8 @@ namespace RalmeNex.Helpers
         /// </summary>
         public static History LoadHistory()
         {
-            var file = (PlatformHelper.IsMultibrowser ? "MultiBrowser" : "RalmeNex");
-            var path = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + System.IO.Path.DirectorySeparatorChar +  file + System.IO.Path.DirectorySeparatorChar +  "History.dat";
+            var folder = (PlatformHelper.IsMultibrowser ? "MultiBrowser" : "RalmeNex");
+            var path = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + System.IO.Path.DirectorySeparatorChar +  folder + System.IO.Path.DirectorySeparatorChar +  "History.dat";
 
             try
             {
@@ -90,8 +90,8 @@ namespace RalmeNex.Helpers
             {
                 History.Items.Add(url);
 
-                var file = (PlatformHelper.IsMultibrowser ? "MultiBrowser" : "RalmeNex");
-                var path = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + System.IO.Path.DirectorySeparatorChar +  file + System.IO.Path.DirectorySeparatorChar +  "History.dat";
+                var folder = (PlatformHelper.IsMultibrowser ? "MultiBrowser" : "RalmeNex");
+                var path = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + System.IO.Path.DirectorySeparatorChar +  folder + System.IO.Path.DirectorySeparatorChar +  "History.dat";
 
                 var bytes = SerializerHelper.Serialize(History);
 
