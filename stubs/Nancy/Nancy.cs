@@ -14,6 +14,7 @@ namespace Nancy
     {
         OK = 200,
         BadRequest = 400,
+        Forbidden = 403,
         NotFound = 404,
         InternalServerError = 500
     }
@@ -69,6 +70,10 @@ namespace Nancy
     public class RequestHeaders
     {
         public string UserAgent { get; internal set; }
+        internal System.Collections.Specialized.NameValueCollection Values = new System.Collections.Specialized.NameValueCollection();
+
+        /// <summary>The values of one header; none when the request did not send it.</summary>
+        public IEnumerable<string> this[string name] => Values.GetValues(name) ?? new string[0];
     }
 
     public class Request

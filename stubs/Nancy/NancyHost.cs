@@ -166,7 +166,7 @@ namespace Nancy.Hosting.Self
             var request = new Request
             {
                 Query = ToDictionary(q < 0 ? string.Empty : raw.Substring(q + 1)),
-                Headers = new RequestHeaders { UserAgent = httpRequest.UserAgent }
+                Headers = new RequestHeaders { UserAgent = httpRequest.UserAgent, Values = httpRequest.Headers }
             };
             if (httpRequest.HasEntityBody && (httpRequest.ContentType ?? string.Empty).StartsWith("application/x-www-form-urlencoded", StringComparison.OrdinalIgnoreCase))
             {

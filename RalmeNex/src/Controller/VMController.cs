@@ -22,7 +22,7 @@ namespace RalmeNex.Controller
         private static string VMName = PlatformHelper.IsMelraro ? "MelraRoVM" : "RalmeNexVM";
         private static string vmCreationFile;
         private static string ISOFilename = "Windows10.iso";
-        private static string ISODownloadUrl = PlatformHelper.IsMelraro ? "http://downloads.vendor-b.example/" + ISOFilename : "http://downloads.vendor-a.example/" + ISOFilename;
+        private static string ISODownloadUrl = PlatformHelper.IsMelraro ? "https://downloads.vendor-b.example/" + ISOFilename : "https://downloads.vendor-a.example/" + ISOFilename;
         private static int ISOFileSizeMB = 1546;
 
         private IVMView view;

@@ -284,6 +284,9 @@ namespace RalmeNex.Services
 
             Post("/ExecuteJavascript", (parameters) =>
             {
+                // A web page's form post carries an Origin header; only clients that send none may run scripts.
+                if (Request.Headers["Origin"].Any())
+                    return HttpStatusCode.Forbidden;
                 Bus<ExecuteJavascriptRequested>.Instance.SendMessage(this, new ExecuteJavascriptRequested() { Script = Request.Form["script"] });
                 return HttpStatusCode.OK;
             });
