@@ -35,8 +35,8 @@ namespace RalmeNex.Reporting.Helper
                 string tag = propertyToCanIUseMap[propertyName];
                 string support = overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, tag);
 
-                // Only the codes "y", "n" and "p" are handled. Any other value returns an empty
-                // list, just as "y" does.
+                // Only the codes "y", "n", "a" (partial) and "p" are handled. Any other value
+                // returns an empty list, just as "y" does.
                 if (support.Equals("y"))
                 {
                     return result;
@@ -45,7 +45,7 @@ namespace RalmeNex.Reporting.Helper
                 {
                     GenerateErrorMessage(rule, result, "This property is not supported by this browser: ", propertyName, resource.Content, resource.Location.AbsoluteUri, tag);
                 }
-                else if (support.Equals("p"))
+                else if (support.Equals("a") || support.Equals("p"))
                 {
                     GenerateErrorMessage(rule, result, "This property is only partially supported by this browser: ", propertyName, resource.Content, resource.Location.AbsoluteUri, tag);
                 }

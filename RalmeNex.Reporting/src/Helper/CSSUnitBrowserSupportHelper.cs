@@ -36,11 +36,11 @@ namespace RalmeNex.Reporting.Helper
             if (currentValue.EndsWith("rem"))
             {
                 string value = overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "rem");
-                // "y" means fully supported. "p" is reported as partial. Any other value is
+                // "y" means fully supported. "a" is reported as partial. Any other value is
                 // reported as unsupported.
                 if (!value.Equals("y"))
                 {
-                    GenerateErrorMessage(rule, result, currentValue, resource.Content, resource.Location.AbsoluteUri, "rem", value.Equals("p"));
+                    GenerateErrorMessage(rule, result, currentValue, resource.Content, resource.Location.AbsoluteUri, "rem", value.Equals("a"));
                 }
             }
             else if (currentValue.EndsWith("vw"))
@@ -50,7 +50,7 @@ namespace RalmeNex.Reporting.Helper
                 {
                     // The support lookup key and the caniuse link tag are the same for viewport
                     // units.
-                    GenerateErrorMessage(rule, result, currentValue, resource.Content, resource.Location.AbsoluteUri, "viewportunits", value.Equals("p"));
+                    GenerateErrorMessage(rule, result, currentValue, resource.Content, resource.Location.AbsoluteUri, "viewportunits", value.Equals("a"));
                 }
             }
             else if (currentValue.EndsWith("vh"))
@@ -58,7 +58,7 @@ namespace RalmeNex.Reporting.Helper
                 string value = overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "viewportunits");
                 if (!value.Equals("y"))
                 {
-                    GenerateErrorMessage(rule, result, currentValue, resource.Content, resource.Location.AbsoluteUri, "viewportunits", value.Equals("p"));
+                    GenerateErrorMessage(rule, result, currentValue, resource.Content, resource.Location.AbsoluteUri, "viewportunits", value.Equals("a"));
                 }
             }
             else if (currentValue.EndsWith("vmin"))
@@ -66,7 +66,7 @@ namespace RalmeNex.Reporting.Helper
                 string value = overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "viewportunits");
                 if (!value.Equals("y"))
                 {
-                    GenerateErrorMessage(rule, result, currentValue, resource.Content, resource.Location.AbsoluteUri, "viewportunits", value.Equals("p"));
+                    GenerateErrorMessage(rule, result, currentValue, resource.Content, resource.Location.AbsoluteUri, "viewportunits", value.Equals("a"));
                 }
             }
             else if (currentValue.EndsWith("vmax"))
@@ -74,7 +74,7 @@ namespace RalmeNex.Reporting.Helper
                 string value = overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "viewportunits");
                 if (!value.Equals("y"))
                 {
-                    GenerateErrorMessage(rule, result, currentValue, resource.Content, resource.Location.AbsoluteUri, "viewportunits", value.Equals("p"));
+                    GenerateErrorMessage(rule, result, currentValue, resource.Content, resource.Location.AbsoluteUri, "viewportunits", value.Equals("a"));
                 }
             }
             return result;

@@ -44,7 +44,7 @@ namespace RalmeNex.Reporting.Helper
                 string value = overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "css3color");
                 if (!value.Equals("y"))
                 {
-                    GenerateErrorMessage(rule, result, currentValue, resource.Content, resource.Location.AbsoluteUri, "css3-color", value.Equals("p"));
+                    GenerateErrorMessage(rule, result, currentValue, resource.Content, resource.Location.AbsoluteUri, "css3-color", value.Equals("a"));
                 }
             }
 
@@ -54,7 +54,7 @@ namespace RalmeNex.Reporting.Helper
                 string value = overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "cssgrid");
                 if (!value.Equals("y"))
                 {
-                    GenerateErrorMessage(rule, result, currentValue, resource.Content, resource.Location.AbsoluteUri, "css-grid", value.Equals("p"));
+                    GenerateErrorMessage(rule, result, currentValue, resource.Content, resource.Location.AbsoluteUri, "css-grid", value.Equals("a"));
                 }
             }
 
@@ -65,7 +65,7 @@ namespace RalmeNex.Reporting.Helper
                     string value = overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "flexbox");
                     if (!value.Equals("y"))
                     {
-                        GenerateErrorMessage(rule, result, currentValue, resource.Content, resource.Location.AbsoluteUri, "flexbox", value.Equals("p"));
+                        GenerateErrorMessage(rule, result, currentValue, resource.Content, resource.Location.AbsoluteUri, "flexbox", value.Equals("a"));
                     }
                 }
             }
@@ -77,7 +77,7 @@ namespace RalmeNex.Reporting.Helper
                     string value = overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "css3cursorsnewer");
                     if (!value.Equals("y"))
                     {
-                        GenerateErrorMessage(rule, result, currentValue, resource.Content, resource.Location.AbsoluteUri, "css3-cursors-newer", value.Equals("p"));
+                        GenerateErrorMessage(rule, result, currentValue, resource.Content, resource.Location.AbsoluteUri, "css3-cursors-newer", value.Equals("a"));
                     }
                 }
             }
@@ -88,7 +88,7 @@ namespace RalmeNex.Reporting.Helper
                 string value = overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "calc");
                 if (!value.Equals("y"))
                 {
-                    GenerateErrorMessage(rule, result, currentValue, resource.Content, resource.Location.AbsoluteUri, "calc", value.Equals("p"));
+                    GenerateErrorMessage(rule, result, currentValue, resource.Content, resource.Location.AbsoluteUri, "calc", value.Equals("a"));
                 }
             }
             if (currentValue.Contains("linear-gradient") || currentValue.Contains("radial-gradient"))
@@ -96,7 +96,7 @@ namespace RalmeNex.Reporting.Helper
                 string value = overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "cssgradients");
                 if (!value.Equals("y"))
                 {
-                    GenerateErrorMessage(rule, result, currentValue, resource.Content, resource.Location.AbsoluteUri, "css-gradients", value.Equals("p"));
+                    GenerateErrorMessage(rule, result, currentValue, resource.Content, resource.Location.AbsoluteUri, "css-gradients", value.Equals("a"));
                 }
             }
 

@@ -345,7 +345,9 @@ namespace RalmeNex.Reporting.Helper
             }
             else if (href.StartsWith("./"))
             { // the easy one. remove the ./ and concatenate the strings
-                int depth = 1;
+                // A page URL that ends in a folder keeps all its segments; one that ends in a file
+                // name drops that name.
+                int depth = Url.AbsolutePath.EndsWith("/") ? 0 : 1;
                 while (href.StartsWith("./"))
                 {
                     absoluteUrl = baseUrl;
@@ -361,8 +363,8 @@ namespace RalmeNex.Reporting.Helper
             else if (href.StartsWith("../"))
             {// need to determine the level to go up.
                 // Each further leading "../" rebuilds the prefix from one segment fewer of
-                // Url.Segments.
-                int depth = 1;
+                // Url.Segments; a page URL that ends in a file name drops that name first.
+                int depth = Url.AbsolutePath.EndsWith("/") ? 1 : 2;
                 while (href.StartsWith("../"))
                 {
                     absoluteUrl = baseUrl;

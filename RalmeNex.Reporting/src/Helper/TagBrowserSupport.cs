@@ -70,9 +70,9 @@ namespace RalmeNex.Reporting.Helper
                     // A null url gives an empty file name rather than an exception.
                     error.Filename = url == null ? string.Empty : url.AbsoluteUri;
 
-                    // A "p" result gets the partial text, as in the attribute checks, and every
+                    // An "a" result gets the partial text, as in the attribute checks, and every
                     // other non-"y" result gets the not-supported text.
-                    if (supported.Equals("p"))
+                    if (supported.Equals("a"))
                     {
                         error.Message = node.OriginalName + " tag is only partially supported by the browser.";
                     }
@@ -167,7 +167,7 @@ namespace RalmeNex.Reporting.Helper
                 string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "hidden");
                 if (!supported.Equals("y"))
                 {
-                    GenerateAttributeError(node, result, "hidden", supported.Equals("p"));
+                    GenerateAttributeError(node, result, "hidden", supported.Equals("a"));
                 }
             }
 
@@ -176,7 +176,7 @@ namespace RalmeNex.Reporting.Helper
                 string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "dataset");
                 if (!supported.Equals("y"))
                 {
-                    GenerateAttributeError(node, result, "dataset", supported.Equals("p"));
+                    GenerateAttributeError(node, result, "dataset", supported.Equals("a"));
                 }
             }
         }
@@ -188,7 +188,7 @@ namespace RalmeNex.Reporting.Helper
                 string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "iframesandbox");
                 if (!supported.Equals("y"))
                 {
-                    GenerateAttributeError(node, result, "sandbox", supported.Equals("p"));
+                    GenerateAttributeError(node, result, "sandbox", supported.Equals("a"));
                 }
             }
 
@@ -197,7 +197,7 @@ namespace RalmeNex.Reporting.Helper
                 string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "iframeseamless");
                 if (!supported.Equals("y"))
                 {
-                    GenerateAttributeError(node, result, "seamless", supported.Equals("p"));
+                    GenerateAttributeError(node, result, "seamless", supported.Equals("a"));
                 }
             }
         }
@@ -209,7 +209,7 @@ namespace RalmeNex.Reporting.Helper
                 string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "scriptasync");
                 if (!supported.Equals("y"))
                 {
-                    GenerateAttributeError(node, result, "async", supported.Equals("p"));
+                    GenerateAttributeError(node, result, "async", supported.Equals("a"));
                 }
             }
 
@@ -218,7 +218,7 @@ namespace RalmeNex.Reporting.Helper
                 string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "scriptdefer");
                 if (!supported.Equals("y"))
                 {
-                    GenerateAttributeError(node, result, "defer", supported.Equals("p"));
+                    GenerateAttributeError(node, result, "defer", supported.Equals("a"));
                 }
             }
         }
@@ -239,7 +239,7 @@ namespace RalmeNex.Reporting.Helper
                     string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "svgimg");
                     if (!supported.Equals("y"))
                     {
-                        GenerateAttributeError(node, result, value, supported.Equals("p"));
+                        GenerateAttributeError(node, result, value, supported.Equals("a"));
                     }
                 }
             }
@@ -249,7 +249,7 @@ namespace RalmeNex.Reporting.Helper
                 string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "srcset");
                 if (!supported.Equals("y"))
                 {
-                    GenerateAttributeError(node, result, "srcset", supported.Equals("p"));
+                    GenerateAttributeError(node, result, "srcset", supported.Equals("a"));
                 }
             }
         }
@@ -266,7 +266,7 @@ namespace RalmeNex.Reporting.Helper
                     string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "svg");
                     if (!supported.Equals("y"))
                     {
-                        GenerateAttributeError(node, result, value, supported.Equals("p"));
+                        GenerateAttributeError(node, result, value, supported.Equals("a"));
                     }
                 }
             }
@@ -279,7 +279,7 @@ namespace RalmeNex.Reporting.Helper
                 string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "formvalidation");
                 if (!supported.Equals("y"))
                 {
-                    GenerateAttributeError(node, result, "required", supported.Equals("p"));
+                    GenerateAttributeError(node, result, "required", supported.Equals("a"));
                 }
             }
 
@@ -288,7 +288,7 @@ namespace RalmeNex.Reporting.Helper
                 string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "formvalidation");
                 if (!supported.Equals("y"))
                 {
-                    GenerateAttributeError(node, result, "max-length", supported.Equals("p"));
+                    GenerateAttributeError(node, result, "max-length", supported.Equals("a"));
                 }
             }
 
@@ -297,7 +297,7 @@ namespace RalmeNex.Reporting.Helper
                 string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "formvalidation");
                 if (!supported.Equals("y"))
                 {
-                    GenerateAttributeError(node, result, "pattern", supported.Equals("p"));
+                    GenerateAttributeError(node, result, "pattern", supported.Equals("a"));
                 }
             }
 
@@ -306,7 +306,7 @@ namespace RalmeNex.Reporting.Helper
                 string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "inputplaceholder");
                 if (!supported.Equals("y"))
                 {
-                    GenerateAttributeError(node, result, "placeholder", supported.Equals("p"));
+                    GenerateAttributeError(node, result, "placeholder", supported.Equals("a"));
                 }
             }
 
@@ -315,7 +315,7 @@ namespace RalmeNex.Reporting.Helper
                 string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "inputfilemultiple");
                 if (!supported.Equals("y"))
                 {
-                    GenerateAttributeError(node, result, "multiple", supported.Equals("p"));
+                    GenerateAttributeError(node, result, "multiple", supported.Equals("a"));
                 }
             }
 
@@ -324,7 +324,7 @@ namespace RalmeNex.Reporting.Helper
                 string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "spellcheckattribute");
                 if (!supported.Equals("y"))
                 {
-                    GenerateAttributeError(node, result, "spellcheck", supported.Equals("p"));
+                    GenerateAttributeError(node, result, "spellcheck", supported.Equals("a"));
                 }
             }
 
@@ -333,7 +333,7 @@ namespace RalmeNex.Reporting.Helper
                 string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "autofocus");
                 if (!supported.Equals("y"))
                 {
-                    GenerateAttributeError(node, result, "autofocus", supported.Equals("p"));
+                    GenerateAttributeError(node, result, "autofocus", supported.Equals("a"));
                 }
             }
 
@@ -347,7 +347,7 @@ namespace RalmeNex.Reporting.Helper
                     string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "inputrange");
                     if (!supported.Equals("y"))
                     {
-                        GenerateAttributeError(node, result, "range", supported.Equals("p"));
+                        GenerateAttributeError(node, result, "range", supported.Equals("a"));
                     }
                 }
                 else if(value == "date" || value == "time")
@@ -357,7 +357,7 @@ namespace RalmeNex.Reporting.Helper
                     {
                         // Date and time share one support key; the message names whichever value
                         // was found.
-                        GenerateAttributeError(node, result, value, supported.Equals("p"));
+                        GenerateAttributeError(node, result, value, supported.Equals("a"));
                     }
                 }
                 else if(value == "color")
@@ -365,7 +365,7 @@ namespace RalmeNex.Reporting.Helper
                     string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "inputcolor");
                     if (!supported.Equals("y"))
                     {
-                        GenerateAttributeError(node, result, "color", supported.Equals("p"));
+                        GenerateAttributeError(node, result, "color", supported.Equals("a"));
                     }
                 }
                 else if (value == "number")
@@ -373,7 +373,7 @@ namespace RalmeNex.Reporting.Helper
                     string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "inputnumber");
                     if (!supported.Equals("y"))
                     {
-                        GenerateAttributeError(node, result, "number", supported.Equals("p"));
+                        GenerateAttributeError(node, result, "number", supported.Equals("a"));
                     }
                 }
             }
@@ -386,7 +386,7 @@ namespace RalmeNex.Reporting.Helper
                 string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "formvalidation");
                 if (!supported.Equals("y"))
                 {
-                    GenerateAttributeError(node, result, "required", supported.Equals("p"));
+                    GenerateAttributeError(node, result, "required", supported.Equals("a"));
                 }
             }
 
@@ -395,7 +395,7 @@ namespace RalmeNex.Reporting.Helper
                 string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "formvalidation");
                 if (!supported.Equals("y"))
                 {
-                    GenerateAttributeError(node, result, "max-length", supported.Equals("p"));
+                    GenerateAttributeError(node, result, "max-length", supported.Equals("a"));
                 }
             }
 
@@ -404,7 +404,7 @@ namespace RalmeNex.Reporting.Helper
                 string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "formvalidation");
                 if (!supported.Equals("y"))
                 {
-                    GenerateAttributeError(node, result, "pattern", supported.Equals("p"));
+                    GenerateAttributeError(node, result, "pattern", supported.Equals("a"));
                 }
             }
 
@@ -413,7 +413,7 @@ namespace RalmeNex.Reporting.Helper
                 string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "spellcheckattribute");
                 if (!supported.Equals("y"))
                 {
-                    GenerateAttributeError(node, result, "spellcheck", supported.Equals("p"));
+                    GenerateAttributeError(node, result, "spellcheck", supported.Equals("a"));
                 }
             }
 
@@ -422,7 +422,7 @@ namespace RalmeNex.Reporting.Helper
                 string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "autofocus");
                 if (!supported.Equals("y"))
                 {
-                    GenerateAttributeError(node, result, "autofocus", supported.Equals("p"));
+                    GenerateAttributeError(node, result, "autofocus", supported.Equals("a"));
                 }
             }
         }
@@ -434,7 +434,7 @@ namespace RalmeNex.Reporting.Helper
                 string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "formvalidation");
                 if (!supported.Equals("y"))
                 {
-                    GenerateAttributeError(node, result, "novalidate", supported.Equals("p"));
+                    GenerateAttributeError(node, result, "novalidate", supported.Equals("a"));
                 }
             }
         }
@@ -457,7 +457,7 @@ namespace RalmeNex.Reporting.Helper
                         string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "webm");
                         if (!supported.Equals("y"))
                         {
-                            GenerateAttributeError(node, result, value, supported.Equals("p"));
+                            GenerateAttributeError(node, result, value, supported.Equals("a"));
                         }
                     }
                     else if (value.EndsWith(".ogv") || value.EndsWith(".ogg"))
@@ -465,7 +465,7 @@ namespace RalmeNex.Reporting.Helper
                         string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "ogv");
                         if (!supported.Equals("y"))
                         {
-                            GenerateAttributeError(node, result, value, supported.Equals("p"));
+                            GenerateAttributeError(node, result, value, supported.Equals("a"));
                         }
                     }
                     else if(value.EndsWith(".mv4") || value.EndsWith(".mp4"))
@@ -473,7 +473,7 @@ namespace RalmeNex.Reporting.Helper
                         string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "mpeg4");
                         if (!supported.Equals("y"))
                         {
-                            GenerateAttributeError(node, result, value, supported.Equals("p"));
+                            GenerateAttributeError(node, result, value, supported.Equals("a"));
                         }
                     }
                 }
@@ -493,7 +493,7 @@ namespace RalmeNex.Reporting.Helper
                         string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "opus");
                         if (!supported.Equals("y"))
                         {
-                            GenerateAttributeError(node, result, value, supported.Equals("p"));
+                            GenerateAttributeError(node, result, value, supported.Equals("a"));
                         }
                     }
                 }
@@ -513,7 +513,7 @@ namespace RalmeNex.Reporting.Helper
                         string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "webvtt");
                         if (!supported.Equals("y"))
                         {
-                            GenerateAttributeError(node, result, value, supported.Equals("p"));
+                            GenerateAttributeError(node, result, value, supported.Equals("a"));
                         }
                     }
                 }
@@ -527,7 +527,7 @@ namespace RalmeNex.Reporting.Helper
                 string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "download");
                 if (!supported.Equals("y"))
                 {
-                    GenerateAttributeError(node, result, "download", supported.Equals("p"));
+                    GenerateAttributeError(node, result, "download", supported.Equals("a"));
                 }
             }
         }
@@ -539,7 +539,7 @@ namespace RalmeNex.Reporting.Helper
                 string supported = this.overallHelper.GetCanIUseSupportedDynamic(browser.Name, browser.Version, "cssmask");
                 if (!supported.Equals("y"))
                 {
-                    GenerateAttributeError(node, result, "mask-type", supported.Equals("p"));
+                    GenerateAttributeError(node, result, "mask-type", supported.Equals("a"));
                 }
             }
         }

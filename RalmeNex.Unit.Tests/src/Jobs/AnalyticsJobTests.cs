@@ -9,16 +9,16 @@ namespace RalmeNex.Unit.Tests.Jobs
 {
     /// <summary>
     /// The page compatibility report: a local page with features old browsers lack, a stylesheet
-    /// with a stray brace, a missing image, an HTML slip and a console error, checked for an old IE
-    /// and a current Chrome.
+    /// one folder up with a stray brace, a missing image, an HTML slip and a console error, checked
+    /// for old IEs and a current Chrome.
     /// </summary>
     [TestFixture]
     public class AnalyticsJobTests
     {
         private static readonly Dictionary<string, string> Pages = new Dictionary<string, string>
         {
-            { "/index.html", "<!DOCTYPE html>\n<html>\n<head>\n<link rel=\"stylesheet\" href=\"style.css\">\n</head>\n<body>\n" +
-                "<canvas width=\"10\" height=\"10\"></canvas>\n<video src=\"movie.mp4\" controls></video>\n<img src=\"missing.png\">\n" +
+            { "/pages/index.html", "<!DOCTYPE html>\n<html>\n<head>\n<link rel=\"stylesheet\" href=\"../style.css\">\n</head>\n<body>\n" +
+                "<section></section>\n<canvas width=\"10\" height=\"10\"></canvas>\n<video src=\"movie.mp4\" controls></video>\n<img src=\"missing.png\">\n" +
                 "<div><p>text</span></div>\n<script>console.error(\"boom from page\");</script>\n</body>\n</html>\n" },
             { "/style.css", "@font-face { font-family: \"A\"; src: url(\"a.woff\") format(\"woff\"); }\n" +
                 ".box {\n  display: flex;\n  font-size: 1.5rem;\n}\n}\n" }
@@ -29,7 +29,7 @@ namespace RalmeNex.Unit.Tests.Jobs
         {
             string pdf = Path.Combine(Path.GetTempPath(), "ralmenex-report-" + Guid.NewGuid().ToString("N") + ".pdf");
             using (var site = new LocalSite(Pages))
-            using (var program = ProgramHelper.Start("-report -url:" + site.Url + "index.html -browsers:IE7,CHROME81 -savetofile:" + pdf, "Enterprise", false))
+            using (var program = ProgramHelper.Start("-report -url:" + site.Url + "pages/index.html -browsers:IE7,IE11,CHROME81 -savetofile:" + pdf, "Enterprise", false))
             {
                 Assert.IsTrue(program.Process.WaitForExit(180000), "the program did not close:\n" + program.Output);
                 Assert.IsTrue(File.Exists(pdf), program.Output);
@@ -51,6 +51,9 @@ namespace RalmeNex.Unit.Tests.Jobs
                 // The CSS chapter's row: line 6, column 1, the parser's message.
                 StringAssert.IsMatch(@"\(6\)Tj[^()]+\(1\)Tj[^()]+\(Unexpected token,", content);
                 StringAssert.Contains("(IE7: ", content);
+                // IE11 supports <section> and flex in part.
+                StringAssert.Contains("(only partially)Tj", content);
+                StringAssert.Contains("(partially supported by)Tj", content);
                 StringAssert.DoesNotContain("CHROME81: ", content);
             }
         }
@@ -62,7 +65,7 @@ namespace RalmeNex.Unit.Tests.Jobs
             using (var program = ProgramHelper.Start("", "Enterprise"))
             {
                 program.Get("Click/INavigationView/Analytics");
-                program.Get("Type/IAnalyticsView/UrlBox?input=" + Uri.EscapeDataString(site.Url + "index.html"));
+                program.Get("Type/IAnalyticsView/UrlBox?input=" + Uri.EscapeDataString(site.Url + "pages/index.html"));
 
                 RunReport(program, "CHROME81");
                 Assert.IsTrue(program.WaitForProperty("IAnalyticsResultsView/lblCompatibilitySummary/Text", "0"));
@@ -80,6 +83,26 @@ namespace RalmeNex.Unit.Tests.Jobs
         }
 
         [Test]
+        public void NewTestWhileTheReportIsBuiltDropsThatReport()
+        {
+            using (var site = new LocalSite(new Dictionary<string, string> { { "/slow.html", "<html><body><img src=\"slow.png\"></body></html>" } }))
+            using (var program = ProgramHelper.Start("", "Enterprise"))
+            {
+                site.Files["/slow.png"] = new byte[16384 * 60];
+                site.SlowFiles.Add("/slow.png");
+                program.Get("Click/INavigationView/Analytics");
+                program.Get("Type/IAnalyticsView/UrlBox?input=" + Uri.EscapeDataString(site.Url + "slow.html"));
+                program.Get("Select/Analytics/IBrowserSelectionView/BrowserBox/CHROME81");
+                program.Get("Click/IAnalyticsView/StartTest");
+                // The browser's request, then the report's own: the report is being built.
+                Assert.IsTrue(program.WaitFor(() => site.RequestCount("/slow.png") == 2, 90), program.Output);
+                program.Get("Click/IAnalyticsResultsView/btnNewTest");
+                System.Threading.Thread.Sleep(10000);
+                Assert.AreEqual(200, program.Status("AssertProperty/IAnalyticsResultsView/btnPDF/Enabled/false"), "the dropped report is not shown");
+            }
+        }
+
+        [Test]
         public void EmptyUrlOrNoBrowserIsRefused()
         {
             using (var site = new LocalSite(Pages))
@@ -91,7 +114,7 @@ namespace RalmeNex.Unit.Tests.Jobs
                 program.Get("Click/IAnalyticsView/StartTest");
                 Assert.AreEqual(200, program.Status("AssertMessageBox"), "empty URL");
 
-                program.Get("Type/IAnalyticsView/UrlBox?input=" + Uri.EscapeDataString(site.Url + "index.html"));
+                program.Get("Type/IAnalyticsView/UrlBox?input=" + Uri.EscapeDataString(site.Url + "pages/index.html"));
                 program.Get("ClearMessageBox");
                 program.Get("Click/IAnalyticsView/StartTest");
                 Assert.AreEqual(200, program.Status("AssertMessageBox"), "no browser");

@@ -124,8 +124,10 @@ namespace RalmeNex.Controller
         private void NewAnalyticsTestAvailable(object sender, BusEventArgs<NewAnalyticsTestAvailable> e)
         {
             // Stored before the null checks, so a message with no model or no browsers still
-            // replaces the current model and a later refresh re-sends that one.
+            // replaces the current model and a later refresh re-sends that one. A new test clears
+            // the cancel of the last one.
             currentAnalyticsTestModel = e.Message.AnalyticsTestModel;
+            canceled = false;
 
             if (currentAnalyticsTestModel == null || currentAnalyticsTestModel.Browsers == null)
                 return;
@@ -237,10 +239,6 @@ namespace RalmeNex.Controller
             }
 
             e.Result = reportGenerator.GenerateReport(new Uri(currentAnalyticsTestModel.Url), currentAnalyticsTestModel.Browsers, 0, logEntries);
-            // Clears the cancel flag on the worker thread right after the report is built, so a
-            // cancel from New Test only counts if it arrives while the completion handler is
-            // queued.
-            canceled = false;
         }
 
         private void ReportGeneratorWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
@@ -248,6 +246,13 @@ namespace RalmeNex.Controller
             // A canceled run leaves the view, lastReport and the PDF untouched.
             if (canceled)
                 return;
+
+            // A report that failed to build is shown as an error, and a command-line run ends.
+            if (e.Error != null)
+            {
+                Bus<ErrorMessageRequested>.Instance.SendMessage(this, new ErrorMessageRequested() { ErrorTitle = Texte.Information, ErrorText = e.Error.Message, CloseAfter = currentAnalyticsTestModel.FromCommandLine });
+                return;
+            }
 
             Report report = (Report)e.Result;
 
