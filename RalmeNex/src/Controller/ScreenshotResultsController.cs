@@ -42,6 +42,8 @@ namespace RalmeNex.Controller
         private bool resultsAvailable;
         private bool canceled = false;
         private IScreenshotResultView baseBrowser = null;
+        private readonly object comparisonLock = new object();
+        private bool reportsWritten;
 
         public ScreenshotResultsController(IScreenshotResultsView view) : base(view)
         {
@@ -112,8 +114,9 @@ namespace RalmeNex.Controller
             int tolerance = view.ToleranceValue;
 
             // Each pass of the loop must move one view out of COMPARING, or the loop never ends. A
-            // view that has no layout data yet is skipped with continue and stays COMPARING, so
-            // the loop keeps picking it again until its data arrives on another thread.
+            // view that has no layout data yet would be skipped with continue and picked again; a
+            // view is set to COMPARING only once its data is there (the tolerance can be changed
+            // only when every view is done).
             while (resultsViews.Any(o => o.Value == ScreenshotState.COMPARING))
             {
                 var running = resultsViews.Where(o => o.Value == ScreenshotState.COMPARING).First();
@@ -142,13 +145,14 @@ namespace RalmeNex.Controller
 
             try
             {
-                // Files are written only after every view is FINISHED, and only for command-line
-                // runs. This can be reached from several comparison threads at once while the
-                // dictionary is being changed. An InvalidOperationException from enumerating it is
-                // caught and the same check is run once more.
+                // Files are written once, only after every view is FINISHED, and only for
+                // command-line runs. Comparisons started by layout data run one at a time, but
+                // status events may still change the dictionary. An InvalidOperationException from
+                // enumerating it is caught and the same check is run once more.
                 if (!resultsViews.Any(o => o.Value != ScreenshotState.FINISHED))
-                    if (currentScreenshotTest.FromCommandLine)
+                    if (currentScreenshotTest.FromCommandLine && !reportsWritten)
                     {
+                        reportsWritten = true;
                         CreateResultsXML();
                         CreateHTMLReport();
                     }
@@ -156,8 +160,9 @@ namespace RalmeNex.Controller
             catch (InvalidOperationException invalidEx)
             {
                 if (!resultsViews.Any(o => o.Value != ScreenshotState.FINISHED))
-                    if (currentScreenshotTest.FromCommandLine)
+                    if (currentScreenshotTest.FromCommandLine && !reportsWritten)
                     {
+                        reportsWritten = true;
                         CreateResultsXML();
                         CreateHTMLReport();
                     }
@@ -398,23 +403,26 @@ namespace RalmeNex.Controller
 
             IScreenshotResultView resultView = resultsViews.Where(o => o.Key.BrowserID == e.BrowserID).First().Key;
 
-            // Add BrowserData
-            layoutData.Add(resultView, e.LayoutData);
-
-            // If it is the baseBrowser we are done here
-            if (resultView.Equals(baseBrowser))
+            lock (comparisonLock)
             {
-                resultView.setDifference(-1);
-                MarkResultsViewDone(resultView);
+                // Add BrowserData
+                layoutData.Add(resultView, e.LayoutData);
+
+                // If it is the baseBrowser we are done here
+                if (resultView.Equals(baseBrowser))
+                {
+                    resultView.setDifference(-1);
+                    MarkResultsViewDone(resultView);
+                }
+                else // Mark view that it's has all information and the compare process should start
+                    resultsViews[resultView] = ScreenshotState.COMPARING;
             }
-            else // Mark view that it's has all information and the compare process should start
-                resultsViews[resultView] = ScreenshotState.COMPARING;
 
             // Comparison runs on a background thread so that the event handler can return and
-            // close the browser at once.
+            // close the browser at once. One comparison runs at a time.
             Thread thread = new Thread(() =>
             {
-                ComputeAllPossibleLayoutDifferences();
+                lock (comparisonLock) ComputeAllPossibleLayoutDifferences();
             });
             thread.IsBackground = true;
             thread.Start();
@@ -511,6 +519,12 @@ namespace RalmeNex.Controller
                                 KeyValuePair<IScreenshotResultView, ScreenshotState> nextItem = resultsViews.Where(o => o.Value == ScreenshotState.WAITING).First();
                                 OpenNextBrowser(nextItem);
                             }
+                            else
+                            {
+                                resultsAvailable = true;
+                                browserManager.CloseVMIfNecessary();
+                                Bus<ScreenshotTestFinished>.Instance.SendMessage(this, new ScreenshotTestFinished());
+                            }
                         }
                     }
                     else
@@ -560,8 +574,9 @@ namespace RalmeNex.Controller
             screenshotTask.IsBackground = true;
             screenshotTask.Start();
 
-            // Layout data is requested at once. The screenshot keeps being saved in parallel, and
-            // the comparison later needs the FilePath that the save sets.
+            // Layout data is requested once the screenshot is saved, since the comparison and the
+            // report need the FilePath that the save sets.
+            screenshotTask.Join();
             browserManager.GetLayoutData(e.BrowserID);
         }
 
@@ -725,6 +740,7 @@ namespace RalmeNex.Controller
 
             resultsViews = new Dictionary<IScreenshotResultView, ScreenshotState>();
             layoutData = new Dictionary<IScreenshotResultView, LayoutData>();
+            reportsWritten = false;
 
             foreach (string browser in currentScreenshotTest.Browsers)
             {
