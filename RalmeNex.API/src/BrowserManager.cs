@@ -117,8 +117,8 @@ namespace RalmeNex.API
             // short time.
             int browserID = LastId; // as this is inside task, make copy of LastId
 			LastId ++;
-            // Exceptions thrown on this thread, such as a missing VM, are not caught here and
-            // never reach the caller.
+            // Exceptions thrown on this thread are not caught here and never reach the caller; a
+            // missing VM is reported as an Error status.
             new System.Threading.Thread (() => StartNewBrowserInstance(callingType, browserID, config, proxy, startUrl, width, height, orientation, left, top, showUI, false, startWithoutWebdriver, scalingFactor, "", loadExtension)) { IsBackground = true }.Start();
 
             return browserID;
@@ -306,7 +306,12 @@ namespace RalmeNex.API
                 {
                     if (!virtualBox.IsVMAvailable(vmName))
                     {
-                        throw new VirtualMachineNotAvailableException("Virtual Machine is not yet available!");
+                        // This runs on the launch thread, so the caller learns of the missing VM
+                        // through an Error status; the instance then closes as after a failed launch.
+                        renderer.ID = ID;
+                        Renderer_OnStatusChanged(renderer, new StatusChangedEventArgs() { BrowserID = ID, CallingType = callingType, Status = BrowserStatus.Error, Error = ErrorCode.VM_Not_Found, ErrorMessage = "Virtual Machine is not yet available!" });
+                        renderer.Close();
+                        return;
                     }
                     else if (!virtualBox.IsVMRunning(vmName))
                     {

@@ -50,6 +50,12 @@ namespace RalmeNex.Unit.Tests.Jobs
                 Assert.AreEqual("False", (string)result.Attribute("success"));
                 StringAssert.Contains(Texte.Text_Not_Found + " 'Hello Anna in blue'", result.Element("failure").Element("message").Value);
                 Assert.AreEqual(1, Directory.GetFiles(Path.Combine(failed, "Screenshots"), "*.png").Length);
+
+                // A browser that cannot start (no VM for it here) fails the run, which still ends.
+                string notStarted = TempFolder();
+                using (var program = ProgramHelper.Start("-runtests:" + suite + " -browsers:IE11 -saveto:" + notStarted, "Enterprise", false))
+                    Assert.IsTrue(program.Process.WaitForExit(120000), "still running\n" + program.Output);
+                Assert.AreEqual("False", (string)Results(notStarted).Single().Attribute("success"));
             }
         }
 
@@ -61,7 +67,7 @@ namespace RalmeNex.Unit.Tests.Jobs
             var element = new TestElement { Document = new TestDocument { Index = -1, WindowId = 1 }, Selector = new TestSelector { SelectorType = "css", SelectorText = "#x" }, ElementType = "select" };
             var steps = types.Select(t => new TestStep { Type = t, ActionData = new TestActionData { Url = "http://127.0.0.1/", Response = "1", Element = element, Data = new TestActionDataData { Char = "ab", Value = "v", Index = 1 } },
                 Response = new TestActionResponse { Text = "Hello", Selector = "#x", Index = -1 } }).ToList();
-            var testSuite = new TestSuite { Name = "Suite", TestCases = new List<TestCase> { new TestCase { Name = "All steps", TestSteps = steps } } };
+            var testSuite = new TestSuite { Name = "Suite", TestCases = new List<TestCase> { new TestCase { Name = "All steps", TestSteps = steps }, new TestCase { Name = "No steps", TestSteps = new List<TestStep>() } } };
 
             var view = new Mock<ITestSuiteView>();
             new TestSuiteController(view.Object);

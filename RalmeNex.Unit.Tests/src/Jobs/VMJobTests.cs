@@ -126,6 +126,18 @@ namespace RalmeNex.Unit.Tests.Jobs
         }
 
         [Test]
+        public void VMBrowser_WithoutTheVM_EndsWithAnErrorStatus()
+        {
+            // The stand-in holds no machine for this new data folder.
+            using (var program = ProgramHelper.Start("-start -url:http://127.0.0.1:9/ -browser:ie11", "Enterprise"))
+            {
+                Assert.IsTrue(program.WaitFor(() => program.Log().Contains(" Status: " + RalmeNex.Enums.BrowserStatus.Error), 60), program.Log());
+                Assert.IsTrue(program.WaitFor(() => program.Log().Contains(" Status: " + RalmeNex.Enums.BrowserStatus.Closed), 30));
+                Assert.AreEqual(200, program.Status("AssertProperty/ILiveTestView/RunningTestsPanel/Visible/false"));
+            }
+        }
+
+        [Test]
         public void WithoutVirtualBox_TheProgramSaysSoAndCloses()
         {
             // /usr/lib/virtualbox is hidden from the program by a mount of its own (root only).

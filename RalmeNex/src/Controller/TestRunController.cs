@@ -143,7 +143,8 @@ namespace RalmeNex.Controller
             // The grid close request is sent on both normal completion and cancellation.
             Bus<RequestSeleniumGridClose>.Instance.SendMessage(this, new RequestSeleniumGridClose());
 
-            if (!e.Cancelled)
+            // A worker that threw, for example on a browser that never started, ends as a failed run.
+            if (!e.Cancelled && e.Error == null)
             {
                 view.TestRunFinished((bool)e.Result);
             }
@@ -318,18 +319,16 @@ namespace RalmeNex.Controller
             config = BrowserConfiguration.GetBrowserConfiguration(browser);
             ManualResetEvent wait = new ManualResetEvent(false);
             // The handler is attached before OpenBrowser is called so that an Active status raised
-            // during the call is not missed.
+            // during the call is not missed. Only this controller's browser counts, and an Error or
+            // Closed status (a failed launch, or a cancel closing it) ends the wait as well.
             EventHandler<StatusChangedEventArgs> handler = (o, args) =>
             {
-                if (args.Status == BrowserStatus.Active) wait.Set();
+                if (args.CallingType == GetType().Name && (args.Status == BrowserStatus.Active || args.Status == BrowserStatus.Error || args.Status == BrowserStatus.Closed)) wait.Set();
             };
             manager.OnStatusChanged += handler;
             id = manager.OpenBrowser(GetType().Name, browser, ProxyHelper.GetCurrentProxyConfiguration(), "about:blank", 1024, 768, Orientation.PORTRAIT, true, view.GetScalingFactor(), false, 1, 1, "", "");
 
-            // This blocks the worker thread until some browser reports Active. The handler does
-            // not check the id, so an Active status from any browser releases the wait. If no
-            // Active status ever arrives, the wait never ends and cancellation cannot interrupt
-            // it.
+            // This blocks the worker thread until the browser reports Active, Error or Closed.
             wait.WaitOne();
             // The handler is detached after the wait so that later status changes do not reach
             // this event.

@@ -343,6 +343,7 @@ namespace RalmeNex.Selenium.Test
             IWebDriver webDriver = new RemoteWebDriver(hubUri, capabilities);
             webDriver.Manage().Timeouts().ImplicitWait = TimeSpan.FromSeconds(timeout);
             currentFrameId = -1;
+            currentWindowId = 1;
 
             try
             {

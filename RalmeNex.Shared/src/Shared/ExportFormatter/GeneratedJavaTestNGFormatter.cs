@@ -258,6 +258,7 @@ public class Suite
         WebDriver webDriver = new RemoteWebDriver(new URL(hubUri), capabilities);
         webDriver.manage().timeouts().implicitlyWait(60, TimeUnit.SECONDS);
         currentFrameId = -1;
+        currentWindowId = 1;
 
         try {
 ");

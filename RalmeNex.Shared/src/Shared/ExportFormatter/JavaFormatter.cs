@@ -187,8 +187,8 @@ public class Suite
     /* Add this file as program.cs in a console application to run the test */
     public static void main(String[] args) throws Exception {
         Suite suite = new Suite();";
-            // main calls every test in suite order on one Suite instance, so the window and frame
-            // tracking fields carry over between tests.
+            // main calls every test in suite order on one Suite instance; each test starts its new
+            // driver's window tracking at the first window.
             foreach (TestCase test in suite.TestCases)
             {
                 result += Environment.NewLine + @"
@@ -306,6 +306,7 @@ public class Suite
     public void " + MethodName(test.Name) + @"() throws Exception {
         WebDriver webDriver = new RemoteWebDriver(new URL(hubUri), capabilities);
         webDriver.manage().timeouts().implicitlyWait(timeout, TimeUnit.SECONDS);
+        currentWindowId = 1;
         try {
 ");
             foreach (TestStep step in test.TestSteps)

@@ -210,6 +210,7 @@ describe(""Inner Suite 1"", function(){
 
         driver = new se.Builder().usingServer('http://localhost:4444/wd/hub').withCapabilities(caps).build();    
         currentFrameId = -1;
+        currentWindowId = 0;
     });
  
     afterEach(function(){

@@ -280,6 +280,7 @@ if __name__ == '__main__':
         self.webDriver.implicitly_wait(self.timeout)
 
         try:
+            pass
 
 ");
             // Add testcase steps

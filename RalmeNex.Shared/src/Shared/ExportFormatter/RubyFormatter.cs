@@ -159,9 +159,10 @@ namespace RalmeNex.Shared.ExportFormatter
         public string GetStart(TestSuite suite)
         {
             // The header opens class Suite. The @@ class variables, including the current window
-            // and frame ids, are shared by every test method of the class. alert_present retries
-            // switch_to.alert in a loop with no limit until an alert is present. findElement
-            // treats windowId as 1-based and frameId -1 as the top document.
+            // and frame ids, are shared by every test method of the class, which sets the ids back
+            // at its start. alert_present retries switch_to.alert in a loop with no limit until an
+            // alert is present. findElement treats windowId as 1-based and frameId -1 as the top
+            // document.
             string start = @"
 require 'rubygems'
 require 'selenium-webdriver'
@@ -287,6 +288,7 @@ end
         webDriver = Selenium::WebDriver.for :remote, url: @@hubUri, desired_capabilities: @@capabilities
         webDriver.manage.timeouts.implicit_wait = @@timeout
         @@currentFrameId = -1
+        @@currentWindowId = 1
 
         begin
 
