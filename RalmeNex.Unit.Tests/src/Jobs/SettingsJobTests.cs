@@ -76,7 +76,8 @@ namespace RalmeNex.Unit.Tests.Jobs
             Directory.CreateDirectory(folder);
             using (var site = new LocalSite(new Dictionary<string, string>()))
             {
-                // An empty zip archive, then a package that is still coming when the user cancels.
+                // A package the site does not have, an empty zip archive, then a package that is
+                // still coming when the user cancels.
                 site.Files["/one.zip"] = new byte[] { 0x50, 0x4B, 5, 6, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0 };
                 site.Files["/two.zip"] = new byte[2 * 1024 * 1024];
                 site.SlowFiles.Add("/two.zip");
@@ -85,7 +86,7 @@ namespace RalmeNex.Unit.Tests.Jobs
                 var catalogue = JObject.Parse(File.ReadAllText(Path.Combine(ProgramHelper.ProgramFolder, "devices_new.json")));
                 var browsers = catalogue["configurations"].Where(o => (bool?)o["supportsLinux"] == true).ToList();
                 for (int i = 0; i < browsers.Count; i++)
-                    browsers[i]["downloadUrl_linux"] = site.Url + (i == 0 ? "one.zip" : i == 1 ? "two.zip" : "more.zip");
+                    browsers[i]["downloadUrl_linux"] = site.Url + (i == 0 ? "missing.zip" : i == 1 ? "one.zip" : i == 2 ? "two.zip" : "more.zip");
                 File.WriteAllText(Path.Combine(folder, "devices_new.json"), catalogue.ToString());
 
                 using (var program = ProgramHelper.Start("", "Enterprise", workingDirectory: folder))
@@ -96,7 +97,7 @@ namespace RalmeNex.Unit.Tests.Jobs
                     program.Get("Click/ISettingsView/btnDownloadAllBrowsers");
                     Assert.IsTrue(program.WaitFor(() => site.RequestCount("/two.zip") == 1, 30), program.Output);
                     Assert.IsTrue(program.WaitForProperty("INavigationView/Live/Enabled", "false"), "the rest of the UI waits");
-                    Assert.IsTrue(program.WaitFor(() => Directory.Exists(Path.Combine(packages, (string)browsers[0]["browser"])), 15), "the first browser is in place");
+                    Assert.IsTrue(program.WaitFor(() => Directory.Exists(Path.Combine(packages, (string)browsers[1]["browser"])), 15), "the browser after the failed one is in place");
 
                     program.Get("Click/ISettingsView/btnDownloadAllBrowsers");
                     Assert.IsTrue(program.WaitForProperty("INavigationView/Live/Enabled", "true"), "cancel gives the UI back");

@@ -173,7 +173,9 @@ namespace RalmeNex.Controller
                 view.SetDownloadStatus(e.Status);
             else if (e.Status == BrowserStatus.Downloading)
                 view.SetDownloadStatus(e.Status);
-            else if (e.Status == BrowserStatus.DownloadComplete)
+            // A failed download of the current browser moves the chain on as well, so it still
+            // reaches its end.
+            else if (e.Status == BrowserStatus.DownloadComplete || (e.Status == BrowserStatus.Error && e.BrowserID == this.currentDownloadBrowserID))
                 this.DownloadNextBrowser();
         }
 
