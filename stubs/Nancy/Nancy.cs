@@ -2,6 +2,7 @@
 // responses and status codes, as RalmeNex's remote control and GridManager call them.
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Dynamic;
 using System.IO;
 using System.Text;
@@ -70,7 +71,7 @@ namespace Nancy
     public class RequestHeaders
     {
         public string UserAgent { get; internal set; }
-        internal System.Collections.Specialized.NameValueCollection Values = new System.Collections.Specialized.NameValueCollection();
+        internal NameValueCollection Values = new NameValueCollection();
 
         /// <summary>The values of one header; none when the request did not send it.</summary>
         public IEnumerable<string> this[string name] => Values.GetValues(name) ?? new string[0];

@@ -6,6 +6,7 @@ using System.IO.Compression;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using NUnit.Framework;
+using RalmeNex.Enums;
 
 namespace RalmeNex.Unit.Tests.Jobs
 {
@@ -131,8 +132,8 @@ namespace RalmeNex.Unit.Tests.Jobs
             // The stand-in holds no machine for this new data folder.
             using (var program = ProgramHelper.Start("-start -url:http://127.0.0.1:9/ -browser:ie11", "Enterprise"))
             {
-                Assert.IsTrue(program.WaitFor(() => program.Log().Contains(" Status: " + RalmeNex.Enums.BrowserStatus.Error), 60), program.Log());
-                Assert.IsTrue(program.WaitFor(() => program.Log().Contains(" Status: " + RalmeNex.Enums.BrowserStatus.Closed), 30));
+                Assert.IsTrue(program.WaitFor(() => program.Log().Contains(" Status: " + BrowserStatus.Error), 60), program.Log());
+                Assert.IsTrue(program.WaitFor(() => program.Log().Contains(" Status: " + BrowserStatus.Closed), 30));
                 Assert.AreEqual(200, program.Status("AssertProperty/ILiveTestView/RunningTestsPanel/Visible/false"));
             }
         }

@@ -284,7 +284,8 @@ namespace RalmeNex.Services
 
             Post("/ExecuteJavascript", (parameters) =>
             {
-                // A web page's form post carries an Origin header; only clients that send none may run scripts.
+                // A web page's form post carries an Origin header; only clients that send none may
+                // run scripts.
                 if (Request.Headers["Origin"].Any())
                     return HttpStatusCode.Forbidden;
                 Bus<ExecuteJavascriptRequested>.Instance.SendMessage(this, new ExecuteJavascriptRequested() { Script = Request.Form["script"] });
