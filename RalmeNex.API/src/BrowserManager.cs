@@ -315,11 +315,14 @@ namespace RalmeNex.API
                     }
                     else if (!virtualBox.IsVMRunning(vmName))
                     {
-                        // vmWasStarted stops concurrent launches from restoring and starting the
-                        // VM again while it is still booting.
-                        if (!vmWasStarted)
+                        // vmWasStarted, checked and set under the lock, stops concurrent launches
+                        // from restoring and starting the VM again while it is still booting.
+                        lock (virtualBox)
                         {
-                            StartVMIfNecessary(selenium, hubUrl);
+                            if (!vmWasStarted)
+                            {
+                                StartVMIfNecessary(selenium, hubUrl);
+                            }
                         }
                     }
 

@@ -34,15 +34,14 @@ namespace RalmeNex.Unit.Tests.Jobs
             {
                 Assert.IsTrue(program.Process.WaitForExit(240000), "still running\n" + program.Output);
 
-                Assert.AreEqual("1280x800", PngSize(Directory.GetFiles(dir, "CHROME81 *.png").Single()));
-                // Landscape and portrait of the phone (one file when both are taken within the same second).
-                var phone = Directory.GetFiles(dir, "APPLE_IPHONE_8 *.png");
-                Assert.IsNotEmpty(phone);
-                foreach (var shot in phone)
-                    CollectionAssert.Contains(new[] { "667x375", "375x667" }, PngSize(shot));
+                Assert.AreEqual("1280x800", PngSize(Directory.GetFiles(dir, "CHROME81 1280x800 *.png").Single()));
+                // Landscape and portrait of the phone, each in a file of its own.
+                Assert.AreEqual("667x375", PngSize(Directory.GetFiles(dir, "APPLE_IPHONE_8 Landscape *.png").Single()));
+                Assert.AreEqual("375x667", PngSize(Directory.GetFiles(dir, "APPLE_IPHONE_8 Portrait *.png").Single()));
                 Assert.IsTrue(site.Requests.Any(o => o.StartsWith("/index.html ") && o.Contains("iPhone")), string.Join("\n", site.Requests));
 
-                var cases = XDocument.Parse(File.ReadAllText(Path.Combine(dir, "result.xml"))).Descendants("test-case").ToList();
+                // The file is read as a file, in the encoding its declaration names.
+                var cases = XDocument.Load(Path.Combine(dir, "result.xml")).Descendants("test-case").ToList();
                 Assert.AreEqual(new[] { "Chrome 81", "Apple iPhone 8", "Apple iPhone 8" }, cases.Select(o => (string)o.Attribute("name")).ToArray());
                 Assert.AreEqual("True", (string)cases[0].Attribute("success"));
                 foreach (var phoneCase in cases.Skip(1))
@@ -52,6 +51,16 @@ namespace RalmeNex.Unit.Tests.Jobs
                 StringAssert.Contains("3 differences", File.ReadAllText(Path.Combine(report, "index.html")));
                 StringAssert.Contains("markOnImages(this,", File.ReadAllText(Path.Combine(report, "differences", "diff2.html")));
                 Assert.AreEqual(3, Directory.GetFiles(Path.Combine(report, "img"), "img*.png").Length);
+            }
+
+            // One file name for several views: each view's image gets the browser and the resolution.
+            string file = Path.Combine(TempFolder(), "shot.png");
+            using (var site = new LocalSite(Pages))
+            using (var program = ProgramHelper.Start("-screenshot -url:" + site.Url + "index.html -browsers:CHROME81,APPLE_IPHONE_8 -resolution:1280x800 -snip -savetofile:" + file, "Enterprise", false))
+            {
+                Assert.IsTrue(program.Process.WaitForExit(240000), "still running\n" + program.Output);
+                string name = Path.Combine(Path.GetDirectoryName(file), "shot ");
+                Assert.AreEqual(new[] { "1280x800", "667x375", "375x667" }, new[] { "CHROME81 1280x800", "APPLE_IPHONE_8 Landscape", "APPLE_IPHONE_8 Portrait" }.Select(o => PngSize(name + o + ".png")).ToArray());
             }
         }
 

@@ -168,7 +168,7 @@ namespace RalmeNex.Unit.Tests.Jobs
 
         private static List<XElement> Results(string dir)
         {
-            return XDocument.Parse(File.ReadAllText(Path.Combine(dir, "result.xml"))).Descendants("test-case").ToList();
+            return XDocument.Load(Path.Combine(dir, "result.xml")).Descendants("test-case").ToList();
         }
 
         private static string[] StepTypes(string file)

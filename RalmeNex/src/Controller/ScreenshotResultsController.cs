@@ -206,8 +206,8 @@ namespace RalmeNex.Controller
 
             try
             {
-                // An existing result.xml in the save folder is replaced. Any failure while writing
-                // is only logged at debug level.
+                // An existing result.xml in the save folder is replaced, written in UTF-16 as its XML
+                // declaration says. Any failure while writing is only logged at debug level.
                 if (File.Exists(Path.Combine(currentScreenshotTest.SavePath, "result.xml")))
                     File.Delete(Path.Combine(currentScreenshotTest.SavePath, "result.xml"));
 
@@ -217,7 +217,7 @@ namespace RalmeNex.Controller
                     using (XmlWriter xmlWriter = XmlWriter.Create(textWriter))
                     {
                         serializer.Serialize(xmlWriter, testResults);
-                        File.WriteAllText(Path.Combine(currentScreenshotTest.SavePath, "result.xml"), textWriter.ToString());
+                        File.WriteAllText(Path.Combine(currentScreenshotTest.SavePath, "result.xml"), textWriter.ToString(), System.Text.Encoding.Unicode);
                     }
                 }
             }
@@ -584,12 +584,13 @@ namespace RalmeNex.Controller
 
         private void SaveAndCropScreenshot(byte[] Screenshot, BrowserInstance instance, IScreenshotResultView view)
         {
-            string savepath = currentScreenshotTest.SavePath + Path.DirectorySeparatorChar + instance.Browser.browser + " " + DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss") + ".png";
+            string savepath = currentScreenshotTest.SavePath + Path.DirectorySeparatorChar + instance.Browser.browser + " " + view.Resolution + " " + DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss") + ".png";
 
-            // SaveToFile, when set, replaces the generated name, which is made of the browser name
-            // and the current time.
+            // SaveToFile, when set, replaces the generated name, which is made of the browser name,
+            // the view's resolution and the current time. With more than one view, each file gets
+            // the browser name and the resolution before the extension.
             if (!string.IsNullOrEmpty(currentScreenshotTest.SaveToFile))
-                savepath = currentScreenshotTest.SaveToFile;
+                savepath = resultsViews.Count == 1 ? currentScreenshotTest.SaveToFile : Path.ChangeExtension(currentScreenshotTest.SaveToFile, null) + " " + instance.Browser.browser + " " + view.Resolution + Path.GetExtension(currentScreenshotTest.SaveToFile);
 
             if (!currentScreenshotTest.FullPageHeight)
             {

@@ -166,15 +166,16 @@ namespace RalmeNex.Controller
                 if (File.Exists(Path.Combine(ResultPath, @"result.xml")))
                     File.Delete(Path.Combine(ResultPath, @"result.xml"));
 
-                // The results are serialized to a string first and then written to the file. If
-                // serialization fails, only a debug log entry is left.
+                // The results are serialized to a string first and then written to the file in
+                // UTF-16, the encoding that the string's XML declaration names. If serialization
+                // fails, only a debug log entry is left.
                 XmlSerializer xsSubmit = new XmlSerializer(typeof(TestResults));
                 using (var sww = new StringWriter())
                 {
                     using (XmlWriter writer = XmlWriter.Create(sww))
                     {
                         xsSubmit.Serialize(writer, testResults);
-                        File.WriteAllText(Path.Combine(ResultPath, @"result.xml"), sww.ToString());
+                        File.WriteAllText(Path.Combine(ResultPath, @"result.xml"), sww.ToString(), System.Text.Encoding.Unicode);
                     }
                 }
             }

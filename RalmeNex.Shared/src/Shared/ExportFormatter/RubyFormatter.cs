@@ -33,7 +33,8 @@ namespace RalmeNex.Shared.ExportFormatter
             stepTypes.Add("mb_waitpageload", @"
 ");
 
-            // alert_present comes from the header. It returns only once switch_to.alert succeeds.
+            // alert_present comes from the header. It returns once switch_to.alert succeeds, or
+            // raises Selenium's error after @@timeout seconds.
             stepTypes.Add("mb_window_alert", @"
             alert_present(webDriver).accept()
 ");
@@ -160,9 +161,9 @@ namespace RalmeNex.Shared.ExportFormatter
         {
             // The header opens class Suite. The @@ class variables, including the current window
             // and frame ids, are shared by every test method of the class, which sets the ids back
-            // at its start. alert_present retries switch_to.alert in a loop with no limit until an
-            // alert is present. findElement treats windowId as 1-based and frameId -1 as the top
-            // document.
+            // at its start. alert_present retries switch_to.alert every half second until an alert
+            // is present; after @@timeout seconds the last try raises. findElement treats windowId
+            // as 1-based and frameId -1 as the top document.
             string start = @"
 require 'rubygems'
 require 'selenium-webdriver'
@@ -243,11 +244,14 @@ class Suite < Test::Unit::TestCase
 
     def alert_present(webDriver)
         status = true
+        deadline = Time.now + @@timeout
         while (status)
             alert = webDriver.switch_to.alert rescue ""exception happened""
             if (alert == ""exception happened"")
                 status = true
                 alert = ""nothing happened""
+                return webDriver.switch_to.alert if Time.now > deadline
+                sleep 0.5
             else
                 return alert
             end
