@@ -54,13 +54,12 @@ namespace RalmeNex.Unit.Tests.Jobs
             }
 
             // One file name for several views: each view's image gets the browser and the resolution.
-            string file = Path.Combine(TempFolder(), "shot.png");
+            string folder = TempFolder();
             using (var site = new LocalSite(Pages))
-            using (var program = ProgramHelper.Start("-screenshot -url:" + site.Url + "index.html -browsers:CHROME81,APPLE_IPHONE_8 -resolution:1280x800 -snip -savetofile:" + file, "Enterprise", false))
+            using (var program = ProgramHelper.Start("-screenshot -url:" + site.Url + "index.html -browsers:CHROME81,APPLE_IPHONE_8 -resolution:1280x800 -snip -saveto:" + folder + " -savetofile:" + Path.Combine(folder, "shot.png"), "Enterprise", false))
             {
                 Assert.IsTrue(program.Process.WaitForExit(240000), "still running\n" + program.Output);
-                string name = Path.Combine(Path.GetDirectoryName(file), "shot ");
-                Assert.AreEqual(new[] { "1280x800", "667x375", "375x667" }, new[] { "CHROME81 1280x800", "APPLE_IPHONE_8 Landscape", "APPLE_IPHONE_8 Portrait" }.Select(o => PngSize(name + o + ".png")).ToArray());
+                Assert.AreEqual(new[] { "1280x800", "667x375", "375x667" }, new[] { "CHROME81 1280x800", "APPLE_IPHONE_8 Landscape", "APPLE_IPHONE_8 Portrait" }.Select(o => PngSize(Path.Combine(folder, "shot " + o + ".png"))).ToArray());
             }
         }
 
